@@ -1,0 +1,5 @@
+using ValleVik.Common;
+
+namespace ValleVik.Image.MicroPET
+{
+}

@@ -1,0 +1,130 @@
+using System;
+using ValleVik.Common;
+using ValleVik.Image;
+using ValleVik.Modeling;
+using ValleVik.Modeling.Integrals;
+using ValleVik.Isotope;
+
+namespace IxroNo {
+	public class ImgArg {
+		private const int LutLength = 2000;
+		private static readonly double LN2 = Math.Log(2);
+
+		public enum DataType : byte {Adipose, Brain, Muscle, Tissue, Other};
+
+		public struct InputValues {
+			public TimeQuantity StartTime;
+			public TimeQuantity IntegrationInterval;
+			public double PartititionCoefficient;
+			public readonly DataQuantity MaximumBloodFlow;
+			public int LookUpTableSize;
+
+			/// <summary>
+			/// Defaults start at time 0 with a LutLength-entry table.
+			/// </summary>
+			private InputValues(double ii, double pc, double mbf) : this(0, ii, pc, mbf, LutLength) { }
+
+			public InputValues(double st,double ii, double pc, double mbf, int lts) {
+				StartTime = new TimeQuantity(st, TimeUnit.Second);
+				IntegrationInterval = new TimeQuantity(ii, TimeUnit.Second);
+				PartititionCoefficient = pc;
+				MaximumBloodFlow = new DataQuantity(mbf, DataUnit.MillilitresPerDesilitreMinutes);
+				LookUpTableSize = lts;
+			}
+
+			#region Default Values
+			/// <summary>
+			/// Arguments are the integration interval in seconds, partition coefficient, and
+			/// maximum flow.
+			/// </summary>
+			public static InputValues Adipose = new InputValues(90, 0.19, 50);
+			public static InputValues Brain = new InputValues(90, 0.80, 200);
+			public static InputValues Muscle = new InputValues(90, 0.99, 50);
+			public static InputValues Tumor = new InputValues(240, 1.00, 200);
+			#endregion
+		}
+
+		public InputValues Inputs;
+		public ITimeDataSeries Blood;
+		public ImageFile PetImageFile;
+
+		public Image PerfusionImage;
+
+		private static double HalfLifeToLambda(TimeQuantity hl) { return LN2 / hl.Convert(TimeUnit.Second); }
+
+		private static double LambdaToFactor(double l, double ft) { return Math.Exp(l * ft); }
+
+		private static double LambdaToFactor(double l, double ft, double fd){
+			double l2 = Math.Abs(l);
+			// Combines decay to the frame start, exp(l*ft), with the frame-average correction
+			// l*fd/(1-exp(-l*ft)); a negative l gives the reciprocal.
+			double factor = (LambdaToFactor(l2, ft) * l2 * fd) / (1 - Math.Exp(-l2 * ft));
+			return l < 0 ? (1 / factor) : factor;
+		}
+
+		private static double Lambda {
+			get { return HalfLifeToLambda(O15.HalfLife); }
+		}
+
+		private bool Static{
+			get { return PetImageFile.Header.AcquisitionType == AcquisitionType.Static; }
+		}
+
+		private double DecayCorrection {
+			get { return LambdaToFactor(Lambda, Inputs.StartTime.Value, Inputs.IntegrationInterval); }
+		}
+
+		private double[] CalculateTable() {
+			//Lookup Table Calculation
+			double[] table = new double[Inputs.LookUpTableSize];
+			// Entry 0 stands for zero flow, so its value is zero.
+			table[0] = 0;
+
+			CM3TSeries model1 = new CM3TSeries();
+			model1.K1.Value = 0;
+			model1.K2.Value = 0;
+			model1.K3.Value = 0;
+			model1.K4.Value = 0;
+			model1.K5.Value = 0;
+			model1.K6.Value = 0;
+			model1.Ca = Blood;
+			model1.Init();
+			// Step size for flow; table entry i holds flow i*x, and the last entry equals
+			// MaximumBloodFlow.
+			double x = Inputs.MaximumBloodFlow.Value / (Inputs.LookUpTableSize - 1);
+			for (int i = 1; i < Inputs.LookUpTableSize; i++) {
+				model1.K1.Value += x;
+				// K2 follows K1 through the partition coefficient at each step.
+				model1.K2.Value = model1.K1.Value / Inputs.PartititionCoefficient;
+				model1.Simulate();
+
+				//Do a static PET image correction
+				if(Static){
+					double[] values = model1.Result.Values.GetValues();
+					for (int j = 0; j < Blood.ReferenceValues.Length; j++) {
+						// Applies decay to the simulated curve at each blood sample time so it
+						// matches data that has no decay correction.
+						values[j] *= LambdaToFactor(-Lambda, Blood.ReferenceValues.GetValue(j));
+					}
+				}
+
+				IPlot Result = LinearIntegration.Integrate(model1.Result);
+				double start = ModelUtils.Interpolate(Result, Inputs.StartTime);
+				double end = ModelUtils.Interpolate(Result, Inputs.StartTime + Inputs.IntegrationInterval);
+				// Area under the model curve over the acquisition window.
+				double value = end - start;
+
+				//Correct for decay during the frame if
+				//it is a static image
+				if(Static){
+					// Applied after the integral since it corrects over the whole frame.
+					value *= DecayCorrection;
+				}
+
+				table[i] = value;
+			}
+
+			return table;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace ValleVik.Modeling
+{
+    /// <summary>
+    /// Supplies the name shown by BaseMetric.ToString.
+    /// </summary>
+    public class MetricAttribute:ModelingAttribute 
+    {
+    }
+}
