@@ -74,6 +74,10 @@ namespace ValleVik.Common {
             set { values[index] = value; }
         }
 
+        public double GetValue(int i) {
+            return values[i];
+        }
+
         /// <summary>
         /// Converts one element from the series unit into u on every read.
         /// </summary>

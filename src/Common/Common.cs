@@ -103,6 +103,10 @@ namespace ValleVik.Common {
 
     public interface ITimeSeries : ISeries, ICloneable, IEnumerable<double>, IEnumerable {
         double[] GetValues ( TimeUnit u ) ;
+        /// <summary>
+        /// The i-th value in the series' own unit.
+        /// </summary>
+        double GetValue ( int i ) ;
         new TimeUnit Unit { get ; }
     }
 

@@ -75,7 +75,6 @@ namespace ValleVik.Common {
                             current++;
                         }
                     }
-                    current += tmp.Length;
                 }
                 builder.Append( "]" );
                 current++;

@@ -204,8 +204,10 @@ namespace ValleVik.Common {
                 if( e.ListChangedType == ListChangedType.ItemAdded ) {
                     // NewIndex refers to the source's child list, not to the filtered one.
                     ITreeNode addendum = lastNode.internalNode.Childs[e.NewIndex];
-                    FilteredValueTree myAddendum = new FilteredValueTree( addendum, lastNode.filter );
-                    if( myAddendum.passesFilter ) {
+                    // Built without hooking events, which live on the root only; kept when it or a
+                    // descendant passes.
+                    FilteredValueTree myAddendum = new FilteredValueTree();
+                    if( myAddendum.construct( addendum, lastNode.filter ) ) {
                         lastNode.childs.Add( myAddendum );
                     }
                     if( lastNode.childs.Count == 0 && ( !lastNode.passesFilter ) ) {

@@ -462,7 +462,7 @@ namespace ValleVik.Common
 		public override object Clone()
 		{
 			// Deep copy: the IMatrix constructor allocates fresh storage.
-			return new Matrix(this);
+			return new Matrix((IMatrix)this);
 		}
 		#endregion
 	}

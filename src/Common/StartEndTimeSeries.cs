@@ -110,6 +110,7 @@ namespace ValleVik.Common
             // stored.
             starts[i] = ValleVik.Common.Unit.ConvertValue(unit, Unit, start);
             ends[i] = ValleVik.Common.Unit.ConvertValue(unit, Unit, end);
+            values[i] = (starts[i] + ends[i]) * 0.5;
             durations = null;
         }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ValleVik.Common.Logger;
+using static ValleVik.Common.Logger;
 
 namespace ValleVik.Curve
 {

@@ -3,7 +3,7 @@ using System.Text;
 using System.IO;
 using System.Globalization;
 using ValleVik.Common;
-using ValleVik.Common.Logger;
+using static ValleVik.Common.Logger;
 
 
 namespace ValleVik.Curve {

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using ValleVik.Common;
-using ValleVik.Common.Logger;
+using static ValleVik.Common.Logger;
 using ValleVik.Curve;
 
 namespace ValleVik.Curve

@@ -4,7 +4,7 @@ using System.IO;
 using System.Text;
 using ValleVik.Common;
 using ValleVik.Image;
-using ValleVik.Common.Logger;
+using static ValleVik.Common.Logger;
 
 namespace ValleVik.Curve
 {

@@ -610,7 +610,7 @@ namespace ValleVik.Image
             // Each loaded plane adds 1 / plane count, so percent reaches about 1 after the last
             // plane.
             float increment = 1f / (float) planes.Length;
-            IOProgressEventArgs iop = new IOProgressEventArgs(0f, "Image", IOProgressEventArgs.OperationType.Loading);
+            IOProgressEventArgs iop = new IOProgressEventArgs(0f, "Image", IOProgressEventArgs.OperationType.Read);
             foreach (ScaledPixelSource p in planes)
             {
                 p.Load();

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using ValleVik.Common;
-using ValleVik.Common.Logger;
+using static ValleVik.Common.Logger;
 using ValleVik.Image.Analyze;
 using ValleVik.Data.Sif;
 

@@ -1,4 +1,4 @@
-using ValleVik.Common.Logger;
+using static ValleVik.Common.Logger;
 using ValleVik.Common;
 
 namespace ValleVik.Modeling

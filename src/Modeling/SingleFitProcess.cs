@@ -1,5 +1,5 @@
 using System;
-using ValleVik.Common.Logger;
+using static ValleVik.Common.Logger;
 using ValleVik.Common;
 
 namespace ValleVik.Modeling

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using ValleVik.Common;
-using ValleVik.Common.Logger;
+using static ValleVik.Common.Logger;
 
 namespace ValleVik.ROI
 {

@@ -7,11 +7,15 @@ namespace ValleVik.Common.Curves
     /// </summary>
     public class TimeSeries
     {
-        /// <summary>
-        /// Never assigned in the shown class, so until something else fills it, every indexer
-        /// access and Get* call throws NullReferenceException.
-        /// </summary>
         private TimeFrame[] frames;
+
+        /// <summary>
+        /// Holds the given frames, in their order.
+        /// </summary>
+        public TimeSeries(TimeFrame[] f)
+        {
+            frames = f;
+        }
 
         /// <summary>
         /// Obtains the marked time frame obtained by index.

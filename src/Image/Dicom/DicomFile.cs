@@ -60,7 +60,7 @@ namespace ValleVik.Image.Dicom
                 h = new DicomHeader(Header);
             }
 
-            IOProgressEventArgs progress = new IOProgressEventArgs(0, "Writing Dicom image", IOProgressEventArgs.OperationType.Writing);
+            IOProgressEventArgs progress = new IOProgressEventArgs(0, "Writing Dicom image", IOProgressEventArgs.OperationType.Write);
             // Each slice adds an equal share so the total reaches 1.0 after the last slice, e.g.
             // 40 planes give 0.025 per slice.
             float progSize = 1.0f / Header.Dimensions.TotalPlanes;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using ValleVik;
 using ValleVik.Common;
-using ValleVik.Common.Logger;
+using static ValleVik.Common.Logger;
 using ValleVik.Image;
 using mDcm = mDCMLib;
 

@@ -1,7 +1,7 @@
 using System.IO;
 using ValleVik.Data.Sif;
 using ValleVik.Image;
-using ValleVik.Common.Logger;
+using static ValleVik.Common.Logger;
 
 namespace ValleVik.Image.Ecat
 {
