@@ -128,11 +128,11 @@ namespace ValleVik.Tests.Common
 		public void ErrorsThrowAtThresholdAfterHandlers() // C7
 		{
 			int seen = 0;
-			Logger.LogEventHandler h = (s, e) => seen++;
+			Logger.LogEventHandler h = (s, e) => { if (s == this) seen++; };
 			Logger.Log.LogHandler += h;
 			try {
 				Logger.Log.Warn(this, "warn");
-				Assert.Throws<JALTETORException>(() => Logger.Log.Error("bad"));
+				Assert.Throws<JALTETORException>(() => Logger.Log.Error(this, "bad"));
 				Assert.Equal(2, seen);
 			} finally { Logger.Log.LogHandler -= h; }
 		}
