@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using ValleVik.Common;
-using ValleVik.Image;
 using static ValleVik.Common.Logger;
 
 namespace ValleVik.Curve
