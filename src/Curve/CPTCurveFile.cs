@@ -171,7 +171,8 @@ namespace ValleVik.Curve
                 double start, duration;
                 double.TryParse(split[7], style, provider, out start);
                 double.TryParse(split[8], style, provider, out duration);
-                (curves as RegionalTACTable).SetTimeCell(curves.Rows - 1, new FrameTimeCell(FrameTimeCell.FrameTimetype.START_END, start, start + duration));
+                // Offset and duration are in seconds; the table keeps milliseconds, like the other readers.
+                (curves as RegionalTACTable).SetTimeCell(curves.Rows - 1, new FrameTimeCell(FrameTimeCell.FrameTimetype.START_END, start, start + duration) * 1000);
 
                 // Plane information is the same on every row, so only the first data row is read
                 // for it.
@@ -234,8 +235,8 @@ namespace ValleVik.Curve
                     (curves as RegionalTACTable).curveheader[0].ROIsize.ToString(format).PadRight(9) +     // #pixels
                     curves.GetTAC(1)[i].Value.ToString("E4", format).PadRight(14) +      // ROI Total	
                     curves.GetTAC(2)[i].Value.ToString("0.0", format).PadLeft(4) +  // %Stdev
-                    curves.GetTimeCell(i).start_time.ToString("0.0", format).PadLeft(11) +   // Offset	
-                    (curves.GetTimeCell(i).end_time - curves.GetTimeCell(i).start_time).ToString("N1", format).PadLeft(10) +  // Duration
+                    (curves.GetTimeCell(i).start_time / 1000).ToString("0.0", format).PadLeft(11) +   // Offset (s)	
+                    ((curves.GetTimeCell(i).end_time - curves.GetTimeCell(i).start_time) / 1000).ToString("N1", format).PadLeft(10) +  // Duration (s)
                     0.0f.ToString("E4", format).PadLeft(14) +
                     0.0f.ToString("E4", format).PadLeft(14));
             }

@@ -184,8 +184,11 @@ namespace ValleVik.Curve {
             // Generate empty header, so that we can determine the number of columns.
             StringReader reader = new StringReader(dataString);
             // Builds a MID-time table whose column count comes from the first line. Because the
-            // type is MID, readCurves takes values from word 1 onward.
+            // type is MID, readCurves takes values from word 1 onward. The comments it passes are
+            // dropped again, since readCurves gathers them from the start.
+            int commentCount = Comments.Length;
             generateEmptyHeader(ref reader);
+            Array.Resize<String>(ref Comments, commentCount);
 
             reader.Close();
 
@@ -258,13 +261,13 @@ namespace ValleVik.Curve {
         }
 
         /// <summary>
-        /// Will write data to the newly specified file.
+        /// Will write data to the newly specified file, with a first line giving the time unit.
         /// </summary>
         public virtual void WriteFile(string filename, TimeUnit timeunit) {
             using (StreamWriter f = new StreamWriter(new FileStream(filename, FileMode.Create, FileAccess.Write), new ASCIIEncoding()))
             {
                 f.AutoFlush = true;
-                f.Write(GetDataAsString(timeunit));
+                f.Write("# Time units: " + timeunit + "\r\n" + GetDataAsString(timeunit));
             }
         }
 
@@ -295,9 +298,12 @@ namespace ValleVik.Curve {
             {
                 writeCurves(ref writer, time);
 
-                // Comment lines go after all data rows.
+                // Comment lines go after all data rows. Time unit lines read from a file are left
+                // out: the times are written in the unit given here, and the reader takes the last
+                // such line.
                 foreach (string tmp in Comments)
-                    writer.WriteLine(tmp);
+                    if (!tmp.StartsWith("# Time units:") && !tmp.StartsWith("# timeunit :="))
+                        writer.WriteLine(tmp);
 
                 writer.Flush();
             }

@@ -72,12 +72,12 @@ namespace ValleVik.Curve
 
             string gotLine;
             using (StreamReader f = new StreamReader(new FileStream(filename, FileMode.Open, FileAccess.Read), new ASCIIEncoding())) {
-                gotLine = f.ReadLine();
+                gotLine = f.ReadLine() ?? "";
             }
             using (StringReader reader = new StringReader(gotLine)) {
-                // Unlike CheckFormatByContents, nothing is caught here. An empty file or a first
-                // line with fewer than three non-blank characters throws.
-                return gotLine.Trim().Substring(0,3).Equals("# I");
+                // An empty file or a first line with fewer than three non-blank characters is not
+                // a plasma file.
+                return gotLine.Trim().StartsWith("# I", StringComparison.Ordinal);
             }
         }
 

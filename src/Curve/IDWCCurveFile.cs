@@ -70,7 +70,7 @@ namespace ValleVik.Curve
                 {
                     throw new TPCIDWCFileException("File is read-only");
                 }
-                MakeBackup();
+                MakeBackup(fname);
                 File.WriteAllText(fname, FileToString(), Encoding.ASCII);
             }
             catch (Exception e)
@@ -192,9 +192,9 @@ namespace ValleVik.Curve
         #region General helper functions
 
         /// <summary>
-        /// Backups the original file to a file with same name, but different extension.
+        /// Backups the file about to be written to a file with same name, but different extension.
         /// </summary>
-        private void MakeBackup()
+        private void MakeBackup(string filename)
         {
             try
             {
@@ -318,9 +318,10 @@ namespace ValleVik.Curve
                     {
                         throw new TPCIDWCFileException("Wrong number of fields");
                     }
-                    // Times are read as frame mid times.
+                    // Times are read as frame mid times; mid_time sets the cell's own time, which
+                    // GetTimes and sorting read.
                     FrameTimeCell time = new FrameTimeCell(FrameTimeCell.FrameTimetype.MID);
-                    time.Value = values[0];
+                    time.mid_time = values[0];
                     times.Add(time);
                     WeightedTableCell weightedValue = new WeightedTableCell(values[1], values[2]);
                     data.Add(weightedValue);
@@ -343,7 +344,7 @@ namespace ValleVik.Curve
             {
                 // Times are written with one decimal only, so finer time values are rounded on a
                 // write-read cycle.
-                strBuilder.Append(times[i].Value.ToString("F1", NUMBER_FORMAT).PadLeft(6));
+                strBuilder.Append(((double)times[i]).ToString("F1", NUMBER_FORMAT).PadLeft(6));
                 strBuilder.Append(tac[i].Value.ToString("F14", NUMBER_FORMAT).PadLeft(18));
                 // Every cell in the column must be a WeightedTableCell.
                 strBuilder.Append((tac[i] as WeightedTableCell).Weight.ToString("F14", NUMBER_FORMAT).PadLeft(18));

@@ -755,9 +755,6 @@ namespace ValleVik.Curve
                     if (ftc.doOverlap((FrameTimeCell)table.Rows[j][0]))
 						{
 							pass[i] = true;
-                            Console.WriteLine("row " + i + " overlaps with row " + j);
-                            Console.WriteLine(((FrameTimeCell)table.Rows[i][0]).ToString());
-                            Console.WriteLine(((FrameTimeCell)table.Rows[j][0]).ToString());
 						}
 				}
 			}

@@ -182,7 +182,6 @@ namespace ValleVik.Curve
 
         public virtual TableCell Clone()
         {
-            Console.WriteLine("tablecell clone");
             return new TableCell(Value);
         }
 
