@@ -111,7 +111,7 @@ namespace ValleVik.Curve
             do
             {
                 line = reader.ReadLine();
-                if (line == null) return null;
+                if (line == null) break;
                 line = line.Trim();
                 // After trimming, lines of zero or one character are skipped.
                 if (line.Length <= 1) { read = false; continue; }
@@ -120,9 +120,11 @@ namespace ValleVik.Curve
                 read = true;
             } while (!read);
             int oldsize = Comments.Length;
-            // Comment lines skipped on the way are added to the end of Comments.
+            // Comment lines skipped on the way are added to the end of Comments, also those after
+            // the last data line, where the writers put them.
             Array.Resize<String>(ref Comments, oldsize + newcomments.Count);
             Array.Copy(newcomments.ToArray(), 0, Comments, oldsize, newcomments.Count);
+            if (line == null) return null;
             return line.Split(splitchars, StringSplitOptions.RemoveEmptyEntries);
         }
     }
