@@ -36,9 +36,11 @@ namespace ValleVik.Tests.Curve
 		}
 	}
 
-	public class CurveFileTests
+	public class CurveFileTests : IDisposable
 	{
 		private readonly string dir = Samples.Dir();
+
+		public void Dispose() { Directory.Delete(dir, true); }
 
 		[Fact]
 		public void AnyCurveFileIsDetectedAndRead() // V1
@@ -211,9 +213,11 @@ namespace ValleVik.Tests.Curve
 		}
 	}
 
-	public class CurveFileRuleTests
+	public class CurveFileRuleTests : IDisposable
 	{
 		private readonly string dir = Samples.Dir();
+
+		public void Dispose() { Directory.Delete(dir, true); }
 
 		[Fact]
 		public void DftRowsAndUnitRules()
