@@ -236,7 +236,7 @@ namespace ValleVik.Curve
                     curves.GetTAC(1)[i].Value.ToString("E4", format).PadRight(14) +      // ROI Total	
                     curves.GetTAC(2)[i].Value.ToString("0.0", format).PadLeft(4) +  // %Stdev
                     (curves.GetTimeCell(i).start_time / 1000).ToString("0.0", format).PadLeft(11) +   // Offset (s)	
-                    ((curves.GetTimeCell(i).end_time - curves.GetTimeCell(i).start_time) / 1000).ToString("N1", format).PadLeft(10) +  // Duration (s)
+                    ((curves.GetTimeCell(i).end_time - curves.GetTimeCell(i).start_time) / 1000).ToString("0.0", format).PadLeft(10) +  // Duration (s)
                     0.0f.ToString("E4", format).PadLeft(14) +
                     0.0f.ToString("E4", format).PadLeft(14));
             }
