@@ -224,9 +224,9 @@ namespace ValleVik.Modeling
             cx = Gold(bx, ax); // First Guess for c;
             fc = func.Invoke(cx);
 
-            // Loops until fb < fc, i.e. a at or above b and c above b brackets a minimum; no
-            // iteration limit.
-            while (fb >= fc)
+            // Loops until fb < fc, i.e. a at or above b and c above b brackets a minimum, or at
+            // most MaxBrentIter times (a flat, infinite or NaN function never brackets).
+            for (int iter = 0; fb >= fc && iter < MaxBrentIter; iter++)
             // Keep returning here until we bracket.
             {
                 /* Compute u by parabolic extrapolation from a; b; c.  */

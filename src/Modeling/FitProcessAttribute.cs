@@ -1,5 +1,3 @@
-using ValleVik.Common.Descriptions;
-
 namespace ValleVik.Modeling
 {
     /// <summary>

@@ -1,10 +1,5 @@
 using System.Xml.XPath;
 using ValleVik.Common;
-using ValleVik.Image;
-using ValleVik.Utilities;
-using ValleVik.Parameters;
-using ValleVik.Data;
-using ValleVik.Fitting;
 
 namespace ValleVik.Modeling
 {
@@ -56,14 +51,14 @@ namespace ValleVik.Modeling
 
         /// <summary>
         /// Sets the input curve before the inner Init so that Init sees it. K5 and K6 are zeroed
-        /// after Init so that Init cannot overwrite them.
+        /// before Init so that Init stores them as zero and Reset keeps the model at two tissues.
         /// </summary>
         public override void Init()
         {
             cm3ts.Ca = Ca;
-            cm3ts.Init();
             cm3ts.K5.Value = 0;
             cm3ts.K6.Value = 0;
+            cm3ts.Init();
             // Base initialisation runs last, once the inner series is ready.
             base.Init();
         }

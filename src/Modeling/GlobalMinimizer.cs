@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using ValleVik.Common;
 
 namespace ValleVik.Modeling
@@ -20,6 +21,7 @@ namespace ValleVik.Modeling
 		private const double Tolerance = 0.001;
 		private double radius = 1;
 		private int optimizers;
+		private static readonly ParallelOptions OneAtATime = new ParallelOptions { MaxDegreeOfParallelism = 1 };
 
 		#endregion
 
@@ -34,6 +36,7 @@ namespace ValleVik.Modeling
 
 			// There must be at least 3 Powell optimizations so that the list can be split into thirds.
 			optimizers = Math.Max(3, InitialParams.Count);
+			powellThreads.Clear();
 			for (int i = 0; i < optimizers; i++)
 			{
 				Optimization powell = new PowellBrent();
@@ -66,7 +69,9 @@ namespace ValleVik.Modeling
 		/// </summary>
 		protected override void Step(double[] oldParams, ref double[] newParams)
 		{
-				Parallel.ForEach(powellThreads, delegate(Optimization o)
+				// The runs share this optimizer's target function (one model, one work array), so
+				// they run one at a time.
+				Parallel.ForEach(powellThreads, OneAtATime, delegate(Optimization o)
 				{
 					o.Iterate(5);
 				});
@@ -95,7 +100,7 @@ namespace ValleVik.Modeling
 
 				// Only the restarted runs iterate again. They are ranked against the kept runs at
 				// the next step's sort, not here.
-				Parallel.For(third, powellThreads.Count, delegate(int j) { powellThreads[j].Iterate(20); });
+				Parallel.For(third, powellThreads.Count, OneAtATime, delegate(int j) { powellThreads[j].Iterate(20); });
 
 				// The restart neighbourhood halves each step: 1, 0.5, 0.25 and so on. Reset sets
 				// it back to 1.

@@ -138,8 +138,9 @@ namespace ValleVik.Modeling
         initialParams[i] = pr.Value;
                 
         // Infinite bounds add no constraint, so unbounded parameters cost nothing per evaluation.
-        if (!double.IsNegativeInfinity(pr.Minimum)) SetFloor(i, pr.Minimum);
-        if (!double.IsPositiveInfinity(pr.Maximum)) SetCeiling(i, pr.Maximum);
+        // The bounds take the index in the full list, hidden parameters included.
+        if (!double.IsNegativeInfinity(pr.Minimum)) SetFloor(p.IndexOf(pr), pr.Minimum);
+        if (!double.IsPositiveInfinity(pr.Maximum)) SetCeiling(p.IndexOf(pr), pr.Maximum);
       }
     }
 
@@ -507,14 +508,10 @@ namespace ValleVik.Modeling
     /// <param name="parameter"></param>
     /// <param name="limit"></param>
     public void SetCeiling(int parameter, double limit) {
-      // parameter is an index into the full list, while the delegate reads v; trueIndex counts the
-      // visible parameters before it.
-      int trueIndex = 0;
-      for (int i = 0; i < parameter; i++)
-        if (!initial[i].Hidden) trueIndex++;
-
+      // parameter is an index into the full list, and the delegate reads v, the full parameter
+      // array, at the same index.
       Constraint max = delegate(double[] v, out double p) {
-        double dif = v[trueIndex] - limit;
+        double dif = v[parameter] - limit;
         p = 0;
         if (dif > 0) {
           // Writes the limit into the shared limited array and returns that array rather than a
@@ -536,12 +533,8 @@ namespace ValleVik.Modeling
     /// <param name="parameter">Index of parameter modified.</param>
     /// <param name="limit"></param>
     public void SetFloor(int parameter, double limit) {
-      int trueIndex = 0;
-      for (int i=0; i<parameter; i++)
-        if (!initial[i].Hidden) trueIndex++;
-
       Constraint min = delegate(double[] v, out double p) {
-        double dif = limit - v[trueIndex];
+        double dif = limit - v[parameter];
         p = 0;
         if (dif > 0) {
           p = GetPenalty(dif);

@@ -176,8 +176,8 @@ namespace ValleVik.Modeling
         {
             base.Init();
             Linefitter.Model = LinearModel;
-            // The slope parameter is hidden whenever UseFixedIntercept is set.
-            Linefitter.Model.Slp.Hidden = UseFixedIntercept;
+            // The intercept parameter is hidden whenever UseFixedIntercept is set.
+            Linefitter.Model.Ic.Hidden = UseFixedIntercept;
             Linefitter.Init();
         }
 

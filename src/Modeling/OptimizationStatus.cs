@@ -1,0 +1,12 @@
+namespace ValleVik.Modeling
+{
+    /// <summary>
+    /// State of an optimization after an iteration.
+    /// </summary>
+    public enum OptimizationStatus
+    {
+        Continue,
+        MinimumFound,
+        Abort
+    }
+}
