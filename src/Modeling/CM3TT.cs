@@ -62,8 +62,9 @@ namespace ValleVik.Modeling
              
                 double ix00 = ix0 + t * x0[i];
 
-                double ix11Num = (K3 * ix00) - k4k51kf * ix1 + K6 * ix2;
-                double ix11Den = t1 * ct;
+                // Only the compartment 3 term carries 1/t1 (from folding compartment 3 in).
+                double ix11Num = (K3 * ix00) - k4k51kf * ix1 + K6 * ix2 / t1;
+                double ix11Den = ct;
 
                 x1[i] = ix11Num / ix11Den;
 

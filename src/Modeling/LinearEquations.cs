@@ -22,7 +22,7 @@ namespace ValleVik.Modeling
             Matrix t = Matrix.Transpose(a);
             Matrix A = t * a;
             // Aᵀb is turned into an n×1 right-hand side matrix for the in-place solver.
-            Matrix B = Matrix.Transpose(t*(Matrix)b); //make b a vertical vector (actually n matrices but only 1 used)
+            Matrix B = t*Matrix.Transpose((Matrix)b); //make b a vertical vector (actually n matrices but only 1 used)
 
             // Solution overwrites B; A is replaced by the inverse of AᵀA.
             GaussJordan(ref A, A.RowCount, ref B, 1);

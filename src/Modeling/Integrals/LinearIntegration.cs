@@ -563,7 +563,8 @@ namespace ValleVik.Modeling.Integrals
         {
             Complex w = FourierConstant(h.Length);
 
-            return BasicFourierTransform(h, -w, 1.0/h.Length);
+            // The inverse uses the complex conjugate of w.
+            return BasicFourierTransform(h, new Complex(w.Real, -w.Imag), 1.0/h.Length);
         }
 
         /// <summary>
