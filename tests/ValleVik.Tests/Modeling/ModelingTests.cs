@@ -117,6 +117,16 @@ namespace ValleVik.Tests.Modeling
 		}
 
 		[Fact]
+		public void CustomFitWithGlobalMinimizer()
+		{
+			ITimeDataSeries tissue = Data.Simulated(new General1TCModel(), 0.3, 0.2, 0.05);
+			CustomFit fit = new CustomFit { Model = new General1TCModel { Ca = Data.Tac(Data.Grid(0.1, 601), Data.Plasma) }, Optimization = new GlobalMinimizer(), MeasuredData = tissue };
+			fit.Init();
+			// the runs stop at an absolute tolerance of 0.001 in the sum of squares
+			Assert.All(((double[])fit.Run()).Zip(new[] { 0.3, 0.2, 0.05 }), p => Assert.Equal(p.Second, p.First, 0.01));
+		}
+
+		[Fact]
 		public void FitLoopAsParametricImageRunsEachVoxelFromTheSameStart()
 		{
 			// as ixrono does per voxel: one Init, then fill MeasuredData in place, Run, read, Reset
@@ -249,12 +259,11 @@ namespace ValleVik.Tests.Modeling
 		public void GlobalMinimizerInitTwiceKeepsItsRuns()
 		{
 			ParameterList start = new ParameterList(new[] { new OptimizationParameter(0, -5, 5), new OptimizationParameter(0, -5, 5) });
-			Optimization o = Start(new GlobalMinimizer(), Bowl, start);
-			o.Iterate(1);
-			int calls = o.FunctionCalls;
-			o.Init();
-			o.Iterate(1);
-			Assert.InRange(o.FunctionCalls, 1, 3 * calls);
+			Optimization once = Start(new GlobalMinimizer(), Bowl, start), often = Start(new GlobalMinimizer(), Bowl, start);
+			for (int i = 0; i < 9; i++) often.Init();
+			once.Iterate(1);
+			often.Iterate(1);
+			Assert.InRange(often.FunctionCalls, 1, 3 * once.FunctionCalls);
 		}
 
 		[Fact]
