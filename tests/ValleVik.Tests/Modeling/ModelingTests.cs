@@ -30,13 +30,8 @@ namespace ValleVik.Tests.Modeling
 			m.Init();
 			for (int i = 0; i < p.Length; i++) m.GetParameters()[i].Value = p[i];
 			m.SetSimulation(new TimeSeries(Frames, TimeUnit.Minute), DataUnit.KiloBecquerelsPerMillilitre);
-			return Tac(Frames, t => 0).WithValues(m.Simulate().GetValues());
-		}
-
-		static ITimeDataSeries WithValues(this ITimeDataSeries s, double[] v)
-		{
-			Array.Copy(v, s.Values.GetValues(), v.Length);
-			return s;
+			double[] v = m.Simulate().GetValues();
+			return Tac(Frames, t => v[Array.IndexOf(Frames, t)]);
 		}
 	}
 
@@ -81,7 +76,7 @@ namespace ValleVik.Tests.Modeling
 		}
 
 		[Fact]
-		public void LineKmonoAndFurModelsSimulate() // M2
+		public void LineAndKmonoModelsSimulate() // M2
 		{
 			StraightLine line = new StraightLine();
 			line.SetSimulation(new DataSeries(new[] { 1.0, 2.0 }, DataUnit.Gram), DataUnit.KiloBecquerelsPerMillilitre);
