@@ -103,3 +103,18 @@ namespace ValleVik.Common {
         #endregion
     }
 }
+
+namespace ValleVik.Common {
+    public static class ListExtensions {
+        /// <summary>
+        /// Copies the list into a new list of the base type, the other direction of ListAdapter.
+        /// </summary>
+        public static IList<TTo> Cast<TFrom, TTo>( this IList<TFrom> l ) where TFrom : TTo {
+            List<TTo> r = new List<TTo>( l.Count );
+            foreach ( TFrom f in l ) {
+                r.Add( f );
+            }
+            return r;
+        }
+    }
+}

@@ -301,7 +301,7 @@ namespace ValleVik.Image
             // The array is copied first and then swapped in place inside the block. The element
             // size is totalBytes divided by the number of elements.
             Buffer.BlockCopy(a, 0, GetBytes(), index, totalBytes);
-            ByteOrder.ToDataTypeOrder(GetBytes(), index, a.Length, totalBytes);
+            ByteOrder.ToDataTypeOrder(GetBytes(), index, index + totalBytes, totalBytes / a.Length);
         }
 
         /// <summary>

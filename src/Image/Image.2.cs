@@ -73,6 +73,12 @@ namespace ValleVik.Image {
         IEnumerable<ImageCorrection> Corrections { get ; set ; }
     }
 
+    /// <summary>
+    /// An array that can be read in blocks and enumerated.
+    /// </summary>
+    public interface IEnumerableArray<T> : ValleVik.Common.IArray<T>, ValleVik.Common.IReadable<T>, IEnumerable<T>, IEnumerable where T : struct, IConvertible, IComparable {
+    }
+
     internal interface IScalableArray<T> : IEnumerableArray<T>, ValleVik.Common.IArray<T>, ValleVik.Common.IReadable<T>, IEnumerable<T>, IEnumerable where T : struct, IConvertible, IComparable {
         Scaling Scale { get ; }
     }
@@ -119,4 +125,6 @@ namespace ValleVik.Image {
         Female = 1,
         Unknown = 2,
     }
+}
+namespace ValleVik.Image.Interface {
 }

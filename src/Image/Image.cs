@@ -235,7 +235,7 @@ namespace ValleVik.Image
             }
 
             // The cropped plane keeps the source plane's scaling, so no re-encoding is needed.
-            return new ScaledPixelSource(a2, planes[plane].Scaling, DataType);
+            return new ScaledPixelSource(a2, indexer.GetPlane(plane).Scaling, DataType);
         }
 
         #endregion
@@ -347,9 +347,17 @@ namespace ValleVik.Image
         /// </summary>
         public void Rescale(bool uniformScaling)
         {
+            Rescale(uniformScaling, true);
+        }
+
+        /// <summary>
+        /// Without an intercept the scaling is a slope alone, for formats that store no intercept.
+        /// </summary>
+        internal void Rescale(bool uniformScaling, bool useIntercept)
+        {
             if (uniformScaling)
             {
-                Scaling s = DataType.Encoding.CalculateScaleFactors(Min, Max, true);
+                Scaling s = DataType.Encoding.CalculateScaleFactors(Min, Max, useIntercept);
                 Rescale(s);
             }
             else
@@ -357,7 +365,7 @@ namespace ValleVik.Image
                 float[] buffer = new float[PlaneSize];
                 foreach (ScaledPixelSource p in planes)
                 {
-                    Scaling s = DataType.Encoding.CalculateScaleFactors(p.Min, p.Max, true);
+                    Scaling s = DataType.Encoding.CalculateScaleFactors(p.Min, p.Max, useIntercept);
                     if (!p.Scaling.Equals(s))
                     {
                         p.GetScaledValues(buffer, 0);
@@ -401,9 +409,10 @@ namespace ValleVik.Image
 
         /// <summary>
         /// PlaneList and FrameList wrap this image's own plane objects. Rescaling each of them
-        /// rescales this image in place, and the returned scaling only records what was set.
+        /// rescales this image in place, and the returned scaling only records what was set. None
+        /// stores the values themselves, with slope 1 and intercept 0.
         /// </summary>
-        internal IImageScaling Rescale(ScalingType st)
+        internal IImageScaling Rescale(ScalingType st, bool useIntercept)
         {
             switch (st)
             {
@@ -411,7 +420,7 @@ namespace ValleVik.Image
                     IList<Scaling> scaling = new List<Scaling>();
                     foreach (Image i in PlaneList)
                     {
-                        i.Rescale(true);
+                        i.Rescale(true, useIntercept);
                         scaling.Add(i.GetScaling(0));
                     }
                     return new FrameScaling(Dimensions, scaling);
@@ -419,12 +428,15 @@ namespace ValleVik.Image
                     scaling = new List<Scaling>();
                     foreach (Image i in FrameList)
                     {
-                        i.Rescale(true);
+                        i.Rescale(true, useIntercept);
                         scaling.Add(i.GetScaling(0));
                     }
                     return new FrameScaling(Dimensions, scaling);
+                case ScalingType.None:
+                    Rescale(new Scaling(1, 0));
+                    return new ImageScaling(new Scaling(1, 0));
                 default:
-                    Rescale(true);
+                    Rescale(true, useIntercept);
                     return new ImageScaling(GetScaling(0));
             }
         }
@@ -830,14 +842,13 @@ namespace ValleVik.Image
         {
             get
             {
+                // Columns vary fastest: x + Columns * (y + Rows * (z + Planes * t)).
                 int offset = 0;
-                int lastOffset = 1;
-                for (int i = 1; i < coordinates.Length; i++)
+                for (int i = coordinates.Length - 1; i >= 0; i--)
                 {
-                    offset = offset * (coordinates[i] * lastOffset);
-                    lastOffset *= Dimensions[i];
+                    offset = offset * Dimensions[i] + coordinates[i];
                 }
-                return this[offset, coordinates[0]];
+                return this[offset];
             }
         }
 
@@ -868,12 +879,13 @@ namespace ValleVik.Image
             }
 
             /// <summary>
-            /// Returns a new indexer that the caller must store. It is built from the image's full
-            /// column, row, plane and frame ranges.
+            /// Returns a new indexer that the caller must store. It starts from the flips already
+            /// made, or from the image's full column, row, plane and frame ranges.
             /// </summary>
             public ImageIndexer Flip(bool c, bool r, bool p, bool f)
             {
-                ComplexIndexer ci = new ComplexIndexer(this);
+                ComplexIndexer flipped = this as ComplexIndexer;
+                ComplexIndexer ci = flipped != null ? new ComplexIndexer(flipped) : new ComplexIndexer(this);
                 ci.FlipIndexer(c, r, p, f);
                 return ci;
             }
@@ -1020,7 +1032,7 @@ namespace ValleVik.Image
                     planeArray = new float[i.PlaneSize];
                 }
 
-                private ComplexIndexer(ComplexIndexer i) : base(i.img)
+                public ComplexIndexer(ComplexIndexer i) : base(i.img)
                 {
                     columnStart = i.columnStart;
                     columnLength = i.columnLength;
@@ -1066,11 +1078,13 @@ namespace ValleVik.Image
                 }
 
                 /// <summary>
-                /// Maps a logical plane to storage using the flipped start and step.
+                /// Maps a logical plane, counted across frames, to storage using the flipped starts
+                /// and steps of the frame and of the plane within it.
                 /// </summary>
                 public override int GetPlaneIndex(int plane)
                 {
-                    return plane * planeStep + planeStart;
+                    int planes = img.Dimensions.Planes;
+                    return (frameStart + plane / planes * frameStep) * planes + planeStart + plane % planes * planeStep;
                 }
 
                 /// <summary>
@@ -1083,7 +1097,7 @@ namespace ValleVik.Image
                 {
                     plane.GetScaledValues(planeArray, 0);
                     int rowSkip = img.Dimensions.Columns * rowStep;
-                    int rowi = rowStart;
+                    int rowi = rowStart * img.Dimensions.Columns;
                     for (int ri = 0; ri < rowLength; ri++)
                     {
                         int coli = columnStart;

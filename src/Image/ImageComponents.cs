@@ -88,7 +88,7 @@ namespace ValleVik.Image
         /// The default is returned only when no entry matches. A matching entry with an unparsable
         /// value is handled by the entry's GetInt.
         /// </summary>
-        public int GetInt(string s, int defVal)
+        public int GetInt(string s, int defVal = 0)
         {
             TextHeaderEntry he = GetEntry(s);
             if (object.ReferenceEquals(he, null))

@@ -13,10 +13,12 @@ namespace ValleVik.Image
     public class ImageCorrection : IFormattable
     {
         /// <summary>
-        /// Each value is a single bit, so types combine with OR. "Unknown" is bit 1, not 0.
+        /// Each value is a single bit, so types combine with OR. "Unknown" is bit 1, not 0; None
+        /// is no bit.
         /// </summary>
         public enum CorrectionType : ushort
         {
+            None = 0,
             Unknown = 1,
             Normalization = 2,
             Decay = 4,

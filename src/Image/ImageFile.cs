@@ -86,7 +86,7 @@ namespace ValleVik.Image
             float step = 1f / h.Dimensions.TotalPlanes;
             // Rescaling runs before any plane is written, so every plane goes out in the scaling
             // this format expects.
-            IImageScaling ret = imgs.Rescale(ScalingType);
+            IImageScaling ret = imgs.Rescale(ScalingType, UsesInterceptForScaling);
 
             int planeNo = 0;
 
@@ -246,6 +246,7 @@ namespace ValleVik.Image
 
                 case ImageFileType.MicroPET: im = new MicroPET.MicroPETFile(); break;
                 case ImageFileType.Interfile: im = new Interfile.InterfileFile(); break;
+                case ImageFileType.RawImage: im = new RawFormat.RawImageFile(); break;
                 // This format builds its own instance from the header and image, so it returns
                 // directly and skips the assignments below.
                 case ImageFileType.Dicom: return Dicom.DicomFile.CreateDicom(hdr, img);
@@ -350,7 +351,12 @@ namespace ValleVik.Image
             // chosen during the write.
             this.nativeHeader = CopyHeader(this.Header);
             this.nativeHeader.Dimensions = this.image.Dimensions;
-            IImageScaling s = WriteByPlane(this.nativeHeader, image, basePath);
+            // A format that stores another encoding than the image's gets the values converted,
+            // not the bytes relabelled.
+            Image img = this.image;
+            if (nativeHeader.Datatype.Encoding != img.DataType.Encoding)
+                img = new Image(img, img.Dimensions, nativeHeader.Datatype);
+            IImageScaling s = WriteByPlane(this.nativeHeader, img, basePath);
             WriteHeader(this.nativeHeader, s, basePath);
         }
 

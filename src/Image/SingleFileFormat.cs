@@ -42,9 +42,10 @@ namespace ValleVik.Image
         protected override int GetFilePositionForPlane(int i)
         {
             // Planes are taken as contiguous and of equal size. For example, 128x128 planes of
-            // 2-byte values put plane 3 at start + 3*32768.
+            // 2-byte values put plane 3 at start + 3*32768. The value size is the format's own,
+            // which a written image is converted to.
             return dataStart +
-                i * Header.Dimensions.PlaneSize * Header.Datatype.Encoding.BytesPerValue;
+                i * Header.Dimensions.PlaneSize * NativeHeader.Datatype.Encoding.BytesPerValue;
         }
     }
 }

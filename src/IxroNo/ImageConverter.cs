@@ -48,7 +48,7 @@ namespace IxroNo {
 				}
 
 				// Output is always InterFile whatever the input format, under the input file name.
-				img1 = ImageFile.Create(new GenericHeader(img1.Header) { Origin = origin }, img1.Image, ImageFile.ImageFileType.InterFile);//always output in .h33 format
+				img1 = ImageFile.Create(new GenericHeader(img1.Header) { Origin = origin }, img1.Image, ImageFile.ImageFileType.Interfile);//always output in .h33 format
 				img1.WriteFile(outfn);
 			}
 

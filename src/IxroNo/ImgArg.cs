@@ -3,7 +3,7 @@ using ValleVik.Common;
 using ValleVik.Image;
 using ValleVik.Modeling;
 using ValleVik.Modeling.Integrals;
-using ValleVik.Isotope;
+using static ValleVik.Isotope;
 
 namespace IxroNo {
 	public class ImgArg {

@@ -88,9 +88,12 @@ namespace ValleVik.Image.Analyze {
             Init();
         }
 
+        /// <summary>
+        /// A header read keeps its own values, so that the format checks see the size and magic
+        /// in the file.
+        /// </summary>
         protected AnalyzeHeader(System.IO.FileInfo f, int headerSize) {
             headerBytes = new AnalyzeHeaderBlock(f, headerSize);
-            Init();
         }
 
         protected AnalyzeHeader(ImageHeader h, int headerSize)
@@ -103,7 +106,7 @@ namespace ValleVik.Image.Analyze {
 
         protected virtual void Init() {
             SizeOfHeader = HeaderSize;
-            // Fixed values written to every header, whatever was read or copied before.
+            // Fixed values written to every new header, whatever was copied before.
             Extents = 16384;
             Regular = (byte)'r';
         }

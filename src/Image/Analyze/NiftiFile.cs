@@ -46,7 +46,7 @@ namespace ValleVik.Image.Analyze
         {
             //All planes have the same size  (x * y * bytes per pixel)
             int perPlane = Header.Dimensions.PlaneSize
-                * Header.Datatype.Encoding.BytesPerValue;
+                * NiftiHeader.Datatype.Encoding.BytesPerValue;
 
             // VoxOffset is the byte offset of the voxel data in the file, as a float, truncated
             // here. Planes follow it contiguously.
@@ -92,6 +92,11 @@ namespace ValleVik.Image.Analyze
                 return false;
             }
         }
+
+        /// <summary>
+        /// NIfTI reads scl_inter back, so written data may use an intercept.
+        /// </summary>
+        protected override bool UsesInterceptForScaling { get { return true; } }
 
         /// <summary>
         /// Return image file type.

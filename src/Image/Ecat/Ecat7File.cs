@@ -61,6 +61,11 @@ namespace ValleVik.Image.Ecat
             // An existing native header is rewritten as it is. The passed header h is used only
             // when none exists.
             Ecat7Header writeHeader = EcatHeader ?? new Ecat7Header(h);
+            // Each frame's subheader gets the slope its data were written with.
+            for (int f = 0; f < writeHeader.Dimensions.Frames; f++)
+            {
+                writeHeader.GetImageHeader(f).ScaleFactor = (float)s.ScalingForPlane(f * writeHeader.Dimensions.Planes).Slope;
+            }
             using (FileStream fs = new FileStream(
                 GetDataFileForPlane(0, basePath).FullName, FileMode.OpenOrCreate, FileAccess.Write))
             {

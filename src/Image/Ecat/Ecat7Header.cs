@@ -10,14 +10,14 @@ namespace ValleVik.Image.Ecat
         private Ecat7Header(Dimensions d, DataType dt)
         {
             // The directory is built first because each subheader takes its block from it, and one
-            // subheader is created per frame. The subheaders must exist before CopyHeaderValues
+            // subheader is created per frame; frame i is entry i % 31 of directory block i / 31. The subheaders must exist before CopyHeaderValues
             // runs, since the Datatype, VoxelSize, Dimensions and FrameTimes setters write into
             // every subheader and change nothing on an empty list.
             matrixDirectory = new EcatMatrixDirectory(d, dt);
             mainHeader = new Ecat7MainHeader();
             for (int i = 0; i < d.Frames; i++)
             {
-                imageHeaders.Add(new Ecat7ImageHeader(MatrixDirectory[i].GetSubheaderBlock(i)));
+                imageHeaders.Add(new Ecat7ImageHeader(MatrixDirectory[i / 31].GetSubheaderBlock(i % 31)));
             }
             SetDefaultValues();
             this.MainHeader.MagicNumber = "MATRIX7";
@@ -77,13 +77,13 @@ namespace ValleVik.Image.Ecat
         {
             get
             {
-                // The main header keeps the dose as a float in BecquerelsPerMillilitre. The setter
-                // converts any unit to that one first.
-                return new DataQuantity(MainHeader.Dosage, DataUnit.BecquerelsPerMillilitre);
+                // The main header keeps the dose as a float in mCi. The setter converts any unit to
+                // that one first.
+                return new DataQuantity(MainHeader.Dosage, DataUnit.MilliCurie);
             }
             set
             {
-                MainHeader.Dosage = (float)(value.Convert(DataUnit.BecquerelsPerMillilitre));
+                MainHeader.Dosage = (float)(value.Convert(DataUnit.MilliCurie));
             }
         }
 

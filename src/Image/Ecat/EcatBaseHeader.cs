@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 
 namespace ValleVik.Image.Ecat
@@ -18,6 +19,23 @@ namespace ValleVik.Image.Ecat
         public EcatBaseHeader(FileInfo f, int n, ByteOrder bo)
             : base(f, n, bo)
         { }
+
+        /// <summary>
+        /// One node per [Header] property, with the value read at call time.
+        /// </summary>
+        public IList<ValleVik.Common.ITreeNode> Childs
+        {
+            get
+            {
+                List<ValleVik.Common.ITreeNode> l = new List<ValleVik.Common.ITreeNode>();
+                foreach (System.Reflection.PropertyInfo pi in GetType().GetProperties())
+                {
+                    if (pi.IsDefined(typeof(HeaderAttribute), false))
+                        l.Add(new HeaderNode(pi.Name, pi.GetValue(this, null)));
+                }
+                return l;
+            }
+        }
 
         /// <summary>
         /// Always reads null, and assigned values are discarded.

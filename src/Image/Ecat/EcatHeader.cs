@@ -57,8 +57,8 @@ namespace ValleVik.Image.Ecat
                 nh.Add(ListProperties(mainHeader));
                 h.Add(nh);
                 int i = 1;
-                // Each list entry is cast to Ecat7ImageHeader. Image headers are numbered from 1.
-                foreach (Ecat7ImageHeader img in imageHeaders)
+                // Image headers are numbered from 1.
+                foreach (EcatBaseHeader img in imageHeaders)
                 {
                     nh = new HeaderNode("Image header " + (i++), null);
                     nh.Add(ListProperties(img));

@@ -255,7 +255,9 @@ namespace ValleVik.Image.Ecat
                 for (int j = 0; j < thisEntry; j++)
                 {
                     // Each entry returns the block after its data, which becomes the next frame's
-                    // header block, so frames are packed back to back in entry order.
+                    // header block, so frames are packed back to back in entry order. The id
+                    // names frame i*31+j+1, plane 1.
+                    currentBlock.SetMatrixId(j, i * 31 + j + 1, 1, 0, 0, 0);
                     currentBlockNumber = 
                         currentBlock.SetMatrixEntry(j, currentBlockNumber, matrixBytes);
                 }

@@ -94,14 +94,18 @@ namespace ValleVik.Image.Interfile
 
         /// <summary>
         /// Planes are numbered across all frames. With 40 planes per frame, plane 85 is in frame 2
-        /// and is read from that frame's data file.
+        /// and is read from that frame's data file. A frame being written that has no data file
+        /// yet gets "&lt;base&gt;_frame&lt;N&gt;.i".
         /// </summary>
         protected override FileInfo GetDataFileForPlane(int i, string basePath)
         {
             string basedir = Path.GetDirectoryName(basePath);
             Dimensions dim = Header.Dimensions;
             int frame = i / dim.Planes;
-            string datafile = this.InterfileHeader.GetFrameHeader(frame).DataFile.Name;
+            InterfileFrameHeader fh = this.InterfileHeader.GetFrameHeader(frame);
+            if (fh.DataFile == null)
+                fh.DataFile = new FileInfo(basePath + "_frame" + fh.Frame + InterfileFile.DataFileExtension);
+            string datafile = fh.DataFile.Name;
             return new FileInfo(basedir + Path.DirectorySeparatorChar + datafile);
         }
 
@@ -112,7 +116,7 @@ namespace ValleVik.Image.Interfile
             int planeInFrame = i % dim.Planes;
             // Byte offset is the frame's start byte plus whole planes before it. For example,
             // plane 3 of 128x128 16-bit data gives StartByte + 3*16384*2.
-            return this.InterfileHeader.GetFrameHeader(frame).StartByte + (planeInFrame * dim.PlaneSize * Header.Datatype.Encoding.BytesPerValue);
+            return this.InterfileHeader.GetFrameHeader(frame).StartByte + (planeInFrame * dim.PlaneSize * InterfileHeader.Datatype.Encoding.BytesPerValue);
         }
 
         /// <summary>
@@ -138,8 +142,8 @@ namespace ValleVik.Image.Interfile
 
         /// <summary>
         /// Reuses the header already read when there is one. Each frame header is rewritten to
-        /// point at "&lt;base&gt;_frame&lt;N&gt;.i" and saved beside it as
-        /// "&lt;base&gt;_frame&lt;N&gt;.i.hdr".
+        /// point at "&lt;base&gt;_frame&lt;N&gt;.i", given the slope its data were written with, and
+        /// saved beside it as "&lt;base&gt;_frame&lt;N&gt;.i.hdr".
         /// </summary>
         protected override ImageHeader WriteHeader(ImageHeader h, IImageScaling s, string basePath)
         {
@@ -152,6 +156,7 @@ namespace ValleVik.Image.Interfile
             foreach (InterfileFrameHeader hF in ih.FrameHeaders)
             {
                 hF.DataFile = new FileInfo(basePath + "_frame" + hF.Frame + InterfileFile.DataFileExtension);
+                hF.QuantificationFactor = s.ScalingForPlane(hF.Frame * ih.Dimensions.Planes).Slope;
                 using (StreamWriter sw = new StreamWriter(hF.DataFile.FullName + InterfileFile.HeaderFileExtension, false))
                 {
                     sw.Write(hF.ToString());

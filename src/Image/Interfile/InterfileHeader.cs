@@ -146,9 +146,7 @@ namespace ValleVik.Image.Interfile
             set
             {
                 baseHeader.GetOrAdd("!study date").SetValue(value.ToString("dd:MM:yyyy"));
-                // The "hh" format is the 12-hour clock with no AM/PM marker, so 14:30 is written
-                // as 02:30:00.
-                baseHeader.GetOrAdd("!study time").SetValue(value.ToString("hh:mm:ss"));
+                baseHeader.GetOrAdd("!study time").SetValue(value.ToString("HH:mm:ss"));
             } // set
         }
 
@@ -296,11 +294,10 @@ namespace ValleVik.Image.Interfile
             {
                 string format = baseHeader.GetString("!number format", string.Empty);
                 int bpp = baseHeader.GetInt("!number of bytes per pixel", 0);
-                string en = baseHeader.GetString("data encode", string.Empty);
+                string en = baseHeader.GetString("imagedata byte order", string.Empty);
 
                 ByteOrder bo;
-                // Byte order comes from "data encode" here, but the setter writes "imagedata byte
-                // order", so a written value is not read back by this getter.
+                // The value is lower-cased when read, e.g. "BIGENDIAN" or "big endian".
                 if (en.Contains("big")) bo = ByteOrder.BigEndian;
                 else if (en.Contains("little")) bo = ByteOrder.LittleEndian;
                 else bo = ByteOrder.MachineOrder;

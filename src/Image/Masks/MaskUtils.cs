@@ -150,7 +150,7 @@ namespace ValleVik.Image.Masks
                 Logger.Log.Error("MaskCalculator.Union: Cannot combine null or empty mask");
 				return null;
 			}
-			if(pmask1.Dimensions != pmask2.Dimensions)
+			if(!((Dimensions)pmask1.Dimensions).Equals((Dimensions)pmask2.Dimensions))
 			{
                 Logger.Log.Error("MaskCalculator.Union: Cannot combine, dimensions differ");
 				return null;

@@ -18,6 +18,10 @@ namespace ValleVik.Image.MicroPET {
         SpectNormalization = 14,
         SpectDetectorSetup = 15,
         SpectScoutView = 16,
+        /// <summary>
+        /// Written for acquisitions that are not dynamic.
+        /// </summary>
+        Normal = Emission,
     }
 
     public enum MicroPETArcCorrection : int {
@@ -55,6 +59,7 @@ namespace ValleVik.Image.MicroPET {
         Unknown = 0,
         nCicc = 1,
         Bqcc = 2,
+        Ccts = 3,
     }
 
     public enum MicroPETDataFileType : int {
@@ -117,5 +122,48 @@ namespace ValleVik.Image.MicroPET {
         Delay = 3,
         Trues = 4,
         Energy = 5,
+    }
+
+    public enum MicroPETRadioactivityUnits : int {
+        Counts = 0,
+        mCi = 1,
+        MBq = 2,
+    }
+
+    public enum MicroPETScannerModality : int {
+        Unknown = -1,
+        PET = 0,
+        CT = 1,
+        SPECT = 2,
+    }
+
+    public enum MicroPETOrientation : int {
+        Unknown = 0,
+        FeetFirstProne = 1,
+        HeadeFirstProne = 2,
+        FeetFirstSupine = 3,
+        HeadFirstSupine = 4,
+        FeetFirstRight = 5,
+        HeadFirstRight = 6,
+        FeetFirstLeft = 7,
+        HeadFirstLeft = 8,
+    }
+
+    /// <summary>
+    /// The names are parsed as units by DataUnit.Parse.
+    /// </summary>
+    public enum MicroPETLengthUnit : int {
+        Unknown = 0,
+        Millimeter = 1,
+        Centimeter = 2,
+        Inch = 3,
+    }
+
+    public enum MicroPETWeightUnit : int {
+        Unknown = 0,
+        Gram = 1,
+        Ounce = 2,
+        Kilogram = 3,
+        Pound = 4,
     }
 }

@@ -59,7 +59,7 @@ namespace ValleVik.Image.MicroPET
         {
             get
             {
-                return Image.ScalingType.FrameScaling;
+                return ValleVik.Image.ScalingType.FrameScaling;
             }
         }
 
@@ -94,6 +94,13 @@ namespace ValleVik.Image.MicroPET
             else
                 mph = new MicroPETHeader(h);
 
+            // Each frame's scale factor is the slope its data were written with, less the header's
+            // corrections that the reader multiplies in again.
+            double corrections = ImageCorrection.CombinedCorrection(mph.Corrections, false).Coefficient;
+            for (int f = 0; f < mph.Dimensions.Frames; f++)
+            {
+                mph.GetFrameHeader(f).SetValue("scale_factor", s.ScalingForPlane(f * mph.Dimensions.Planes).Slope / corrections);
+            }
             // The header text file is overwritten, not appended to.
             using (StreamWriter writer = new StreamWriter(GetHeaderFile(basePath).FullName, false))
             {

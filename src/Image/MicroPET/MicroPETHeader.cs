@@ -17,12 +17,12 @@ namespace ValleVik.Image.MicroPET
         private List<MicroPETFrameHeader> subHeaders;
         /// <summary>
         /// Maps a stored data type code to an encoding; Sun and Intel variants map to the same
-        /// encoding and the result always carries machine byte order, so the file's byte order is
-        /// not kept here.
+        /// encoding, in big-endian and little-endian byte order.
         /// </summary>
         private static DataType ResolveDataType(MicroPETDataType dt)
         {
             DataEncoding resolvedDE;
+            ByteOrder bo = ByteOrder.LittleEndian;
             switch (dt)
 			{
 			    case MicroPETDataType.Byte:
@@ -39,19 +39,22 @@ namespace ValleVik.Image.MicroPET
                     break;
                 case MicroPETDataType.Sun2ByteInt:
                     resolvedDE = DataEncoding.Int16Bits;
+                    bo = ByteOrder.BigEndian;
                     break;
                 case MicroPETDataType.Sun4ByteInt:
                     resolvedDE = DataEncoding.Int32Bits;
+                    bo = ByteOrder.BigEndian;
                     break;
                 case MicroPETDataType.Sun4ByteFloat:
                     resolvedDE = DataEncoding.Float32Bits;
+                    bo = ByteOrder.BigEndian;
                     break;
                 // Unknown or out-of-range codes fall back to unsigned 8-bit.
                 default:
                     resolvedDE = DataEncoding.UInt8Bits;
                     break;
             }
-            return new DataType(resolvedDE, ByteOrder.MachineOrder);
+            return new DataType(resolvedDE, bo);
         }
         /// <summary>
         /// Reverse mapping used when writing; signedness is dropped (Int16 and UInt16 both become
@@ -78,8 +81,8 @@ namespace ValleVik.Image.MicroPET
             }
         }
         /// <summary>
-        /// Builds a header from a generic one: one empty frame header is created per frame before
-        /// copying, so the FrameTimes setter has entries to fill.
+        /// Builds a header from a generic one: one frame header, holding its frame number, is
+        /// created per frame before copying, so the FrameTimes setter has entries to fill.
         /// </summary>
         public MicroPETHeader(ImageHeader h)
         {
@@ -87,8 +90,14 @@ namespace ValleVik.Image.MicroPET
             this.subHeaders = new List<MicroPETFrameHeader>();
             for (int f = 0; f < h.Dimensions.Frames; ++f)
             {
-                this.subHeaders.Add(new MicroPETFrameHeader());
+                MicroPETFrameHeader fh = new MicroPETFrameHeader();
+                fh.SetValue("frame", f);
+                this.subHeaders.Add(fh);
             }
+            // The entries MicroPETFile.CheckFormat looks for.
+            this.mainHeader.SetValue("version", "001.830");
+            this.mainHeader.GetOrAdd("manufacturer");
+            this.mainHeader.GetOrAdd("model");
             this.CopyHeaderValues(h);
         }
         /// <summary>
@@ -121,26 +130,26 @@ namespace ValleVik.Image.MicroPET
         {
             get
             {
-                Image.MicroPET.MicroPETAcquisitionMode mode = (Image.MicroPET.MicroPETAcquisitionMode)this.mainHeader.GetInt("acquisition_mode", 0);
-                if (mode == Image.MicroPET.MicroPETAcquisitionMode.Dynamic)
+                MicroPETAcquisitionMode mode = (MicroPETAcquisitionMode)this.mainHeader.GetInt("acquisition_mode", 0);
+                if (mode == MicroPETAcquisitionMode.Dynamic)
                 {
-                    return Image.AcquisitionType.Dynamic;
+                    return AcquisitionType.Dynamic;
                 }
                 else
                 {
-                    return Image.AcquisitionType.Static;
+                    return AcquisitionType.Static;
                 }
             }
             set
             {
                 TextHeaderEntry acquisitionMode = this.mainHeader.GetOrAdd("acquisition_mode");
-                if (value == Image.AcquisitionType.Dynamic)
+                if (value == AcquisitionType.Dynamic)
                 {
-                    acquisitionMode.SetValues((int)Image.MicroPET.MicroPETAcquisitionMode.Dynamic);
+                    acquisitionMode.SetValues((int)MicroPETAcquisitionMode.Dynamic);
                 }
                 else
                 {
-                    acquisitionMode.SetValues((int)Image.MicroPET.MicroPETAcquisitionMode.Normal);
+                    acquisitionMode.SetValues((int)MicroPETAcquisitionMode.Normal);
                 }
             }
         }
@@ -192,11 +201,12 @@ namespace ValleVik.Image.MicroPET
                 }
             }
             // Doses convertible to MBq are stored in MBq with unit code 2; anything else keeps its
-            // raw value with unit code 0.
+            // raw value with unit code 0. "dose" goes first, as a look-up of "dose" would find
+            // "dose_units" before it.
             set
             {
-                TextHeaderEntry dose_unit = this.mainHeader.GetOrAdd("dose_units");
                 TextHeaderEntry dose = this.mainHeader.GetOrAdd("dose");
+                TextHeaderEntry dose_unit = this.mainHeader.GetOrAdd("dose_units");
                 if (Unit.AreConvertible(value.Unit, DataUnit.MegaBecquerel))
                 {
                     dose_unit.SetValues(2);
@@ -337,47 +347,47 @@ namespace ValleVik.Image.MicroPET
                 string SubjectID = this.mainHeader.GetString("subject_identifier", string.Empty);
                 float SubjectLength = this.mainHeader.GetFloat("subject_length", 0);
                 int SubjectLengthUnit = this.mainHeader.GetInt("subject_length_units", 0);
-                DataUnit SubjectLengthDataUnit = DataUnit.Parse(((Image.MicroPET.MicroPETLengthUnit)SubjectLengthUnit).ToString());
+                DataUnit SubjectLengthDataUnit = DataUnit.Parse(((MicroPETLengthUnit)SubjectLengthUnit).ToString());
                 if (SubjectLengthDataUnit == DataUnit.Unknown)
                 {
                     SubjectLengthDataUnit = DataUnit.Metre;
                 }
                 float SubjectWeight = this.mainHeader.GetFloat("subject_weight", 0);
                 int SubjectWeightUnit = this.mainHeader.GetInt("subject_weight_units", 0);
-                DataUnit SubjectWeightDataUnit = DataUnit.Parse(((Image.MicroPET.MicroPETWeightUnit)SubjectWeightUnit).ToString());
+                DataUnit SubjectWeightDataUnit = DataUnit.Parse(((MicroPETWeightUnit)SubjectWeightUnit).ToString());
                 if (SubjectWeightDataUnit == DataUnit.Unknown)
                 {
                     SubjectWeightDataUnit = DataUnit.Kilogram;
                 }
                 string SubjectSex = this.mainHeader.GetString("subject_sex", string.Empty);
-                Common.Sex subSex;
+                Sex subSex;
                 if (SubjectSex.StartsWith("m", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    subSex = ValleVik.Common.Sex.Male;
+                    subSex = Sex.Male;
                 }
                 else if (SubjectSex.StartsWith("f", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    subSex = ValleVik.Common.Sex.Female;
+                    subSex = Sex.Female;
                 }
                 else
                 {
-                    subSex = ValleVik.Common.Sex.Unknown;
+                    subSex = Sex.Unknown;
                 }
                 // Name, and the strings after the id and at the end, are never filled from this
                 // format.
                 return new PersonInfo(PersonName.Empty, SubjectID,
                     string.Empty, subSex, Birthdate, Unit.ConvertValue(SubjectLengthDataUnit, DataUnit.Metre, SubjectLength, SubjectLength), Unit.ConvertValue(SubjectWeightDataUnit, DataUnit.Kilogram, SubjectWeight, SubjectWeight), string.Empty);
             }
-            // Height and weight are written with metre and kilogram unit strings, not the numeric
-            // codes read by the getter.
+            // Height is written in millimetres and weight in kilograms, with the unit codes the
+            // getter reads.
             set
             {
                 mainHeader.GetOrAdd("subject_identifier").SetValue(value.Id);
                 mainHeader.GetOrAdd("subject_date_of_birth").SetValue(value.Birthday);
-                mainHeader.GetOrAdd("subject_length").SetValue((double)value.Height);
-                mainHeader.GetOrAdd("subject_length_units").SetValue(DataUnit.Metre.UnitString);
-                mainHeader.GetOrAdd("subject_weight").SetValue((double)value.Weight);
-                mainHeader.GetOrAdd("subject_weight_units").SetValue(DataUnit.Kilogram.UnitString);
+                mainHeader.GetOrAdd("subject_length").SetValue(value.Height * 1000);
+                mainHeader.GetOrAdd("subject_length_units").SetValue((int)MicroPETLengthUnit.Millimeter);
+                mainHeader.GetOrAdd("subject_weight").SetValue(value.Weight);
+                mainHeader.GetOrAdd("subject_weight_units").SetValue((int)MicroPETWeightUnit.Kilogram);
                 mainHeader.GetOrAdd("subject_sex").SetValue(value.Sex.ToString());
                     
             }
@@ -509,14 +519,14 @@ namespace ValleVik.Image.MicroPET
                 MicroPETOrientation val = (MicroPETOrientation)mainHeader.GetInt("subject_orientation", 0);
                 switch (val)
                 {
-                    case Image.MicroPET.MicroPETOrientation.HeadeFirstProne:
-                    case Image.MicroPET.MicroPETOrientation.FeetFirstSupine:
+                    case MicroPETOrientation.HeadeFirstProne:
+                    case MicroPETOrientation.FeetFirstSupine:
                         return new Point(-1, 0, 0);
-                    case Image.MicroPET.MicroPETOrientation.FeetFirstRight:
-                    case Image.MicroPET.MicroPETOrientation.HeadFirstRight:
+                    case MicroPETOrientation.FeetFirstRight:
+                    case MicroPETOrientation.HeadFirstRight:
                         return new Point(0, 1, 0);
-                    case Image.MicroPET.MicroPETOrientation.FeetFirstLeft:
-                    case Image.MicroPET.MicroPETOrientation.HeadFirstLeft:
+                    case MicroPETOrientation.FeetFirstLeft:
+                    case MicroPETOrientation.HeadFirstLeft:
                         return new Point(0, -1, 0);
                     default:
                         return new Point(1, 0, 0);
@@ -534,14 +544,14 @@ namespace ValleVik.Image.MicroPET
                 MicroPETOrientation val = (MicroPETOrientation)mainHeader.GetInt("subject_orientation", 0);
                 switch (val)
                 {
-                    case Image.MicroPET.MicroPETOrientation.FeetFirstProne:
-                    case Image.MicroPET.MicroPETOrientation.HeadeFirstProne:
+                    case MicroPETOrientation.FeetFirstProne:
+                    case MicroPETOrientation.HeadeFirstProne:
                         return new Point(0, -1, 0);
-                    case Image.MicroPET.MicroPETOrientation.FeetFirstRight:
-                    case Image.MicroPET.MicroPETOrientation.HeadFirstLeft:
+                    case MicroPETOrientation.FeetFirstRight:
+                    case MicroPETOrientation.HeadFirstLeft:
                         return new Point(1, 0, 0);
-                    case Image.MicroPET.MicroPETOrientation.HeadFirstRight:
-                    case Image.MicroPET.MicroPETOrientation.FeetFirstLeft:
+                    case MicroPETOrientation.HeadFirstRight:
+                    case MicroPETOrientation.FeetFirstLeft:
                         return new Point(-1, 0, 0);
                     default:
                         return new Point(0, 1, 0);
@@ -562,10 +572,10 @@ namespace ValleVik.Image.MicroPET
                 MicroPETOrientation val = (MicroPETOrientation)mainHeader.GetInt("subject_orientation", 0);
                 switch (val)
                 {
-                    case Image.MicroPET.MicroPETOrientation.FeetFirstProne:
-                    case Image.MicroPET.MicroPETOrientation.FeetFirstSupine:
-                    case Image.MicroPET.MicroPETOrientation.FeetFirstRight:
-                    case Image.MicroPET.MicroPETOrientation.FeetFirstLeft:
+                    case MicroPETOrientation.FeetFirstProne:
+                    case MicroPETOrientation.FeetFirstSupine:
+                    case MicroPETOrientation.FeetFirstRight:
+                    case MicroPETOrientation.FeetFirstLeft:
                         return new Point(0, 0, -1);
                     default:
                         return new Point(0, 0, 1);
@@ -632,7 +642,7 @@ namespace ValleVik.Image.MicroPET
                 corrfactor = mainHeader.GetFloat("decay_correction", 1);
                 corrections.Add(new ImageCorrection(ImageCorrection.CorrectionType.Decay, corrfactor, true));
                 corrfactor = mainHeader.GetFloat("deadtime_correction", 1);
-                corrections.Add(new ImageCorrection(ImageCorrection.CorrectionType.Calibration, corrfactor, true));
+                corrections.Add(new ImageCorrection(ImageCorrection.CorrectionType.DeadTime, corrfactor, true));
                 return corrections;
             }
             set

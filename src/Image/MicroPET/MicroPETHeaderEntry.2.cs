@@ -114,6 +114,17 @@ namespace ValleVik.Image.MicroPET
             get { return "Frame " + Frame; }
         }
 
+        /// <summary>
+        /// Each frame header ends with its own marker line, as the main header does.
+        /// </summary>
+        public override string ToString()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.AppendLine(base.ToString());
+            sb.AppendLine("end_of_header");
+            return sb.ToString();
+        }
+
         #region IComparable<MicroPETFrameHeader> Members
 
         public int CompareTo(MicroPETFrameHeader other)

@@ -12,6 +12,10 @@ namespace ValleVik.Image.RawFormat
     /// </summary>
     public class RawImageFile : ImageFile
     {
+        /// <summary>
+        /// The header text is kept beside the data file, named after it plus this extension.
+        /// </summary>
+        public const string HeaderFileExtension = ".hdr";
 
         private RawImageHeader RawHeader
         {
@@ -28,7 +32,7 @@ namespace ValleVik.Image.RawFormat
         {
             get
             {
-                return Image.ScalingType.None;
+                return ValleVik.Image.ScalingType.None;
             }
         }
 
@@ -45,18 +49,18 @@ namespace ValleVik.Image.RawFormat
 
 
         /// <summary>
-        /// Produce a generic header when copying
+        /// Produce a raw header when copying
         /// </summary>
         /// <param name="h">Base that is read from another format</param>
         /// <returns>An adjusted converted copy</returns>
         protected override ImageHeader CopyHeader(ImageHeader h)
         {
-            return new GenericHeader(h);
+            return new RawImageHeader(h);
         }
 
         protected override ImageHeader ReadHeader(string path)
         {
-            return new GenericHeader();
+            return new RawImageHeader(path + HeaderFileExtension);
         }
 
         protected override ImageHeader WriteHeader(ImageHeader h, IImageScaling s, string basePath)
@@ -70,7 +74,7 @@ namespace ValleVik.Image.RawFormat
             else
                 rh = new RawImageHeader(h);
 
-            rh.WriteHeader(basePath);
+            rh.WriteHeader(basePath + HeaderFileExtension);
             return rh;
         }
 
