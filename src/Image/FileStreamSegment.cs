@@ -138,18 +138,22 @@ namespace ValleVik.Image {
 		}
 
 		/// <summary>
-		/// Current shared file stream.
+		/// Current shared file stream. Each thread has its own, so images read or written on
+		/// different threads do not move or close each other's stream.
 		/// </summary>
-		private static FileStream currentStream = null;
+		[ThreadStatic]
+		private static FileStream currentStream;
 
 		/// <summary>
 		/// The FileMode that the file is open with.
 		/// </summary>
+		[ThreadStatic]
 		private static FileMode mode;
 
 		/// <summary>
 		/// The FileAccess that the file is open with.
 		/// </summary>
+		[ThreadStatic]
 		private static FileAccess access;
 
 		/// <summary>

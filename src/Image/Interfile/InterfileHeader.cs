@@ -458,8 +458,8 @@ namespace ValleVik.Image.Interfile
                     unit = baseHeader.GetString("dosage strength (unit)", string.Empty);
                 }
                 DataUnit du = DataUnit.Parse(unit);
-                // A missing or unknown unit is taken to be MBq.
-                if (du == DataUnit.Unknown)
+                // A missing or unknown unit is taken to be MBq; a missing one parses as None.
+                if (du == DataUnit.Unknown || du == DataUnit.None)
                 {
                     du = DataUnit.MegaBecquerel;
                 }
