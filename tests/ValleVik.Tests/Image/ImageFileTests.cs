@@ -6,6 +6,8 @@ using ValleVik.Common;
 using ValleVik.Image;
 using Xunit;
 
+#pragma warning disable CA1416 // System.Drawing runs on Linux with libgdiplus and EnableUnixSupport
+
 namespace ValleVik.Tests.Image
 {
 	using ValleVik.Image;
@@ -30,14 +32,14 @@ namespace ValleVik.Tests.Image
 		/// <summary>
 		/// 4x3x2 planes, 3 frames of 60 s, voxels 2x2x3 mm, value 3i+1 at voxel i.
 		/// </summary>
-		internal static ImageFile Make(FileType t)
+		internal static ImageFile Make(FileType t, DataEncoding.SupportedTypes e = DataEncoding.SupportedTypes.Int16Bits)
 		{
-			GenericHeader h = new GenericHeader(Dims, DataEncoding.Int16Bits);
+			GenericHeader h = new GenericHeader(Dims, (DataEncoding)e);
 			h.VoxelSize = new Voxel(2, 2, 3);
 			h.FrameTimes = new StartEndTimeSeries(new double[] { 0, 60, 120 }, new double[] { 60, 120, 180 }, TimeUnit.Second);
 			h.AcquisitionType = AcquisitionType.Dynamic;
 			float[] v = Enumerable.Range(0, (int)Dims.Voxels).Select(i => 3f * i + 1).ToArray();
-			return ImageFile.Create(h, new Img(v, Dims, DataEncoding.Int16Bits), t);
+			return ImageFile.Create(h, new Img(v, Dims, (DataEncoding)e), t);
 		}
 
 		internal static void AssertSame(ImageFile r)
@@ -67,6 +69,55 @@ namespace ValleVik.Tests.Image
 				Make(t).WriteFile(dir[name]);
 				Assert.Equal(t, ImageFile.GetFileType(dir[open]));
 				AssertSame(ImageFile.Open(dir[open]));
+			}
+		}
+	
+		[Fact] // I6 raw: the values themselves at the path, header text beside it
+		public void RawIsWrittenAndReadWithItsHeaderText()
+		{
+			using (TempDir dir = new TempDir())
+			{
+				Make(FileType.RawImage, DataEncoding.SupportedTypes.Float32Bits).WriteFile(dir["r.raw"]);
+				Assert.Equal(4 * Dims.Voxels, new FileInfo(dir["r.raw"]).Length);
+				AssertSame(ImageFile.Open(dir["r.raw"], true, FileType.RawImage));
+				Assert.Throws<FileNotFoundException>(() => ImageFile.Open(dir["r.hdr"], true, FileType.RawImage));
+			}
+		}
+
+		[Fact] // I1: what no format claims is read as a bitmap
+		public void PngIsReadAsABitmap()
+		{
+			using (TempDir dir = new TempDir())
+			{
+				using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(3, 2))
+				{
+					b.SetPixel(0, 0, System.Drawing.Color.White);
+					b.SetPixel(2, 1, System.Drawing.Color.FromArgb(128, 128, 128));
+					b.Save(dir["p.png"], System.Drawing.Imaging.ImageFormat.Png);
+				}
+				Assert.Equal(FileType.BitMap, ImageFile.GetFileType(dir["p.png"]));
+				ImageFile f = ImageFile.Open(dir["p.png"]);
+				Assert.Equal(new[] { 3, 2, 1 }, new[] { f.Header.Dimensions.Columns, f.Header.Dimensions.Rows, f.Header.Dimensions.Planes });
+				Assert.Equal(1, f.Image[0], 3);
+				Assert.Equal(0, f.Image[1], 3);
+				Assert.Equal(128 / 255.0, f.Image[5], 3);
+				Assert.Throws<NotSupportedException>(() => f.WriteFile(dir["q"]));
+			}
+		}
+
+		[Fact]
+		public void Ecat63CheckRejectsEveryOtherFormatAndNeverThrows()
+		{
+			using (TempDir dir = new TempDir())
+			{
+				Make(FileType.Ecat7).WriteFile(dir["e.v"]);
+				Make(FileType.Nifti).WriteFile(dir["n"]);
+				Make(FileType.MicroPET).WriteFile(dir["m"]);
+				File.WriteAllText(dir["t.txt"], new string('x', 3000));
+				File.WriteAllBytes(dir["z.bin"], new byte[4000]);
+				foreach (string f in new[] { "e.v", "n.hdr", "n.img", "m.img", "m.img.hdr", "t.txt", "z.bin", "none", "" })
+					Assert.False(ValleVik.Image.Ecat.Ecat63File.CheckFormat(dir[f]), f);
+				Assert.Equal(FileType.BitMap, ImageFile.GetFileType(dir["t.txt"]));
 			}
 		}
 	}
