@@ -3,10 +3,7 @@ using ValleVik.Common;
 using mDcm;
 using mDcm.Data;
 using System.IO;
-using mDcm.VR;
 using mDcm.IO;
-using mDcm.Net;
-using mDcm.IO.Compression;
 
 
 namespace ValleVik.Image.Dicom

@@ -1,7 +1,6 @@
 using System.IO;
 using mDcm;
 using mDcm.Data;
-using mDcm.Net;
 using ValleVik.Common;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using ValleVik;
 using ValleVik.Common;
 using static ValleVik.Common.Logger;
 using ValleVik.Image;
-using mDcm = mDCMLib;
 
 namespace ValleVik.Image.Dicom {
     internal static class DicomUtils {
