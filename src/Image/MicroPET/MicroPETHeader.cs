@@ -99,6 +99,8 @@ namespace ValleVik.Image.MicroPET
             this.mainHeader.GetOrAdd("manufacturer");
             this.mainHeader.GetOrAdd("model");
             this.CopyHeaderValues(h);
+            // The origin's offsets depend on the voxel size, which is copied after it.
+            this.Origin = h.Origin;
         }
         /// <summary>
         /// Reads the main header, then frame headers until an empty one is returned; the frame

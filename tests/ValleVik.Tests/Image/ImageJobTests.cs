@@ -226,6 +226,12 @@ namespace ValleVik.Tests.Image
 				Assert.Equal(new double[] { 10, 20, 30 }, h.Origin.ToArray().Select(v => Math.Round(v, 3)));
 				Assert.Equal(new double[] { 1, 0, 0 }, h.XDirection.ToArray().Select(v => Math.Round(v, 6)));
 
+				f = ImageFileTests.Make(FileType.MicroPET);
+				f.Header.Origin = new Point(10, 20, 30);
+				f.WriteFile(dir["m"]);
+				h = ImageFile.Open(dir["m.img"]).Header;
+				Assert.Equal(new double[] { 10, 20, 30 }, h.Origin.ToArray().Select(v => Math.Round(v, 3)));
+
 				ImageFileTests.Make(FileType.Ecat7).WriteFile(dir["e.v"]);
 				h = ImageFile.Open(dir["e.v"]).Header;
 				Assert.Equal(new double[] { 0, 0, 3 }, h.Origin.ToArray().Select(v => Math.Round(v, 4)));
