@@ -365,10 +365,11 @@ namespace ValleVik.Image.Dicom
 
         protected override FileInfo GetDataFileForPlane(int i, string basePath)
         {
-            string dataDir = Path.GetDirectoryName(basePath);
+            // basePath is a folder or a folder and file-name prefix, as DicomHeader reads it.
+            string dataDir = Directory.Exists(basePath) ? basePath : Path.GetDirectoryName(basePath);
             // The slice file name comes from its header, but the directory comes from basePath, so
             // files may be moved as a set.
-            return new FileInfo(dataDir + Path.DirectorySeparatorChar + DicomHeader.GetPlaneHeader(i).UnderlyingFile.Name);
+            return new FileInfo(Path.Combine(dataDir, DicomHeader.GetPlaneHeader(i).UnderlyingFile.Name));
         }
 
         protected override int GetFilePositionForPlane(int i)

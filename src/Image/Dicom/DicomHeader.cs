@@ -15,10 +15,10 @@ namespace ValleVik.Image.Dicom
     public class DicomHeader : ImageHeader, INativeHeader, ITreeNode, IEnumerable<DicomSliceHeader>
     {
         /// <summary>
-        /// Shared by every instance. Each constructor scan blocks on it until the scanner's
-        /// Complete handler sets it.
+        /// One per instance, so that concurrent reads do not wake each other. Each constructor
+        /// scan blocks on it until the scanner's Complete handler sets it.
         /// </summary>
-        private static AutoResetEvent waitEvent = new AutoResetEvent(false);
+        private AutoResetEvent waitEvent = new AutoResetEvent(false);
 
         private DicomDataSetWrapper baseHeader;
         private List<DicomSliceHeader> fileHeaders = new List<DicomSliceHeader>();
@@ -55,11 +55,12 @@ namespace ValleVik.Image.Dicom
             var scanner = new DicomFileScanner(pattern);
             scanner.FileFound += BaseHeaderFound;
             scanner.Complete += BaseHeaderReady;
+            // Reset before Start: the scan runs on its own thread and may complete at once.
+            waitEvent.Reset();
             scanner.Start(dir);
 
             // Blocks the constructor until BaseHeaderReady fires. Slice reading below needs
             // SeriesUid, which is read from the base header.
-            waitEvent.Reset();
             waitEvent.WaitOne();
 
             if (object.ReferenceEquals(baseHeader, null))
@@ -148,7 +149,7 @@ namespace ValleVik.Image.Dicom
         /// Complete handler for the base-header scan. It releases the constructor waiting on
         /// waitEvent.
         /// </summary>
-        private static void BaseHeaderReady(DicomFileScanner scanner)
+        private void BaseHeaderReady(DicomFileScanner scanner)
         {
             waitEvent.Set();
         }
@@ -213,20 +214,23 @@ namespace ValleVik.Image.Dicom
             var scanner = new DicomFileScanner(pattern);
             scanner.FileFound += SliceFound;
             scanner.Complete += ScanReady;
+            waitEvent.Reset();
             scanner.Start(dir);
 
             // Waits until ScanReady has sorted the list and set the event.
-            waitEvent.Reset();
             waitEvent.WaitOne();
         }
 
         /// <summary>
         /// Sorting happens here, after every file has been added. Before this point the list is in
-        /// file-system order.
+        /// file-system order. Each slice then takes its place in the list as its index, the plane
+        /// it holds in the image, so that a rewrite takes the right plane for each file.
         /// </summary>
         private void ScanReady(DicomFileScanner scanner)
         {
             fileHeaders.Sort(SliceSort);
+            for (int i = 0; i < fileHeaders.Count; i++)
+                fileHeaders[i].SetSliceIndex(i);
             waitEvent.Set();
         }
 

@@ -25,9 +25,11 @@ namespace ValleVik.Image.Dicom
         private Scaling scaling;
 
         /// <summary>
-        /// Added to the stream position of the PixelData element to reach the first pixel byte.
+        /// Added to the stream position of the PixelData element to reach the first pixel byte:
+        /// tag, VR, reserved bytes and length in explicit VR; tag and length in implicit VR.
         /// </summary>
         private const int PixelDataTagOffset = 12;  //offset of first dataaccess to the stream position of PixelData tag
+        private const int ImplicitVRPixelDataTagOffset = 8;
 
         public DicomSliceHeader(DcmDataset ds, DicomHeader h, FileInfo f) : this(ds, h) { this.underlyingFile = f; }
 
@@ -81,7 +83,7 @@ namespace ValleVik.Image.Dicom
         {
             // Fails when the dataset holds no PixelData element.
             dataPosition = ds.GetElement(DicomTags.PixelData).StreamPosition;
-            dataPosition += PixelDataTagOffset;
+            dataPosition += ds.InternalTransferSyntax.IsExplicitVR ? PixelDataTagOffset : ImplicitVRPixelDataTagOffset;
             DcmDecimalString ds1 = ds.GetDS(DicomTags.FrameReferenceTime);
             if (ds1 != null)
             {
@@ -106,7 +108,8 @@ namespace ValleVik.Image.Dicom
             frameDuration = new TimeQuantity(ds.GetInt32(DicomTags.ActualFrameDuration, 0), TimeUnit.Millisecond);
             this.lowRR = ds.GetInt32(DicomTags.LowRRValue, 0);
             // Read indices are taken as they are and not reordered for handedness as in the other
-            // constructor.
+            // constructor. They are 1-based and only sort the slices: once sorted, DicomHeader
+            // sets each slice's index to its place in the series.
             imageIndex = ds.GetUInt16(DicomTags.ImageIndex, 0);
             jaltetorImageIndex = imageIndex;
             double[] pos = ds.GetDS(DicomTags.ImagePositionPatient).GetDoubles();
@@ -251,6 +254,14 @@ namespace ValleVik.Image.Dicom
             {
                 return jaltetorImageIndex;
             }
+        }
+
+        /// <summary>
+        /// Sets both indices to the slice's place in the sorted series, which is its plane in the image.
+        /// </summary>
+        internal void SetSliceIndex(int i)
+        {
+            imageIndex = jaltetorImageIndex = i;
         }
 
         public int DcmSliceIndex
