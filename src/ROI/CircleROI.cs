@@ -17,9 +17,8 @@ namespace ValleVik.ROI
 
         public override object Clone()
         {
-            // Location is not copied, so the clone sits at the default location.
             return new CircleROI() { ROIName  =  this .ROIName ,Unit = this.Unit ,
-                    Radius =   this.Radius};
+                    Radius =   this.Radius, Location = new Point(this.Location)};
         }
 
 

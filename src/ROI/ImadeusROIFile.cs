@@ -106,6 +106,14 @@ namespace ValleVik.ROI
 		}
 
 		/// <summary>
+		/// Code page 1252, in which the files are read and written, needs this provider on .NET.
+		/// </summary>
+		static ImadeusROIFile()
+		{
+			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+		}
+
+		/// <summary>
 		/// Constructor.
 		/// </summary>
 		/// <param name="filename"></param>

@@ -250,9 +250,15 @@ namespace ValleVik.ROI
             return (float)(meanpos / this.data.Length);
         }
 
+        /// <summary>
+        /// A byte array gets one byte, 0 or 1, per voxel; other arrays get BitArray.CopyTo.
+        /// </summary>
         public void CopyTo(Array array)
         {
-            this.data.CopyTo(array, 0);
+            if (array is byte[] b)
+                for (int i = 0; i < this.data.Length; i++) b[i] = (byte)(this.data[i] ? 1 : 0);
+            else
+                this.data.CopyTo(array, 0);
         }
 
         /// <summary>

@@ -16,11 +16,11 @@ namespace ValleVik.ROI
 		public double Width;
 		public double Height;
 		/// <summary>
-		/// The vertical direction steps along X and the horizontal one along Y, so Height is
-		/// measured in X and Width in Y.
+		/// The horizontal direction steps along X and the vertical one along Y, so Width is
+		/// measured in X and Height in Y.
 		/// </summary>
-		Point vertical_direction = new Point(1, 0, 0);
-		Point horizontal_direction = new Point(0, 1, 0);
+		Point vertical_direction = new Point(0, 1, 0);
+		Point horizontal_direction = new Point(1, 0, 0);
 		public RectangleROI()
 			: base()
 		{
@@ -60,74 +60,11 @@ namespace ValleVik.ROI
 			List<Point> l3 = ImageUtils.maskBresenhamLine2D(ref mask, p1, p4);
 			List<Point> l4 = ImageUtils.maskBresenhamLine2D(ref mask, p2, p3);
 
-			List<Point> endPoints = new List<Point>();
-			List<Point> pointsR = new List<Point>();
-			// The edge lists are regrouped into start-side and end-side points according to the
-			// signs of the two directions.
-			if (this.horizontal_direction.Y >= 0)
-			{
-				l1.Reverse();
-				l2.Reverse();
-				if (this.vertical_direction.X >= 0)
-				{
-					endPoints.AddRange(l1);
-					endPoints.AddRange(l3);
-					
-					pointsR.AddRange(l4);
-					pointsR.AddRange(l2);
-				}
-				else
-				{
-					endPoints.AddRange(l1);
-					endPoints.AddRange(l3);
-					
-					pointsR.AddRange(l4);
-					pointsR.AddRange(l2);
-				}
-			}
-			else if (this.vertical_direction.X >= 0)
-			{
-				endPoints.AddRange(l1);
-				endPoints.AddRange(l4);
-				
-				pointsR.AddRange(l3);
-				pointsR.AddRange(l2);
-			}
-			else
-			{
-				endPoints.AddRange(l3);				
-				endPoints.AddRange(l2);
-
-				pointsR.AddRange(l1);
-				pointsR.AddRange(l4);
-			}
-			
-			// j only moves forward, so end points must come in ascending Y order for each start
-			// row to meet its matching end.
-			int j = 0;
-			for (int i = 0; i < l3.Count; ++i)
-			{
-				// Linear offset of the row: Columns*Rows per Z slice plus Columns per Y row, e.g.
-				// 10 columns, 8 rows, z=1, y=2 gives 80+20=100.
-				int addOffset = mask.Dimensions.Columns * (int)mask.Dimensions.Rows * (int)endPoints[i].Z + (int)mask.Dimensions.Columns * (int)endPoints[i].Y;
-				int start = addOffset + (int)l3[i].X;
-
-			    while ((int)pointsR[j].Y < endPoints[i].Y)
-			    {
-			        ++j;
-			    }
-
-				// The span ends at the column taken from the matched end point's Y, so every pixel
-				// from start up to stop is set to 1.
-				int stop = addOffset + (int)pointsR[j].Y;
-
-				// This loop only ends when start equals stop exactly, so stop must not lie before
-				// start.
-				while (start != stop)
-				{
-					mask[start++] = 1;
-				}
-			}
+			// The edges run along X and Y, so each row of the edge p1-p4 is filled across to the
+			// edge p2-p3; both edges are included.
+			foreach (Point p in l3)
+				for (int x = (int)p.X; x <= (int)p2.X; ++x)
+					mask[x, (int)p.Y, (int)p.Z] = 1;
 
 			// The edges are traced again in reverse so pixels that depend on the tracing direction
 			// are also marked.

@@ -134,8 +134,9 @@ namespace ValleVik.ROI
                 for (int i = 0; i < Points.Count; ++i)
                 {
                     // Points are stored relative to Location; here they become absolute pixel
-                    // coordinates, floored so that the line drawing works on whole pixels.
-                    orig_points.Add(new Point(Math.Floor(this.Location.X + Points[i].X), Math.Floor(this.Location.Y + Points[i].Y), this.Location.Z));
+                    // coordinates, floored so that the line drawing works on whole pixels. They go
+                    // on plane 0 of the one-plane temporary mask.
+                    orig_points.Add(new Point(Math.Floor(this.Location.X + Points[i].X), Math.Floor(this.Location.Y + Points[i].Y), 0));
 
                     if ((int)Math.Floor(orig_points[orig_points.Count - 1].X) < borders[0])
                         borders[0] = (int)orig_points[orig_points.Count - 1].X;
@@ -162,14 +163,16 @@ namespace ValleVik.ROI
 
                 // The fill marks the area outside the closed trace. The order matters: the lines
                 // must be drawn first so that the fill stops at them.
-                BoundaryFillRegionGrow(ref temp_mask, (int)this.Location.Z);
+                BoundaryFillRegionGrow(ref temp_mask, 0);
 
                 for (int j = 0; j < mask.Dimensions.Rows; j++)
                     for (int i = 0; i < mask.Dimensions.Columns; ++i)
                     {
                         // This copies back by undoing the shift, reading the temporary mask as a
-                        // flat array with row-major indexing.
-                        mask[i, j, (int)this.Location.Z] = temp_mask[(j - (borders[1] - 1)) * temp_mask.Dimensions.Columns + (i - (borders[0] - 1))];
+                        // flat array with row-major indexing. Only set voxels are copied, so what
+                        // other ROIs set on this plane stays.
+                        if (temp_mask[(j - (borders[1] - 1)) * temp_mask.Dimensions.Columns + (i - (borders[0] - 1))] != 0)
+                            mask[i, j, (int)this.Location.Z] = 1;
                     }
             }
             else
