@@ -77,7 +77,8 @@ namespace ValleVik.ROI
 		public class ImageToolHeader
 		{
 			public string imageFile;
-			public double zoomfactor;
+			// 1 unless set, so that ROIs written without a header read back at their own pixels.
+			public double zoomfactor = 1;
 			public double recZoom;
 			public int    MatrixNumber;
 			public ROI_Type   ROItype;
