@@ -74,6 +74,9 @@ namespace ValleVik.Tests.ROI
 			Assert.Equal(2, b.Count);
 			Assert.Equal(2, b[1].Location.Z);
 			Assert.Equal(s[1].ToString(), b[1].ToString());
+			byte[] mask = new byte[10 * 10 * 3]; // as ixrono turns a ROI file into a mask
+			r.VOIs[0].Fill(ref mask, new Dimensions(10, 10, 3));
+			Assert.Equal(9 + 16, mask.Count(v => v == 1));
 
 			// Conversion: the static writer hands the VOIs to a file of the type asked for.
 			r.Filetype = ROIFile.FileType.ImageTool;
