@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using ValleVik.Common;
 using ValleVik.Image;
 using ValleVik.Modeling;
@@ -57,8 +58,8 @@ namespace IxroNo {
 		private static double LambdaToFactor(double l, double ft, double fd){
 			double l2 = Math.Abs(l);
 			// Combines decay to the frame start, exp(l*ft), with the frame-average correction
-			// l*fd/(1-exp(-l*ft)); a negative l gives the reciprocal.
-			double factor = (LambdaToFactor(l2, ft) * l2 * fd) / (1 - Math.Exp(-l2 * ft));
+			// l*fd/(1-exp(-l*fd)); a negative l gives the reciprocal.
+			double factor = (LambdaToFactor(l2, ft) * l2 * fd) / (1 - Math.Exp(-l2 * fd));
 			return l < 0 ? (1 / factor) : factor;
 		}
 
@@ -89,9 +90,9 @@ namespace IxroNo {
 			model1.K6.Value = 0;
 			model1.Ca = Blood;
 			model1.Init();
-			// Step size for flow; table entry i holds flow i*x, and the last entry equals
-			// MaximumBloodFlow.
-			double x = Inputs.MaximumBloodFlow.Value / (Inputs.LookUpTableSize - 1);
+			// Step size for flow in ml/(ml*min), the model's K1 unit; table entry i holds flow
+			// i*x, and the last entry equals MaximumBloodFlow.
+			double x = Inputs.MaximumBloodFlow.Convert(DataUnit.MillilitresPerMillilitreMinutes) / (Inputs.LookUpTableSize - 1);
 			for (int i = 1; i < Inputs.LookUpTableSize; i++) {
 				model1.K1.Value += x;
 				// K2 follows K1 through the partition coefficient at each step.
@@ -125,6 +126,40 @@ namespace IxroNo {
 			}
 
 			return table;
+		}
+
+		/// <summary>
+		/// Fills PerfusionImage with the flow, in ml/(dl*min), whose simulated area over the
+		/// integration window equals each voxel's measured area.
+		/// </summary>
+		public bool Run() {
+			double[] table = CalculateTable();
+
+			// The frames that overlap the integration window, integrated in seconds as the table is.
+			IStartEndTimeSeries times = PetImageFile.Header.FrameTimes;
+			double start = Inputs.StartTime.Convert(TimeUnit.Second);
+			double end = start + Inputs.IntegrationInterval.Convert(TimeUnit.Second);
+			double[] starts = times.StartTimes.GetValues(TimeUnit.Second);
+			double[] ends = times.EndTimes.GetValues(TimeUnit.Second);
+			List<int> frames = new List<int>();
+			for (int i = 0; i < starts.Length; i++)
+				if (starts[i] < end && ends[i] > start) frames.Add(i);
+			Image area = ImageUtilities.IntFrames(PetImageFile.Image, times, TimeUnit.Second, frames);
+
+			// Inverse look-up with linear interpolation between table entries.
+			double step = Inputs.MaximumBloodFlow.Value / (Inputs.LookUpTableSize - 1);
+			float[] flows = new float[area.Dimensions.FrameSize];
+			int v = 0;
+			foreach (float a in area) {
+				int i = Array.BinarySearch(table, (double)a);
+				if (i < 0) i = ~i - 1;
+				i = Math.Max(0, Math.Min(i, table.Length - 2));
+				double flow = step * (i + (a - table[i]) / (table[i + 1] - table[i]));
+				flows[v++] = (float)Math.Max(0, Math.Min(flow, Inputs.MaximumBloodFlow.Value));
+			}
+
+			PerfusionImage = new Image(flows, area.Dimensions, ValleVik.Image.DataType.Default);
+			return true;
 		}
 	}
 }
