@@ -13,8 +13,7 @@ namespace ValleVik.ROI
     }
 
     /// <summary>
-    /// Ellipse ROI in one plane; width and height act as semi-axes in Fill, and angle is in
-    /// radians.
+    /// Ellipse ROI in one plane; width and height are its full extents, and angle is in radians.
     /// </summary>
     public class EllipseROI : ROI, IGeometricalROI
     {
@@ -82,8 +81,8 @@ namespace ValleVik.ROI
 
                 // Rotates the parametric point by angle around the centre, then truncates to an
                 // integer pixel.
-                int X = (int)(Location.X + (width * cosus_T * cosusA - height * sinus_T * sinusA));
-                int Y2 = (int)(Location.Y + (width * cosus_T * sinusA + height * sinus_T * cosusA));
+                int X = (int)(Location.X + (width / 2 * cosus_T * cosusA - height / 2 * sinus_T * sinusA));
+                int Y2 = (int)(Location.Y + (width / 2 * cosus_T * sinusA + height / 2 * sinus_T * cosusA));
 
                 pointlist.Add(new Point(X, Y2, Location.Z)); // created point gets put in a List structure
             }
@@ -130,7 +129,7 @@ namespace ValleVik.ROI
         }
 
         /// <summary>
-        /// This box uses width and height as full extents and ignores angle, unlike Fill.
+        /// This box uses width and height as full extents and ignores angle.
         /// </summary>
         public override void GetBoundingBox(out double[] low, out double[] high)
         {

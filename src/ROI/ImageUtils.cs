@@ -541,7 +541,7 @@ namespace ValleVik.ROI
                 {
                     // In this case the line's x holds rows and its y holds planes, so the bounds
                     // use Rows and Planes.
-                    if (X[i] < 0 || Y[i] < 0 || X[i] >= mask.Dimensions.Rows || Y[i] >= mask.Dimensions.Planes) continue;
+                    if (X[i] < 0 || Y[i] < 0 || X[i] >= mask.Dimensions.Rows || Y[i] >= mask.Dimensions.Planes || a.X < 0 || a.X >= mask.Dimensions.Columns) continue;
                     mask[(int)a.X, (int)X[i], (int)Y[i]] = 1;
                     maskedPoints.Add(new ValleVik.Common.Point((int)a.X, (int)X[i], (int)Y[i]));
                    
@@ -552,7 +552,7 @@ namespace ValleVik.ROI
            
                 for (int i = 0; i < idx+1; i++)
                 {
-                    if (X[i] < 0 || Y[i] < 0 || X[i] >= mask.Dimensions.Columns || Y[i] >= mask.Dimensions.Planes) continue;
+                    if (X[i] < 0 || Y[i] < 0 || X[i] >= mask.Dimensions.Columns || Y[i] >= mask.Dimensions.Planes || a.Y < 0 || a.Y >= mask.Dimensions.Rows) continue;
                     mask[(int)X[i], (int)a.Y, (int)Y[i]] = 1;
                     maskedPoints.Add(new ValleVik.Common.Point((int)X[i], (int)a.Y, (int)Y[i]));
                 }
@@ -562,7 +562,7 @@ namespace ValleVik.ROI
  
                 for (int i = 0; i < idx+1; i++)
                 {
-                    if (X[i] < 0 || Y[i] < 0 || X[i] >= mask.Dimensions.Columns || Y[i] >= mask.Dimensions.Rows) continue;
+                    if (X[i] < 0 || Y[i] < 0 || X[i] >= mask.Dimensions.Columns || Y[i] >= mask.Dimensions.Rows || a.Z < 0 || a.Z >= mask.Dimensions.Planes) continue;
                     mask[(int)X[i], (int)Y[i], (int)a.Z] = 1;
                     maskedPoints.Add(new ValleVik.Common.Point((int)X[i], (int)Y[i], (int)a.Z));
                 }

@@ -140,7 +140,8 @@ namespace ValleVik.Tests.ROI
 			Assert.Equal(37, Volume(new CircleROI(10, 10, 1, 3)));
 			Assert.Equal(25, Volume(new RectangleROI("r", 2, 3, 1, 4, 4))); // edges included
 			Assert.Equal(18, Volume(new RectangleROI("r", 2, 3, 2, 5, 2))); // Width along X
-			Assert.Equal(35, Volume(new EllipseROI(10, 10, 0, 4, 2))); // semi-axes 4 and 2
+			Assert.Equal(11, Volume(new EllipseROI(10, 10, 0, 4, 2))); // full width 4, height 2: x 8..12, y 9..11
+			Assert.Equal(59, Volume(new EllipseROI(10, 10, 0, 10, 6))); // x 5..15, y 7..13
 			TraceROI t = new TraceROI(0, 0, 2);
 			t.AddPoint(2, 2); t.AddPoint(6, 2); t.AddPoint(6, 6); t.AddPoint(2, 6);
 			Assert.Equal(25, Volume(t));
@@ -215,6 +216,10 @@ namespace ValleVik.Tests.ROI
 			var line3 = ImageUtils.maskBresenhamLine3D(ref mask, new Point(-2, 0, 0), new Point(2, 2, 2));
 			Assert.Equal(3, line3.Count); // points outside the mask are left out
 			Assert.Equal(new[] { 2.0, 2, 2 }, line3.Last().ToArray());
+			Assert.Empty(ImageUtils.maskBresenhamLine2D(ref mask, new Point(12, 0, 0), new Point(12, 5, 2))); // fixed coordinate outside
+			Assert.Empty(ImageUtils.maskBresenhamLine2D(ref mask, new Point(0, 12, 0), new Point(5, 12, 2)));
+			Assert.Empty(ImageUtils.maskBresenhamLine2D(ref mask, new Point(0, 0, 3), new Point(5, 3, 3)));
+			Assert.Equal(8, mask.GetVolume());
 			Assert.Equal(7f, ImageUtils.InverseOperation(3, new float[] { 0, 10 }));
 			Assert.Equal(0.5f, ImageUtils.NormalizationOperation(7, new float[] { -2, 0.1f }), 6);
 		}
