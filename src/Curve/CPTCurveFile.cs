@@ -19,11 +19,13 @@ namespace ValleVik.Curve
         public CPTCurveFile()
             : base()
         {
+            FileType = CurveFileType.CPT;
         }
 
         public CPTCurveFile(string filename)
         {
             this.filename = filename;
+            FileType = CurveFileType.CPT;
         }
         public CPTHeader Header
         {
@@ -229,7 +231,7 @@ namespace ValleVik.Curve
             {
                 //   1	   1	  1.0141E-02	 1182	  1.1988E+01	25.09	   0.0		   9.0	 5093.2051E-02	0.000E+00
                 lines.Add((i + 1).ToString(format).PadRight(6) +                    // Frame
-                    curves.GetTAC(0).Header.plane.PadRight(6) +                     // Plane?
+                    (curves as RegionalTACTable).curveheader[0].plane.PadRight(6) +                     // Plane?
                     "1".PadRight(13) +                                              // ROI
                     curves.GetTAC(0)[i].Value.ToString("E4", format).PadRight(13) +     // ROIAvg
                     (curves as RegionalTACTable).curveheader[0].ROIsize.ToString(format).PadRight(9) +     // #pixels

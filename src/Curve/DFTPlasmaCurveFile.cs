@@ -136,7 +136,7 @@ namespace ValleVik.Curve
             StringWriter writer = new StringWriter(output);
             try {
                 // Write the plasmaheader
-                writer.WriteLine("# Injection time: " + this.dftFileheader.InjectionTime.ToString());
+                writer.WriteLine("# Injection time: " + this.dftFileheader.InjectionTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture));
                 writer.WriteLine("# Isotope: " + dftFileheader.Isotope);
                 writer.WriteLine("# Calibration coefficient: " + dftFileheader.CalibrationCoefficient.ToString(CultureInfo.InvariantCulture));
 

@@ -222,6 +222,7 @@ namespace ValleVik.Curve
         private void init()
         {
             dftFileheader.DFTHeading = "DFT";
+            FileType = CurveFileType.Regional_DFT;
             dftFileheader.StudyID = ".";
             dftFileheader.timeunit = TimeUnit.Unknown;
 

@@ -174,14 +174,14 @@ namespace ValleVik.Curve
             // must be kept in step with the table.
             for (int region = 0; region < Header.NumberOfVOIs; region++)
             {
-                dataString += DataTable.Regions.GetHeader(region).Region.Name.PadRight(7);
-                dataString += DataTable.Regions.GetHeader(region).Region.SecondaryName.PadRight(7);
+                dataString += DataTable.Regions.GetHeader(region).Region.Name.PadRight(6) + " ";
+                dataString += DataTable.Regions.GetHeader(region).Region.SecondaryName.PadRight(6) + " ";
                 dataString += DataTable.Regions.GetHeader(region).Region.Plane.PadRight(9);
                 // Parameters are looked up in lower case ("start", "datanr"), while the columns
                 // were created as "Start", "dataNr"; the lookup must therefore match names without
                 // regard to case.
-                dataString += ((double)DataTable.Parameters.Get("start", region)).ToString("0.000", provider).PadRight(7);
-                dataString += ((double)DataTable.Parameters.Get("end", region)).ToString("0.000", provider).PadRight(7);
+                dataString += ((double)DataTable.Parameters.Get("start", region)).ToString("0.000", provider).PadRight(6) + " ";
+                dataString += ((double)DataTable.Parameters.Get("end", region)).ToString("0.000", provider).PadRight(6) + " ";
                 // Stored as double, cast to short for an integer text; PadLeft(6) then PadRight(7)
                 // right-aligns it in six places plus one space.
                 dataString += ((short)(double)DataTable.Parameters.Get("datanr", region)).ToString().PadLeft(6).PadRight(7);

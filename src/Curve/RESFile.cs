@@ -389,7 +389,7 @@ namespace ValleVik.Curve
 
             str.Append(FixStr(Header.ProgramName, 12) + " " + FixStr(Header.ProgramVersion, 5) + copyright + "\r\n");
 
-            str.Append(FixStr("Date:", 18) + Header.Date.ToString("yyyy-MM-dd HH:mm:ss") + "\r\n");
+            str.Append(FixStr("Date:", 18) + Header.Date.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "\r\n");
             WriteHeaderLine(ref str, "Data file:", Header.DataFile);
             WriteHeaderLine(ref str, "Blood file:", Header.BloodFile);
             WriteHeaderLine(ref str, "Plasma file:", Header.PlasmaFile);
@@ -479,7 +479,8 @@ namespace ValleVik.Curve
             }
 
             foreach (string s in Comments)
-                str.Append(s + "\r\n");
+                if (!s.StartsWith("# Units :"))
+                    str.Append(s + "\r\n");
 
             return str.ToString();
         }

@@ -185,6 +185,11 @@ namespace ValleVik.Curve
             return new TableCell(Value);
         }
 
+        public override string ToString()
+        {
+            return Value.ToString();
+        }
+
         #endregion
     }
     /// <summary>

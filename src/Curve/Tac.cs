@@ -139,13 +139,11 @@ namespace ValleVik.Curve
                         return false;
                 }
             }
-            // The result of the header comparison is discarded, so any two non-null headers count
-            // as equal; only cells and header null-ness decide the outcome.
             if (first.Header != null || second.Header != null)
             {
                 if (first.Header != null && second.Header != null)
                 {
-                    first.Header.Equals(second.Header);
+                    return first.Header.Equals(second.Header);
                 } else return false;
             }
             return true;

@@ -192,12 +192,14 @@ namespace ValleVik.Data.Sif
         public override string ToString()
         {
             StringBuilder sb = new StringBuilder();
-            sb.AppendLine(header.ToString());
             double[] st = frameTimes.StartTimes.GetValues(TimeUnit.Second);
             double[] et = frameTimes.EndTimes.GetValues(TimeUnit.Second);
             int maxFrames = frameTimes.Length;
             maxFrames = (maxFrames < this.prompts.Length) ? this.prompts.Length : maxFrames;
             maxFrames = (maxFrames < this.randoms.Length) ? this.randoms.Length : maxFrames;
+            header.frames = maxFrames;
+            header.columns = 4;
+            sb.AppendLine(header.ToString());
 
             for (int i = 0; i < maxFrames; i++)
             {

@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using ValleVik.Common;
 using ValleVik.Curve;
+using ValleVik.Data.Sif;
 using Xunit;
 
 namespace ValleVik.Tests.Curve
@@ -34,6 +36,13 @@ namespace ValleVik.Tests.Curve
 			File.WriteAllText(f, text);
 			return f;
 		}
+
+		public static void InCulture(string name, Action a)
+		{
+			CultureInfo c = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo(name);
+			try { a(); } finally { CultureInfo.CurrentCulture = c; }
+		}
 	}
 
 	public class CurveFileTests : IDisposable
@@ -49,8 +58,8 @@ namespace ValleVik.Tests.Curve
 			Assert.Equal(CurveFileType.Regional_DFT, CurveFile.ResolveFileFormat(Samples.Write(dir, "r.dft", Samples.RegionalDft)));
 			Assert.Equal(CurveFileType.IDWC, CurveFile.ResolveFileFormat(Samples.Write(dir, "t.idwc", Samples.Idwc)));
 			Assert.Equal(CurveFileType.CPT, CurveFile.ResolveFileFormat(Samples.Write(dir, "t.cpt", Samples.Cpt)));
-			Assert.IsType<DFTRegionalCurveFile>(DFTCurveFile.ReadFile(Path.Combine(dir, "r.dft")));
-			Assert.IsType<CPTCurveFile>(CurveFile.ReadFile(Path.Combine(dir, "t.cpt")));
+			Assert.Equal(CurveFileType.Regional_DFT, Assert.IsType<DFTRegionalCurveFile>(DFTCurveFile.ReadFile(Path.Combine(dir, "r.dft"))).FileType);
+			Assert.Equal(CurveFileType.CPT, Assert.IsType<CPTCurveFile>(CurveFile.ReadFile(Path.Combine(dir, "t.cpt"))).FileType);
 			// The program reads a blood or plasma curve this way into a series in seconds.
 			CurveFile plasma = CurveFile.ReadFile(Samples.Write(dir, "p.dft", Samples.PlasmaDft));
 			Assert.IsType<DFTPlasmaCurveFile>(plasma);
@@ -120,7 +129,7 @@ namespace ValleVik.Tests.Curve
 			Assert.Equal(new[] { 30000.0, 90000.0, 180000.0 }, dft.Curves.GetTimes());
 
 			string copy = Path.Combine(dir, "q.dft");
-			dft.WriteFile(copy);
+			Samples.InCulture("en-US", () => dft.WriteFile(copy));
 			DFTPlasmaCurveFile back = new DFTPlasmaCurveFile(copy);
 			back.ReadFile();
 			Assert.True(TACTable.Equals(dft.Curves, back.Curves));
@@ -169,6 +178,7 @@ namespace ValleVik.Tests.Curve
 			cpt.WriteFile();
 			CurveFile back = CurveFile.ReadFile(cpt.filename);
 			Assert.True(TACTable.Equals(t, back.Curves));
+			Assert.Equal("5", ((RegionalTACTable)back.Curves).curveheader[0].plane);
 		}
 
 		[Fact]
@@ -184,9 +194,10 @@ namespace ValleVik.Tests.Curve
 			Assert.Equal(0.02, ((RESCell)res.Data.Parameters.Get("k2", 0)).SD);
 			Assert.True(res.Data.Regions.GetHeader(0).SD);
 
-			res.WriteFile(Path.Combine(dir, "u.res"));
+			Samples.InCulture("fi-FI", () => res.WriteFile(Path.Combine(dir, "u.res")));
 			RESFile back = new RESFile();
 			back.ReadFile(Path.Combine(dir, "u.res"));
+			Assert.Single(back.Comments);
 			Assert.True(res.Data.Equals(back.Data));
 			Assert.Equal(res.Header.Date, back.Header.Date);
 		}
@@ -210,6 +221,23 @@ namespace ValleVik.Tests.Curve
 			FITFile back = new FITFile(fit.filename);
 			back.ReadFile();
 			Assert.True(fit.DataTable.Equals(back.DataTable));
+			// A wide start or end and a long name keep a space before the next field.
+			FITFile wide = new FITFile(Samples.Write(dir, "w.fit", Samples.Fit.Replace("cer    dx     1        0.000  60.000", "caudate caudate 1 120.000 3600.000")));
+			wide.ReadFile();
+			wide.WriteFile();
+			back = new FITFile(wide.filename);
+			back.ReadFile();
+			Assert.True(wide.DataTable.Equals(back.DataTable));
+		}
+
+		[Fact]
+		public void SifMadeInCodeReadsBack()
+		{
+			SifFile sif = new SifFile(2) { Times = new StartEndTimeSeries(new[] { 0.0, 60 }, new[] { 60.0, 120 }, TimeUnit.Second), Prompts = new[] { 1000.0, 2000 } };
+			sif.WriteFile(Path.Combine(dir, "a.sif"));
+			SifFile back = new SifFile();
+			back.ReadFile(Path.Combine(dir, "a.sif"));
+			Assert.Equal(sif.Prompts, back.Prompts);
 		}
 	}
 

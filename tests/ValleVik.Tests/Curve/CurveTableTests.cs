@@ -99,6 +99,7 @@ namespace ValleVik.Tests.Curve
 			Assert.True(bySize.GetFindFunction()(small));
 			Assert.False(new TACComparer().GetFindFunction()(small));
 			Assert.True(TAC.Equals(big, new TAC(big)));
+			Assert.False(TAC.Equals(big, new TAC(small.Header, big.ToArray())));
 			Assert.False(TAC.Equals(big, new TAC(null, Cells(2))));
 		}
 
@@ -133,6 +134,7 @@ namespace ValleVik.Tests.Curve
 			q.Regions.Add(new RegionCell(new RegionCell.RegionStruct("cer", "dx", "1")), Cells(0.1, 0.2));
 			q.Regions.Add(new RegionCell(new RegionCell.RegionStruct("put")), Cells(0.3, 0.05));
 			Assert.True(p.Equals(q));
+			Assert.Contains("0.05", q.ToString());
 
 			p.Regions.GetParameters("cer")[0].Value = 99;
 			Assert.Equal(0.1, p[0, 0].Value);
