@@ -50,8 +50,8 @@ namespace IxroNo{
 
 			//Create the framesandtimes into an output imagefile
 			Dimensions olddim = firsthdr.Dimensions.FrameDimensions;
-			// A single frame's dimensions multiplied by the total frame count across all inputs.
-			Dimensions totaldim = olddim.Multiply(framesandtimes.Count); //new dimensions for output image
+			// A single frame's dimensions with the total frame count across all inputs as the frame axis.
+			Dimensions totaldim = new Dimensions(olddim.Columns, olddim.Rows, olddim.Planes, framesandtimes.Count); //new dimensions for output image
 
 			CombinedImage = new Image(totaldim, firsthdr.Datatype);
 

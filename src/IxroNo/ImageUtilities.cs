@@ -130,7 +130,7 @@ namespace IxroNo {
 		}
 
 		public static Image SelectFrames(Image img, IList<int> frames) {
-			Dimensions d = new Dimensions(img.Dimensions.FrameDimensions).Multiply(frames.Count);
+			Dimensions d = new Dimensions(img.Dimensions.Columns, img.Dimensions.Rows, img.Dimensions.Planes, frames.Count);
 
 			Image newimg = new Image(d, img.DataType);
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ValleVik;
 using ValleVik.Common;
 using ValleVik.Curve;
 using ValleVik.Image;
@@ -46,13 +47,20 @@ namespace IxroNo
 			parser.GetParameterString("tissue", out tissue);
 			parser.GetParameterString("u", out unit);
 			bool frames = parser.GetParameterInt("frames", out first, out last);
-			parser.GetParameterInt("p", out index);
+			bool indexGiven = parser.GetParameterInt("p", out index);
 			bool startGiven = parser.GetParameterFloat("start", out start);
 			IList<string> rest = parser.GetRemaining();
 			string command = rest.Count > 0 ? rest[0] : null;
 			List<string> files = rest.Skip(1).ToList();
 
 			if (command == null || (!Operations.ContainsKey(command) && command != "combine" && command != "convert" && command != "param" && command != "perf")) {
+				Console.Error.WriteLine(Usage);
+				return 1;
+			}
+			// A numeric option whose value does not parse, or a word left over that looks like an option.
+			if ((!frames && args.Contains("--frames", StringComparer.OrdinalIgnoreCase)) || (!indexGiven && args.Contains("-p", StringComparer.OrdinalIgnoreCase)) ||
+				(!startGiven && args.Contains("--start", StringComparer.OrdinalIgnoreCase)) || files.Any(f => f.StartsWith("-"))) {
+				Console.Error.WriteLine("ixrono " + command + ": unknown option or bad option value");
 				Console.Error.WriteLine(Usage);
 				return 1;
 			}
@@ -64,7 +72,7 @@ namespace IxroNo
 
 			try {
 				if (command == "convert") {
-					ImageConverter converter = new ImageConverter { InputFileNames = files, OutputDirectory = output, RegistrationImage = reg };
+					ImageConverter converter = new ImageConverter { InputFileNames = files, OutputDirectory = output, RegistrationImage = reg, ProgressHandler = Progress };
 					return converter.Run() ? 0 : 1;
 				}
 				ImageFile.ImageFileType type = ImageFile.GetFileType(files[0]);
@@ -94,7 +102,7 @@ namespace IxroNo
 					if (fit is CustomFit) (fit as CustomFit).Model = Create<IModel>(modelName);
 					if (fit is CustomFit && (fit as CustomFit).Model is SingleInputCompartmentModel)
 						((fit as CustomFit).Model as SingleInputCompartmentModel).Ca = ReadCurve(input);
-					ParametricImageCalculator calc = new ParametricImageCalculator { Image = img.Image, Header = img.Header, Fit = fit, ParameterIndex = index };
+					ParametricImageCalculator calc = new ParametricImageCalculator { Image = img.Image, Header = img.Header, Fit = fit, ParameterIndex = index, ProgressHandler = Progress };
 					if (maskName.Length > 0) calc.Mask = ReadMask(maskName, img.Header.Dimensions.FrameDimensions);
 					calc.Run();
 					result = calc.OutputImage;
@@ -118,6 +126,14 @@ namespace IxroNo
 				Console.Error.WriteLine("ixrono " + command + ": " + e.Message);
 				return 1;
 			}
+		}
+
+		/// <summary>
+		/// Writes the progress to standard error on one line that each call overwrites.
+		/// </summary>
+		static void Progress(object sender, IOProgressEventArgs e)
+		{
+			Console.Error.Write("\r" + (int)(e.percent * 100) + " %");
 		}
 
 		/// <summary>

@@ -19,11 +19,11 @@ namespace ValleVik.Tests.IxroNo
 		public void Dispose() { dir.Dispose(); }
 
 		/// <summary>
-		/// A 2x2x1 NIfTI image whose frame f holds values[f] in every voxel but the last, which holds 0.
+		/// A NIfTI image of 2x1x2 voxels (or 4x1x1 with one plane) whose voxel i of frame f holds value(f, i).
 		/// </summary>
-		string Write(string name, double[] starts, double[] ends, Func<int, int, float> value, FileType t = FileType.Nifti)
+		string Write(string name, double[] starts, double[] ends, Func<int, int, float> value, FileType t = FileType.Nifti, int planes = 2)
 		{
-			Dimensions d = new Dimensions(2, 1, 2, starts.Length);
+			Dimensions d = new Dimensions(4 / planes, 1, planes, starts.Length);
 			GenericHeader h = new GenericHeader(d, (DataEncoding)DataEncoding.SupportedTypes.Float32Bits);
 			h.FrameTimes = new StartEndTimeSeries(starts, ends, TimeUnit.Second);
 			h.AcquisitionType = starts.Length > 1 ? AcquisitionType.Dynamic : AcquisitionType.Static;
@@ -64,6 +64,9 @@ namespace ValleVik.Tests.IxroNo
 			Assert.Equal(0, Program.Main(new[] { "select", img, "--frames", "1", "2", "-o", dir["sel"] }));
 			Assert.Equal(new float[] { 4, 8, 12, 16, 2, 4, 6, 8 }, Values(dir["sel.hdr"]));
 			Assert.Equal(new double[] { 60, 180 }, ImageFile.Open(dir["sel.hdr"]).Header.FrameTimes.StartTimes.GetValues(TimeUnit.Second));
+			string flat = Write("flat", new double[] { 0, 60, 180 }, new double[] { 60, 180, 240 }, (f, i) => 4 * f + i, planes: 1);
+			Assert.Equal(0, Program.Main(new[] { "select", flat, "--frames", "1", "2", "-o", dir["flatsel"] }));
+			Assert.Equal(Enumerable.Range(4, 8).Select(v => (float)v), Values(dir["flatsel.hdr"]));
 		}
 
 		[Fact]
@@ -105,6 +108,17 @@ namespace ValleVik.Tests.IxroNo
 			Assert.Equal(1f, k[0], 3);
 			Assert.Equal(2f, k[1], 3);
 			Assert.Equal(new float[] { 0, 0 }, k.Skip(2));
+		}
+
+		[Fact]
+		public void ParametricK1OfACompartmentModel()
+		{
+			// Plasma 10 kBq/ml from time 0; one tissue compartment with K1 = 0.3 ml/(ml*min), k2 = 0.2 1/min, no blood volume.
+			File.WriteAllText(dir["ca.dft"], "# Activity units: kBq/ml\n# Time units: sec\n" + string.Join("\n", Enumerable.Range(0, 121).Select(s => s * 10 + " 10.0")) + "\n");
+			double[] starts = Enumerable.Range(0, 20).Select(f => 60.0 * f).ToArray();
+			string img = Write("dyn.v", starts, starts.Select(s => s + 60).ToArray(), (f, i) => (float)(0.3 * 10 / 0.2 * (1 - Math.Exp(-0.2 * (f + 0.5)))), FileType.Ecat7);
+			Assert.Equal(0, Program.Main(new[] { "param", img, "--fit", "Customized fit", "--model", "1TCM", "--input", dir["ca.dft"], "-p", "0", "-o", dir["k1.v"] }));
+			Assert.Equal(0.3f, Values(dir["k1.v"])[0], 2);
 		}
 
 		[Fact]
@@ -152,6 +166,8 @@ namespace ValleVik.Tests.IxroNo
 			Assert.Equal(1, Program.Main(new[] { "sum", "a.img" }));
 			Assert.Equal(1, Program.Main(new[] { "param", "a.img", "-o", "b" }));
 			Assert.Equal(1, Program.Main(new[] { "param", ThreeFrames(), "--fit", "No such fit", "-o", dir["b"] }));
+			Assert.Equal(1, Program.Main(new[] { "select", ThreeFrames(), "--frames", "1", "x", "-o", dir["b"] }));
+			Assert.Equal(1, Program.Main(new[] { "sum", ThreeFrames(), "--bogus", "3", "-o", dir["b"] }));
 		}
 	}
 }
