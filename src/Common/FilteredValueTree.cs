@@ -127,11 +127,11 @@ namespace ValleVik.Common {
         /// </summary>
         private bool valueTest( FilteredValueTree lastNode ) {
             object o = lastNode.UnderlyingItem;
-            passesFilter = filter.Filter( o );
-            if (childs.Count > 0) {
+            lastNode.passesFilter = filter.Filter( o );
+            if (lastNode.childs.Count > 0) {
                 return true;
             } 
-            return passesFilter;
+            return lastNode.passesFilter;
         }
 
         /// <summary>

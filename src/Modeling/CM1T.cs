@@ -56,7 +56,7 @@ namespace ValleVik.Modeling
                 Cp_m1 = Cpm;
             }
 
-            this.Result = this.C1;
+            System.Array.Copy(C1_, base.Result.Values.GetValues(), this.Samples);
 
             return base.Result.Values;
         }

@@ -265,13 +265,13 @@ namespace ValleVik.Modeling
         /// <returns></returns>
         public static bool IsPositiveDefinite(Matrix m)
         {
-            // Only a LinearException counts as not positive definite.
+            // Cholesky reports through the logger, which throws a JALTETORException.
             try
             {
                 // choleksy works exactly for positive definite matrices
                 Cholesky(m);
             }
-            catch (LinearException)
+            catch (JALTETORException)
             {
                 return false;
             }

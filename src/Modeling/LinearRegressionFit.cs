@@ -57,7 +57,7 @@ namespace ValleVik.Modeling
         /// <returns>Fitted parameters.</returns>    
         public override ParameterList Run()
         {
-            double[] hist = this.MeasuredData.Values.GetValues();
+            double[] hist = (double[])this.MeasuredData.Values.GetValues().Clone();
             ISeries ts;
 
             // Reference times are changed to minutes when possible, so the slope is per minute
@@ -72,8 +72,7 @@ namespace ValleVik.Modeling
             // Ic: slope = Σxy / Σx².
             if (this.Model.Ic.Hidden && !this.Model.Slp.Hidden)
             {
-                // This presumably changes hist in place; hist is the array that the measured data
-                // returned.
+                // Changes hist in place; hist is a copy of the measured values.
                 Vector.Add(hist, -(double)Model.Ic);
 
                 Model.Slp.Value = Vector.Dot(tac, hist) / Vector.Dot(tac, tac);

@@ -169,7 +169,7 @@ namespace ValleVik.Modeling
                 integral[i] = intg;
             }
 
-            return new TimeDataSeries(new DataSeries(integral, u * s.Values.Unit), new MidTimeSeries(t, TimeUnit.Minute));
+            return new TimeDataSeries(new DataSeries(integral, u * TimeUnit.Minute), new MidTimeSeries(t, TimeUnit.Minute));
         }
     }
 }

@@ -49,6 +49,7 @@ namespace ValleVik.Modeling
         {
             base.Init();
             Linefitter.Model = LinearModel;
+            Linefitter.Model.Ic.Hidden = UseFixedIntercept;
             Linefitter.Init();
         }
 
@@ -65,7 +66,8 @@ namespace ValleVik.Modeling
 			int i = a.Length - 1;
 
 			// The last sample is taken before filtering so it serves as the upper bound for
-			// earlier points, and it is always appended as the final plot point.
+			// earlier points, and it is always appended as the final plot point (undivided with a
+			// fixed intercept, like the others).
 			double max1 = c[i] / a[i];
 			double max2 = h[i] / a[i];
 
@@ -96,8 +98,8 @@ namespace ValleVik.Modeling
 				}
 			}
 
-			dv.Add(max1);
-			theta.Add(max2);
+			dv.Add(UseFixedIntercept ? c[i] : max1);
+			theta.Add(UseFixedIntercept ? h[i] : max2);
 
 			// Each sample contributes one point at most, so the sample count minus the plot point
 			// count equals the number of dropped samples, including those with zero plasma.
@@ -198,10 +200,10 @@ namespace ValleVik.Modeling
 
             double max1, max2;
 
-            // With UseK2 the x value becomes (plasma integral + plasma) / (K2 * tissue); K2 = 0
+            // With UseK2 the x value becomes (plasma integral + plasma / K2) / tissue; K2 = 0
             // makes it divide by zero.
             if (UseK2)
-			    max1 = (c[i] + ca[i]) / (K2 * h[i]);
+			    max1 = (c[i] + ca[i] / K2) / h[i];
             else
                 max1 = c[i] / h[i];
             
@@ -214,7 +216,7 @@ namespace ValleVik.Modeling
                 if (UseFixedIntercept)
                 {
                     if (UseK2)
-                        dv.Add((c[i] + ca[i]) / (K2));
+                        dv.Add(c[i] + ca[i] / K2);
                     else
                         dv.Add(c[i]);
 
@@ -225,7 +227,7 @@ namespace ValleVik.Modeling
                     double point1, point2;
                     
                     if (UseK2)
-                        point1 = (c[i] + ca[i]) / (K2 * h[i]);
+                        point1 = (c[i] + ca[i] / K2) / h[i];
                     else
                         point1 = c[i] / h[i];
 
@@ -242,8 +244,8 @@ namespace ValleVik.Modeling
                 }
             }
 
-            dv.Add(max1);
-            theta.Add(max2);
+            dv.Add(UseFixedIntercept ? (UseK2 ? c[i] + ca[i] / K2 : c[i]) : max1);
+            theta.Add(UseFixedIntercept ? hIntegralList[i] : max2);
 
             if (FilterValues)
                 Logger.Log.Info(this, (h.Length - dv.Count) + " points were discarded");

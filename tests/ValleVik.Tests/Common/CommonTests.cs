@@ -105,7 +105,7 @@ namespace ValleVik.Tests.Common
 		}
 
 		[Fact]
-		public void AddedChildWithPassingDescendantIsKept()
+		public void AddedChildWithPassingDescendantIsKeptUntilItStopsPassing()
 		{
 			BasicTreeNode root = new BasicTreeNode("root", "x");
 			IObjectFilter ints = new OrFilter(new NotFilter(new NodePassFilter(typeof(BasicTreeNode))), new ValueIsInt());
@@ -113,6 +113,8 @@ namespace ValleVik.Tests.Common
 			root.Childs.Add(new BasicTreeNode("a", "no", new BasicTreeNode("b", 5)));
 			Assert.Single(view.Childs);
 			Assert.Equal("b", view.Childs[0].Childs[0].Name);
+			((BasicTreeNode)root.Childs[0].Childs[0]).Value = "s";
+			Assert.Empty(view.Childs);
 		}
 
 		class ValueIsInt : IObjectFilter

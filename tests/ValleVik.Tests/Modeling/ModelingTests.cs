@@ -52,7 +52,9 @@ namespace ValleVik.Tests.Modeling
 			// 1TCM: K1/K2 (1 - exp(-K2 t)); with VA the blood fraction is mixed in
 			double c1 = 0.3 / 0.2 * (1 - Math.Exp(-0.2 * 10));
 			Assert.Equal(c1, Value(new CM1T(), 10, 0.3, 0.2), 3);
-			Assert.Equal(0.9 * c1 + 0.1, Value(new General1TCModel(), 10, 0.3, 0.2, 0.1), 3);
+			General1TCModel g1 = new General1TCModel();
+			Assert.Equal(0.9 * c1 + 0.1, Value(g1, 10, 0.3, 0.2, 0.1), 3);
+			Assert.Equal(c1, g1.C1.Values.GetValues()[50], 3); // C1 stays the compartment curve
 			// irreversible 2TCM: C2 = K3 times the integral of C1
 			double k = 0.25, ic1 = 0.3 / k * (10 - (1 - Math.Exp(-k * 10)) / k);
 			double c2tcm = 0.3 / k * (1 - Math.Exp(-k * 10)) + 0.05 * ic1;
@@ -175,6 +177,7 @@ namespace ValleVik.Tests.Modeling
 			fit.Model.Ic.Value = 1;
 			fit.Model.Ic.Hidden = true;
 			Assert.Equal(2.0, fit.Run()[0].Value, 12);
+			Assert.Equal(2.0, fit.Run()[0].Value, 12); // the measured data is left as it was
 
 			fit = Line(new[] { 1.0, 2, 3 }, new[] { 3.0, 5, 7 });
 			fit.Model.Slp.Value = 1;
@@ -197,14 +200,34 @@ namespace ValleVik.Tests.Modeling
 		}
 
 		[Fact]
-		public void LoganWithFixedInterceptFitsTheSlope()
+		public void PatlakAndLoganWithFixedInterceptFitTheSlope()
 		{
-			LoganFit logan = new LoganFit { UseFixedIntercept = true, Plasma = Data.Tac(Data.Grid(0.1, 601), Data.Plasma), Tissue = Data.Simulated(new General1TCModel(), 0.3, 0.2, 0) };
+			ITimeDataSeries plasma = Data.Tac(Data.Grid(0.1, 601), Data.Plasma), tissue = Data.Simulated(new General1TCModel(), 0.3, 0.2, 0);
+			double[] px = null;
+			foreach (PatlakLoganBase fit in new PatlakLoganBase[] { new PatlakFit(), new LoganFit() })
+			{
+				fit.UseFixedIntercept = true;
+				fit.Plasma = plasma;
+				fit.Tissue = tissue;
+				fit.Init();
+				ParameterList p = fit.Run();
+				double[] x = fit.Theta.GetValues(), y = fit.Dv.GetValues();
+				Assert.Equal(0.0, p[1].Value);
+				Assert.Equal(Vector.Dot(x, y) / Vector.Dot(x, x), p[0].Value, 9);
+				// every point, the last too, is raw: x is the plasma integral, Patlak's y the tissue
+				if (px == null) Assert.Equal(tissue.Values.GetValues(), y);
+				Assert.Equal(px ?? x, x);
+				px = x;
+			}
+		}
+
+		[Fact]
+		public void LoganWithReferenceRegionGivesDistributionVolumeRatio()
+		{
+			// reference K1/k2' = 3 with k2' = 0.1, target K1/K2 = 4.5: DVR 1.5
+			LoganFit logan = new LoganFit { UseK2 = true, K2 = 0.1, Plasma = Data.Simulated(new General1TCModel(), 0.3, 0.1, 0), Tissue = Data.Simulated(new General1TCModel(), 0.45, 0.1, 0) };
 			logan.Init();
-			ParameterList p = logan.Run();
-			double[] x = logan.Theta.GetValues(), y = logan.Dv.GetValues();
-			Assert.Equal(0.0, p[1].Value);
-			Assert.Equal(Vector.Dot(x, y) / Vector.Dot(x, x), p[0].Value, 9);
+			Assert.Equal(1.5, logan.Run()[0].Value, 1);
 		}
 
 		[Fact]
@@ -335,6 +358,7 @@ namespace ValleVik.Tests.Modeling
 				Assert.Equal(1.0, x[1], 9);
 			}
 			Assert.True(LinearEquations.IsPositiveDefinite(a));
+			Assert.False(LinearEquations.IsPositiveDefinite(Matrix.CreateFromRows(new[] { 1.0, 2 }, new[] { 2.0, 1 })));
 		}
 
 		[Fact]
@@ -381,6 +405,7 @@ namespace ValleVik.Tests.Modeling
 			Assert.Equal(new[] { 2.25, 6.25 }, i1);
 			Assert.Equal(5.0, ModelUtils.Interpolate(t, y, 2.5));
 			Assert.Equal(new[] { 0.5, 0.5, 0.5, 0.5 }, ModelUtils.HalfTimeDifs(new TimeSeries(t, TimeUnit.Minute)).GetValues());
+			Assert.Equal("kBq*min/ml", ModelUtils.CalcRefIntegral(Data.Tac(t, x => x), DataUnit.KiloBecquerelsPerMillilitre).Values.Unit.UnitString);
 
 			double[] ie, iie;
 			LinearIntegration.IntegrateToFrameMidTimes(new[] { 0.0, 1 }, new[] { 1.0, 2 }, new[] { 1.0, 1 }, out ie, out iie);
