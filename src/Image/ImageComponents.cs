@@ -198,14 +198,16 @@ namespace ValleVik.Image
             }
             else
             {
-                // A prefix match: "scan1" also finds "scan10.img". An empty directory name from a
-                // bare file name is passed straight to DirectoryInfo.
+                // A prefix match, below kept to names where "_" or "." follows the base name:
+                // "scan1" finds "scan1_frame0.i.hdr" but not "scan10.img". An empty directory name
+                // from a bare file name is passed straight to DirectoryInfo.
                 searchpattern = System.IO.Path.GetFileName(basePath) + '*';
                 searchdir = System.IO.Path.GetDirectoryName(basePath);
             }
             System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(searchdir);
             System.IO.FileInfo[] files = di.GetFiles(searchpattern, System.IO.SearchOption.TopDirectoryOnly);
-            return files;
+            int n = searchpattern.Length - 1;
+            return n == 0 ? files : Array.FindAll(files, f => f.Name.Length == n || "_.".IndexOf(f.Name[n]) >= 0);
         }
         /// <summary>
         /// Strips all instances of the set of 'extensions' from the end of 'basePath'.

@@ -92,7 +92,6 @@ namespace ValleVik.Image
             this.Datatype = new DataType(hdr.Datatype.Encoding, ByteOrder.BigEndian);
             this.Dataunit = hdr.Dataunit;
             this.Dimensions = hdr.Dimensions;
-            this.DoseStartTime = hdr.DoseStartTime;
             this.Facility = hdr.Facility;
             this.FrameTimes = hdr.FrameTimes;
             this.InjectedDose = hdr.InjectedDose;
@@ -108,6 +107,8 @@ namespace ValleVik.Image
             this.ScanStartTime = hdr.ScanStartTime;
             this.StudyDescription = hdr.StudyDescription;
             this.StudyStartTime = hdr.StudyStartTime;
+            // After the study start: Interfile stores the dose time relative to it.
+            this.DoseStartTime = hdr.DoseStartTime;
             this.SystemDescription = hdr.SystemDescription;
             this.VoxelSize = hdr.VoxelSize;
             this.XDirection = hdr.XDirection;

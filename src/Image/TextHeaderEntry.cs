@@ -227,9 +227,7 @@ namespace ValleVik.Image
 
         public string GetString()
         {
-            // This has no empty check, unlike the indexed getters, and the joined text is
-            // lowercased. Value and ToString return this lowercase form, while GetString(index)
-            // and GetStrings keep the original case.
+            // This has no empty check, unlike the indexed getters. The joined text keeps its case.
             if (values.Length > 0)
             {
                 StringBuilder sb = new StringBuilder();
@@ -238,7 +236,7 @@ namespace ValleVik.Image
                 for (int i = 1; i < values.Length; i++)
                 { sb.Append(ValueSeparators[0] + values[i]); }
 
-                return sb.ToString().ToLowerInvariant();
+                return sb.ToString();
             }
             else
                 return string.Empty;

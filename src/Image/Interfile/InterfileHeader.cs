@@ -213,6 +213,22 @@ namespace ValleVik.Image.Interfile
             } // set
         }
 
+        public override Point Origin
+        {
+            get
+            {
+                // A missing origin reads as 0 mm on that axis.
+                return new Point(baseHeader.GetFloat("origin (mm) [1]", 0f),
+                    baseHeader.GetFloat("origin (mm) [2]", 0f), baseHeader.GetFloat("origin (mm) [3]", 0f));
+            } // get
+            set
+            {
+                baseHeader.GetOrAdd("origin (mm) [1]").SetValue(value.X);
+                baseHeader.GetOrAdd("origin (mm) [2]").SetValue(value.Y);
+                baseHeader.GetOrAdd("origin (mm) [3]").SetValue(value.Z);
+            } // set
+        }
+
         public override Isotope Isotope
         {
             get
@@ -292,12 +308,12 @@ namespace ValleVik.Image.Interfile
         {
             get
             {
-                string format = baseHeader.GetString("!number format", string.Empty);
+                string format = baseHeader.GetString("!number format", string.Empty).ToLowerInvariant();
                 int bpp = baseHeader.GetInt("!number of bytes per pixel", 0);
-                string en = baseHeader.GetString("imagedata byte order", string.Empty);
+                string en = baseHeader.GetString("imagedata byte order", string.Empty).ToLowerInvariant();
 
                 ByteOrder bo;
-                // The value is lower-cased when read, e.g. "BIGENDIAN" or "big endian".
+                // Values are compared in lower case, e.g. "BIGENDIAN" or "big endian".
                 if (en.Contains("big")) bo = ByteOrder.BigEndian;
                 else if (en.Contains("little")) bo = ByteOrder.LittleEndian;
                 else bo = ByteOrder.MachineOrder;
@@ -343,9 +359,9 @@ namespace ValleVik.Image.Interfile
         {
             get
             {
-                string modality = baseHeader.GetString("!imaging modality", string.Empty);
-                // This is a prefix match, so values like "PET/CT" map to the first type whose
-                // prefix fits.
+                string modality = baseHeader.GetString("!imaging modality", string.Empty).ToUpperInvariant();
+                // This is a prefix match, regardless of case, so values like "PET/CT" map to the
+                // first type whose prefix fits.
                 if (modality.StartsWith("NUCMED"))
                     return ImageModality.NuclearMedicine;
                 if (modality.StartsWith("CT"))
@@ -421,8 +437,10 @@ namespace ValleVik.Image.Interfile
             set
             {
                 // Depends on StudyStartTime, so the study start must be set before the dose start,
-                // or the stored offset is wrong.
-                baseHeader.GetOrAdd("relative time of tracer injection").SetValue((value - StudyStartTime).TotalSeconds);
+                // or the stored offset is wrong. An unset dose time is not stored (its offset would
+                // not read back as a float) and reads as the study start.
+                if (value != DefaultTime)
+                    baseHeader.GetOrAdd("relative time of tracer injection").SetValue((value - StudyStartTime).TotalSeconds);
             } // set
         }
 

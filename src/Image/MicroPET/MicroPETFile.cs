@@ -95,8 +95,9 @@ namespace ValleVik.Image.MicroPET
                 mph = new MicroPETHeader(h);
 
             // Each frame's scale factor is the slope its data were written with, less the header's
-            // corrections that the reader multiplies in again.
-            double corrections = ImageCorrection.CombinedCorrection(mph.Corrections, false).Coefficient;
+            // corrections that the reader multiplies in again, and converted from the image's unit
+            // to the header's (kBq/ml to Bq/cc multiplies by 1000).
+            double corrections = ImageCorrection.CombinedCorrection(mph.Corrections, false).Coefficient / Unit.ConvertValue(Header.Dataunit, mph.Dataunit, 1, 1);
             for (int f = 0; f < mph.Dimensions.Frames; f++)
             {
                 mph.GetFrameHeader(f).SetValue("scale_factor", s.ScalingForPlane(f * mph.Dimensions.Planes).Slope / corrections);

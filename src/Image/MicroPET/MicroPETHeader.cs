@@ -168,16 +168,17 @@ namespace ValleVik.Image.MicroPET
                     case MicroPETCalibrationUnits.Bqcc:
                         return DataUnit.BecquerelsPerMillilitre;
                     case MicroPETCalibrationUnits.nCicc:
-                        return DataUnit.MilliCuriePerMillilitre;
+                        return new DataUnit(DataUnit.MilliCuriePerMillilitre, 1E-6, "nCi/ml");
                     case MicroPETCalibrationUnits.Ccts:
                     default:
                         return DataUnit.Unknown;
                 }
             }
-            // Any unit assigned is stored as code 2; the value passed is not inspected.
+            // A unit convertible to Bq/ml is stored as code 2 (Bq/cc), and MicroPETFile.WriteHeader
+            // converts the values to it; any other unit as code 0.
             set
             {
-                this.mainHeader.SetValue("calibration_units", 2);
+                this.mainHeader.SetValue("calibration_units", Unit.AreConvertible(value, DataUnit.BecquerelsPerMillilitre) ? 2 : 0);
             }
         }
         /// <summary>

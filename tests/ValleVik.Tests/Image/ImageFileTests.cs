@@ -15,7 +15,7 @@ namespace ValleVik.Tests.Image
 	using FileType = ValleVik.Image.ImageFile.ImageFileType;
 
 	/// <summary>
-	/// A folder of its own under the temp path, lower case (Interfile lower-cases the data file names it reads).
+	/// A folder of its own under the temp path.
 	/// </summary>
 	public sealed class TempDir : IDisposable
 	{
@@ -72,6 +72,41 @@ namespace ValleVik.Tests.Image
 			}
 		}
 	
+		[Fact] // I2: Interfile keeps the case of values and the dose time, and takes only its own frames
+		public void InterfileKeepsCaseDoseTimeAndOwnFrames()
+		{
+			using (TempDir dir = new TempDir())
+			{
+				ImageFile f = Make(FileType.Interfile);
+				f.Header.PatientInfo = new PersonInfo(new PersonName("Doe, John"), "P0042", "", Sex.Male, new DateTime(1950, 3, 4), 1.7, 70, "");
+				f.Header.Modality = ImageModality.PositronEmissionTomography;
+				f.Header.StudyStartTime = new DateTime(2020, 4, 3, 14, 30, 0);
+				f.Header.DoseStartTime = new DateTime(2020, 4, 3, 14, 28, 0);
+				f.WriteFile(dir["Scan1"]);
+				Make(FileType.Interfile).WriteFile(dir["Scan12"]);
+				ImageFile r = ImageFile.Open(dir["Scan1"]);
+				AssertSame(r);
+				Assert.Equal("P0042", r.Header.PatientInfo.Id);
+				Assert.Equal(ImageModality.PositronEmissionTomography, r.Header.Modality);
+				Assert.Equal(new DateTime(2020, 4, 3, 14, 28, 0), r.Header.DoseStartTime);
+			}
+		}
+
+		[Fact] // I2, I6: microPET values are stored in the unit of the calibration code written
+		public void MicroPETStoresValuesInItsCalibrationUnit()
+		{
+			using (TempDir dir = new TempDir())
+			{
+				ImageFile f = Make(FileType.MicroPET);
+				f.Header.Dataunit = DataUnit.KiloBecquerelsPerMillilitre;
+				f.WriteFile(dir["m"]);
+				ImageFile r = ImageFile.Open(dir["m.img"]);
+				Assert.Equal(7, Unit.ConvertValue(r.Header.Dataunit, DataUnit.KiloBecquerelsPerMillilitre, r.Image[2]), 2);
+				File.WriteAllText(dir["m.img.hdr"], File.ReadAllText(dir["m.img.hdr"]).Replace("calibration_units 2", "calibration_units 1"));
+				Assert.Equal(37, Unit.ConvertValue(ImageFile.Open(dir["m.img"]).Header.Dataunit, DataUnit.BecquerelsPerMillilitre, 1), 6);
+			}
+		}
+
 		[Fact] // I6 raw: the values themselves at the path, header text beside it
 		public void RawIsWrittenAndReadWithItsHeaderText()
 		{

@@ -81,9 +81,9 @@ namespace ValleVik.Tests.IxroNo
 		[Fact]
 		public void ConvertWritesInterfileCopies() // X3
 		{
-			// Interfile keeps no origin, so the moved origin can't be read back from the copy.
-			string img = ThreeFrames();
-			string reg = Write("reg", new double[] { 0 }, new double[] { 60 }, (f, i) => 1);
+			string img = ThreeFrames(), reg = dir["reg.hdr"];
+			ImageFile d = ImageFile.Open(img); // the same image, centre 10, 20, 30 mm away
+			ImageFile.Create(new GenericHeader(d.Header) { Origin = d.Header.Origin + new Point(10, 20, 30) }, d.Image, FileType.Nifti).WriteFile(dir["reg"]);
 			Directory.CreateDirectory(dir["out"]);
 			string copy = Path.Combine(dir["out"], "dyn.hdr");
 			foreach (string[] args in new[] { new[] { "--reg", reg }, new string[0] }) {
@@ -91,6 +91,7 @@ namespace ValleVik.Tests.IxroNo
 				Assert.Equal(FileType.Interfile, ImageFile.GetFileType(copy));
 				Assert.Equal(Values(img), Values(copy));
 				Assert.Equal(new double[] { 0, 60, 180 }, ImageFile.Open(copy).Header.FrameTimes.StartTimes.GetValues(TimeUnit.Second));
+				Assert.Equal((d.Header.Origin + new Point(10, 20, 30) * args.Length / 2).ToArray(), ImageFile.Open(copy).Header.Origin.ToArray());
 			}
 		}
 
