@@ -92,7 +92,7 @@ namespace ValleVik.Image {
 		/// <summary>
 		/// Get the bytes from the source
 		/// </summary>
-		public byte[] GetBytes() {
+		public virtual byte[] GetBytes() {
 			// Load lazily. After Unload the bytes are read again from the file segment, or come
 			// back as zeros of ByteLength when there is no file.
 			if (bytes == null) {

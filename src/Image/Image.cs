@@ -459,7 +459,7 @@ namespace ValleVik.Image
         public void GetScaledValues(float[] scaled, int index, int p, int position, int count)
         {
             ScaledPixelSource pl = indexer.GetPlane(p);
-            pl.GetScaledValues(scaled, index, position, count);
+            indexer.GetScaledValues(pl, scaled, index, position, count);
             // Frees the plane's loaded data after each read when AutoUnload is set. Later reads
             // load it again.
             if (autoUnload)
@@ -523,12 +523,12 @@ namespace ValleVik.Image
 
         public Image GetPlane(int i)
         {
-            return new Image(indexer.GetPlane(i), Dimensions.PlaneDimensions);
+            return indexer.Present(new Image(indexer.GetPlane(i), Dimensions.PlaneDimensions));
         }
 
         public Image GetFrame(int i)
         {
-            return new Image(indexer.GetPlaneList(i), Dimensions.FrameDimensions);
+            return indexer.Present(new Image(indexer.GetPlaneList(i), Dimensions.FrameDimensions));
         }
 
         /// <summary>
@@ -768,7 +768,7 @@ namespace ValleVik.Image
         {
             get
             {
-                return (float) indexer.GetPlane(plane).GetScaledValue(index);
+                return (float) indexer.GetPlane(plane).GetScaledValue(indexer.GetIndex(index));
             }
         }
 
@@ -821,7 +821,7 @@ namespace ValleVik.Image
                 Dimensions frame = Dimensions.GetSubDimension(3);
                 for (int fr = 0; fr < Dimensions.Frames; fr++)
                 {
-                    yield return new Image(indexer.GetPlaneList(fr), frame);
+                    yield return indexer.Present(new Image(indexer.GetPlaneList(fr), frame));
                 }
             }
         }
@@ -833,7 +833,7 @@ namespace ValleVik.Image
                 Dimensions plane = Dimensions.GetSubDimension(2);
                 foreach (ScaledPixelSource p in indexer.GetPlaneList())
                 {
-                    yield return new Image(p, plane);
+                    yield return indexer.Present(new Image(p, plane));
                 }
             }
         }
@@ -893,6 +893,27 @@ namespace ValleVik.Image
             public virtual int GetPlaneIndex(int plane)
             {
                 return plane;
+            }
+
+            /// <summary>
+            /// Maps a presented position within a plane to the stored one.
+            /// </summary>
+            public virtual int GetIndex(int index)
+            {
+                return index;
+            }
+
+            public virtual void GetScaledValues(ScaledPixelSource plane, float[] scaled, int index, int position, int count)
+            {
+                plane.GetScaledValues(scaled, index, position, count);
+            }
+
+            /// <summary>
+            /// Gives a sub-image made of this image's planes the same row and column flips.
+            /// </summary>
+            public virtual Image Present(Image i)
+            {
+                return i;
             }
 
             public ScaledPixelSource GetPlane(int plane)
@@ -1087,6 +1108,26 @@ namespace ValleVik.Image
                     return (frameStart + plane / planes * frameStep) * planes + planeStart + plane % planes * planeStep;
                 }
 
+                public override int GetIndex(int index)
+                {
+                    return (rowStart + index / columnLength * rowStep) * img.Dimensions.Columns + columnStart + index % columnLength * columnStep;
+                }
+
+                public override void GetScaledValues(ScaledPixelSource plane, float[] scaled, int index, int position, int count)
+                {
+                    for (int i = 0; i < count; i++)
+                        scaled[index + i] = (float)plane.GetScaledValue(GetIndex(position + i));
+                }
+
+                public override Image Present(Image i)
+                {
+                    if (columnStep < 0)
+                        i.FlipColumns();
+                    if (rowStep < 0)
+                        i.FlipRows();
+                    return i;
+                }
+
                 /// <summary>
                 /// planeArray is a single buffer per indexer, filled when enumeration starts. Two
                 /// plane enumerations interleaved on one indexer overwrite each other's values. A
@@ -1110,23 +1151,13 @@ namespace ValleVik.Image
                     }
                 }
 
-                public override IEnumerable<int> GetFrameIndex()
-                {
-                    int frame = frameStart;
-                    for (int fi = 0; fi < frameLength; fi++)
-                    {
-                        yield return frame;
-                        frame += frameStep;
-                    }
-                }
-
                 /// <summary>
                 /// Always yields Dimensions.Planes indexes, starting at planeStart within the
-                /// frame.
+                /// frame the presented frame maps to.
                 /// </summary>
                 public override IEnumerable<int> GetPlaneIndexes(int frame)
                 {
-                    int start = frame * img.Dimensions.Planes + planeStart;
+                    int start = (frameStart + frame * frameStep) * img.Dimensions.Planes + planeStart;
                     int i = start;
                     for (int pi = 0; pi < img.Dimensions.Planes; pi++)
                     {

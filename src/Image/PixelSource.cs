@@ -206,6 +206,16 @@ namespace ValleVik.Image
 		}
 
 		/// <summary>
+		/// Native values in memory hold the data, so the bytes are taken from them.
+		/// </summary>
+		public override byte[] GetBytes()
+		{
+			if (pixelValues != null)
+				SaveNativeArray();
+			return base.GetBytes();
+		}
+
+		/// <summary>
 		/// Loads the data unless the native values are already in memory.
 		/// </summary>
 		public override void Load()
@@ -231,7 +241,7 @@ namespace ValleVik.Image
 		/// <param name="offset">The offset in the destination.</param>
 		private void Read(Array buffer, int offset)
 		{
-			byte[] bytes = GetBytes();
+			byte[] bytes = base.GetBytes();
 			// The offset is counted in values and converted to bytes for BlockCopy.
 			Buffer.BlockCopy(bytes, 0, buffer, offset * this.DataType.Encoding.BytesPerValue, base.ByteLength);
 			UpdateStatistics();

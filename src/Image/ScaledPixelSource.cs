@@ -49,7 +49,6 @@ namespace ValleVik.Image
 		public ScaledPixelSource(float[] t, Scaling s, DataType dt) : base(t.Length, dt)
 		{
 			scale = s;
-			// SaveScaledValues unscales t in place, so the caller's array is modified.
 			SaveScaledValues(t, 0);
 		}
 
@@ -187,10 +186,12 @@ namespace ValleVik.Image
 		/// <param name="index">The initial position in the scaled values array.</param>
 		public void SaveScaledValues(float[] scaledValues, int index)
 		{
-			// Unscales the caller's array in place before converting it to the native type.
-			Unscale(scaledValues, index, ValueLength, Scaling);
+			// Unscales a copy, so the caller's array keeps its values.
+			float[] copy = new float[ValueLength];
+			Array.Copy(scaledValues, index, copy, 0, ValueLength);
+			Unscale(copy, 0, ValueLength, Scaling);
 			Array nativeArray = GetNativeArray();
-			DataType.Encoding.CopyToNative(scaledValues, index, nativeArray, 0, ValueLength);
+			DataType.Encoding.CopyToNative(copy, 0, nativeArray, 0, ValueLength);
 			SetNativeArray(nativeArray);
 		}
 		

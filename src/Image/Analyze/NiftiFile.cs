@@ -62,9 +62,9 @@ namespace ValleVik.Image.Analyze
         /// <returns>Scaling factors for plane.</returns>
         protected override Scaling GetScalingForPlane(int i)
         {
-            // A slope of 0 means no scaling, so it is treated as 1 to avoid zeroing every value.
+            // A slope of 0 means no scaling at all: slope 1 and intercept 0.
             double s = NiftiHeader.SclSlope;
-            return new Scaling(s == 0 ? 1 : s, NiftiHeader.SclInter);
+            return s == 0 ? new Scaling(1, 0) : new Scaling(s, NiftiHeader.SclInter);
         }
 
         /// <summary>

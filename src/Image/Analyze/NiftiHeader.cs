@@ -172,7 +172,7 @@ namespace ValleVik.Image.Analyze
 
 		/// <summary>
 		/// Same qform, sform, identity priority as CalculateOrigin; each vector is normalised at
-		/// the end, so scaling in srow rows is dropped.
+		/// the end, so scaling in srow columns is dropped.
 		/// </summary>
 		void CalculateTransformation()
 		{
@@ -203,7 +203,7 @@ namespace ValleVik.Image.Analyze
 				yVector = new Point(2.0 * (a * d - b * c), (b_2 + d_2 - a_2 - c_2), 2.0 * (c * d + a * b));
 				// QFac (-1 or 1) flips only the z column, giving a left-handed frame when
 				// pixdim[0] is negative.
-				zVector = new Point(2.0 * (b * d + a * c), 2.0 * (c * d - a * b), a_2 + d_2 - c_2 - b_2) * (double)QFac;
+				zVector = new Point(-2.0 * (b * d + a * c), 2.0 * (a * b - c * d), a_2 + d_2 - c_2 - b_2) * (double)QFac;
 			}
 			else
 				if(this.SFormCode > 0)
@@ -213,12 +213,12 @@ namespace ValleVik.Image.Analyze
 				//http://nifti.nimh.nih.gov/pub/dist/src/niftilib/nifti1.h
 
 				//Transformation vectors...
-				xVector = new Point(SrowX);
-				yVector = new Point(SrowY);
-				zVector = new Point(SrowZ);
+				xVector = new Point(SrowX[0], SrowY[0], SrowZ[0]);
+				yVector = new Point(SrowX[1], SrowY[1], SrowZ[1]);
+				zVector = new Point(SrowX[2], SrowY[2], SrowZ[2]);
 
-                // Negating the x and y parts of each row applies the same sign flip used for the
-                // origin.
+                // The axes are the columns of the affine. Negating their x and y parts applies the
+                // same sign flip used for the origin.
                 xVector.X = -xVector.X;
                 xVector.Y = -xVector.Y;
                 yVector.X = -yVector.X;

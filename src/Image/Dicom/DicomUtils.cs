@@ -36,11 +36,11 @@ namespace ValleVik.Image.Dicom {
         public static Dimensions CalculateDicomDimensions(Dimensions d, IList<DicomSliceHeader> slices) {
             int f = d.Frames;
             int p = d.Planes;
-            // When the header's frames × planes is below the slice count, frames are counted from
+            // When the header's frames × planes differs from the slice count, frames are counted from
             // changes in FrameStart between neighbouring slices. For example, starts
             // 0,0,0,60,60,60 give f = 2 and p = 6 / 2 = 3. Slices must be ordered by frame, and
             // any remainder of the division is dropped.
-            if (f * p < slices.Count) { // individual dicom files for each slice
+            if (f * p != slices.Count) { // individual dicom files for each slice
                 f = 1;
                 // so count number of frames again
                 for (int i = 1; i < slices.Count; i++) {

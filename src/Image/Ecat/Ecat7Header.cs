@@ -261,6 +261,8 @@ namespace ValleVik.Image.Ecat
                 {
                     h.DataType = DataTypeToEcat(value.Encoding);
                 }
+                // One matrix per frame is a volume; ECAT 7 has volume types for 8 and 16 bits only.
+                MainHeader.FileType = value.Encoding.BytesPerValue == 1 ? EcatImageType.ecat7_VOLUME8 : EcatImageType.ecat7_VOLUME16;
             }
         }
 
@@ -308,8 +310,10 @@ namespace ValleVik.Image.Ecat
                 MainHeader.NumBedPos = (short)value.BedPositions;
                 foreach (Ecat7ImageHeader h in imageHeaders)
                 {
+                    h.NumDimensions = 3;
                     h.XDimension = (short)value.Columns;
                     h.YDimension = (short)value.Rows;
+                    h.ZDimension = (short)value.Planes;
                 }
             }
         }

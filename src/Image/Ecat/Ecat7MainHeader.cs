@@ -22,6 +22,12 @@ namespace ValleVik.Image.Ecat
             set { SetShort(48, value); }
         }
         [Header]
+        public EcatImageType FileType
+        {
+            get { return (EcatImageType)GetShort(50); }
+            set { SetShort(50, (short)value); }
+        }
+        [Header]
         public int ScanStartTime
         {
             get { return GetInt(62); }

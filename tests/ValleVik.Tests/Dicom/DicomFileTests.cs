@@ -34,6 +34,7 @@ namespace ValleVik.Tests.Dicom
 			ImageFile src = ImageFileTests.Make(FileType.RawImage);
 			src.Header.PatientInfo = new PersonInfo(new PersonName("Doe, John"), "p12", "", Sex.Female, new DateTime(1950, 3, 4), 1.7, 70, "");
 			src.Header.Isotope = Isotope.Parse("F-18");
+			Assert.Equal(1, src.Image[0]); // values read before writing are written all the same
 			ImageFile f = ImageFile.Create(src.Header, src.Image, FileType.Dicom);
 			f.WriteFile(dir[name]);
 			return f;
@@ -70,6 +71,19 @@ namespace ValleVik.Tests.Dicom
 					Assert.Equal(6586.2, r.Header.Isotope.Halflife(TimeUnit.Second), 1);
 					Assert.Equal(AcquisitionType.Dynamic, r.Header.AcquisitionType);
 				}
+			}
+		}
+
+		[Fact] // one file of a series is read as the one plane it holds
+		public void OneFileOfASeriesIsReadAlone()
+		{
+			using (TempDir dir = new TempDir())
+			{
+				WriteSeries(dir);
+				ImageFile r = Within(() => ImageFile.Read(dir["s_000004"]));
+				Dimensions d = r.Header.Dimensions;
+				Assert.Equal(new[] { 4, 3, 1, 1 }, new[] { d.Columns, d.Rows, d.Planes, d.Frames });
+				Assert.Equal(3 * 36 + 1, r.Image[0], 1);
 			}
 		}
 

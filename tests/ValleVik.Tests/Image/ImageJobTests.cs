@@ -61,6 +61,9 @@ namespace ValleVik.Tests.Image
 			Assert.Equal(3 * 47 + 1, img[47], 2);
 			img.SetFrame(0, img.GetFrame(2));
 			Assert.Equal(img[48], img[0]);
+			float[] b = img.ToArray();
+			img.WriteScaled(b, 0);
+			Assert.Equal(3 * 47 + 1, b[47]); // the caller's buffer keeps its values
 		}
 
 		[Fact]
@@ -74,11 +77,55 @@ namespace ValleVik.Tests.Image
 			Assert.Equal(3 * 11 + 1, img.First(), 2);
 			img.FlipPlanes();
 			Assert.Equal(3 * (12 + 11) + 1, img.First(), 2);
-			// Plane 2 is frame 1's first plane, stored second in that frame.
-			Assert.Equal(3 * 36 + 1, img.GetPlane(2)[0], 2);
+			// Plane 2 is frame 1's first plane, stored second in that frame, with rows and columns flipped.
+			Assert.Equal(3 * 47 + 1, img.GetPlane(2)[0], 2);
 			// A crop keeps each plane's own scaling: planes differ in scale here.
 			Img c = img.Crop(new[] { 0, 0, 0, 0 }, new[] { 4, 3, 1, 1 });
 			Assert.Equal(3 * 23 + 1, c.First(), 2);
+			// Every read path follows the flips, as enumeration does.
+			img.FlipFrames();
+			float[] read = new float[72];
+			img.Read(read, 0, 0L, 72);
+			Assert.Equal(img, read);
+			Assert.Equal(img, Enumerable.Range(0, 72).Select(i => img[i]));
+			Assert.Equal(img.Take(24), img.GetFrame(0));
+		}
+
+		[Fact] // a constant image (slope 0) and rotated axes, from the qform and from an sform-only header
+		public void NiftiKeepsConstantValuesAndAxes()
+		{
+			using (TempDir dir = new TempDir())
+			{
+				ImageFile f = ImageFileTests.Make(FileType.Nifti);
+				f.Image = new Img(Enumerable.Repeat(5f, 72).ToArray(), Dims, DataEncoding.Int16Bits);
+				double c = Math.Sqrt(0.75);
+				f.Header.XDirection = new Point(c, 0, -0.5);
+				f.Header.ZDirection = new Point(0.5, 0, c);
+				f.WriteFile(dir["n"]);
+				ImageFile r = ImageFile.Open(dir["n.hdr"]);
+				Assert.All(r.Image, v => Assert.Equal(5, v));
+				ImageHeader h = r.Header;
+				Assert.Equal(new[] { c, 0, -0.5, 0, 1, 0, 0.5, 0, c }.Select(v => Math.Round(v, 3)), new[] { h.XDirection, h.YDirection, h.ZDirection }.SelectMany(p => p.ToArray()).Select(v => Math.Round(v, 3)));
+
+				byte[] b = File.ReadAllBytes(dir["n.hdr"]);
+				new byte[] { 0, 0, 1, 0 }.CopyTo(b, 252); // qform_code 0, sform_code 1
+				Buffer.BlockCopy(new[] { 0.866f, -0.5f, 0, 0, 0.5f, 0.866f, 0, 0, 0, 0, 1, 0 }, 0, b, 280, 48);
+				File.WriteAllBytes(dir["n.hdr"], b);
+				Assert.Equal(new[] { -0.866, -0.5, 0 }, ImageFile.Open(dir["n.hdr"]).Header.XDirection.ToArray().Select(v => Math.Round(v, 3)));
+			}
+		}
+
+		[Fact] // the main header gives the volume file type, each subheader the volume's three dimensions
+		public void Ecat7HeadersDescribeTheVolume()
+		{
+			using (TempDir dir = new TempDir())
+			{
+				ImageFileTests.Make(FileType.Ecat7).WriteFile(dir["e.v"]);
+				byte[] b = File.ReadAllBytes(dir["e.v"]);
+				Func<int, int> s16 = i => b[i] << 8 | b[i + 1];
+				int sub = 512 * (b[535] - 1); // the first directory entry's subheader block
+				Assert.Equal(new[] { 7, 3, 4, 3, 2 }, new[] { s16(50), s16(sub + 2), s16(sub + 4), s16(sub + 6), s16(sub + 8) });
+			}
 		}
 
 		[Fact] // I5
