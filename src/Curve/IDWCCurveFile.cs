@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using ValleVik.Common;
+using ValleVik.Image;
 using static ValleVik.Common.Logger;
 
 namespace ValleVik.Curve

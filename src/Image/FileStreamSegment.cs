@@ -138,22 +138,18 @@ namespace ValleVik.Image {
 		}
 
 		/// <summary>
-		/// Current shared file stream. Each thread has its own, so images read or written on
-		/// different threads do not move or close each other's stream.
+		/// Current shared file stream.
 		/// </summary>
-		[ThreadStatic]
-		private static FileStream currentStream;
+		private static FileStream currentStream = null;
 
 		/// <summary>
 		/// The FileMode that the file is open with.
 		/// </summary>
-		[ThreadStatic]
 		private static FileMode mode;
 
 		/// <summary>
 		/// The FileAccess that the file is open with.
 		/// </summary>
-		[ThreadStatic]
 		private static FileAccess access;
 
 		/// <summary>

@@ -1,5 +1,7 @@
 using System.Xml.XPath;
 using ValleVik.Common;
+using ValleVik.Image;
+using ValleVik.Data;
 
 namespace ValleVik.Modeling
 {

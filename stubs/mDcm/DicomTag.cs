@@ -69,13 +69,11 @@ namespace mDcm.Data
         internal static readonly DicomTag MediaStorageSOPInstanceUID = T(0x00020003, "UI", "Media Storage SOP Instance UID");
         internal static readonly DicomTag TransferSyntaxUID = T(0x00020010, "UI", "Transfer Syntax UID");
         internal static readonly DicomTag ImplementationClassUID = T(0x00020012, "UI", "Implementation Class UID");
-        internal static readonly DicomTag ImplementationVersionName = T(0x00020013, "SH", "Implementation Version Name");
         internal static readonly DicomTag Item = T(0xFFFEE000, "UN", "Item");
         internal static readonly DicomTag ItemDelimitationItem = T(0xFFFEE00D, "UN", "Item Delimitation Item");
         internal static readonly DicomTag SequenceDelimitationItem = T(0xFFFEE0DD, "UN", "Sequence Delimitation Item");
 
         public static readonly DicomTag SpecificCharacterSet = T(0x00080005, "CS", "Specific Character Set");
-        public static readonly DicomTag ImageType = T(0x00080008, "CS", "Image Type");
         public static readonly DicomTag SOPClassUID = T(0x00080016, "UI", "SOP Class UID");
         public static readonly DicomTag SOPInstanceUID = T(0x00080018, "UI", "SOP Instance UID");
         public static readonly DicomTag StudyDate = T(0x00080020, "DA", "Study Date");
@@ -94,7 +92,6 @@ namespace mDcm.Data
         public static readonly DicomTag CodeMeaning = T(0x00080104, "LO", "Code Meaning");
         public static readonly DicomTag StationName = T(0x00081010, "SH", "Station Name");
         public static readonly DicomTag StudyDescription = T(0x00081030, "LO", "Study Description");
-        public static readonly DicomTag SeriesDescription = T(0x0008103E, "LO", "Series Description");
         public static readonly DicomTag PerformingPhysiciansName = T(0x00081050, "PN", "Performing Physician's Name");
         public static readonly DicomTag OperatorsName = T(0x00081070, "PN", "Operators' Name");
 
@@ -133,7 +130,6 @@ namespace mDcm.Data
         public static readonly DicomTag Rows = T(0x00280010, "US", "Rows");
         public static readonly DicomTag Columns = T(0x00280011, "US", "Columns");
         public static readonly DicomTag PixelSpacing = T(0x00280030, "DS", "Pixel Spacing");
-        public static readonly DicomTag CorrectedImage = T(0x00280051, "CS", "Corrected Image");
         public static readonly DicomTag BitsAllocated = T(0x00280100, "US", "Bits Allocated");
         public static readonly DicomTag BitsStored = T(0x00280101, "US", "Bits Stored");
         public static readonly DicomTag HighBit = T(0x00280102, "US", "High Bit");
@@ -151,8 +147,6 @@ namespace mDcm.Data
         public static readonly DicomTag PatientGantryRelationshipCodeSequence = T(0x00540414, "SQ", "Patient Gantry Relationship Code Sequence");
         public static readonly DicomTag SeriesType = T(0x00541000, "CS", "Series Type");
         public static readonly DicomTag Units = T(0x00541001, "CS", "Units");
-        public static readonly DicomTag CountsSource = T(0x00541002, "CS", "Counts Source");
-        public static readonly DicomTag DecayCorrection = T(0x00541102, "CS", "Decay Correction");
         public static readonly DicomTag FrameReferenceTime = T(0x00541300, "DS", "Frame Reference Time");
         public static readonly DicomTag ImageIndex = T(0x00541330, "US", "Image Index");
 

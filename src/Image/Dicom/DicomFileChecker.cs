@@ -8,9 +8,9 @@ namespace ValleVik.Image.Dicom
         private int filesFound;
 
         /// <summary>
-        /// One per instance, so that concurrent checks do not wake each other.
+        /// Static and shared by every instance, so concurrent checks can wake each other.
         /// </summary>
-        private AutoResetEvent waitEvent = new AutoResetEvent(false);
+        private static AutoResetEvent waitEvent = new AutoResetEvent(false);
 
         public bool IsDicomDir(string basePath)
         {
@@ -41,7 +41,7 @@ namespace ValleVik.Image.Dicom
             return filesFound > 0;
         }
 
-        private void ScanComplete(DicomFileScanner scanner)
+        private static void ScanComplete(DicomFileScanner scanner)
         {
             waitEvent.Set();
         }

@@ -15,10 +15,10 @@ namespace ValleVik.Image.Dicom
     public class DicomHeader : ImageHeader, INativeHeader, ITreeNode, IEnumerable<DicomSliceHeader>
     {
         /// <summary>
-        /// One per instance, so that concurrent reads do not wake each other. Each constructor
-        /// scan blocks on it until the scanner's Complete handler sets it.
+        /// Shared by every instance. Each constructor scan blocks on it until the scanner's
+        /// Complete handler sets it.
         /// </summary>
-        private AutoResetEvent waitEvent = new AutoResetEvent(false);
+        private static AutoResetEvent waitEvent = new AutoResetEvent(false);
 
         private DicomDataSetWrapper baseHeader;
         private List<DicomSliceHeader> fileHeaders = new List<DicomSliceHeader>();
@@ -149,7 +149,7 @@ namespace ValleVik.Image.Dicom
         /// Complete handler for the base-header scan. It releases the constructor waiting on
         /// waitEvent.
         /// </summary>
-        private void BaseHeaderReady(DicomFileScanner scanner)
+        private static void BaseHeaderReady(DicomFileScanner scanner)
         {
             waitEvent.Set();
         }

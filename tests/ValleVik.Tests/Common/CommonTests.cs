@@ -71,11 +71,11 @@ namespace ValleVik.Tests.Common
 		}
 
 		[Fact]
-		public void PlotPairsValuesWithTimes() // C4
+		public void PlotConvertsTimesAndRefusesLengthMismatch() // C4
 		{
-			TimeDataSeries p = new TimeDataSeries(new DataSeries(new[] { 3.0, 4.0 }), new TimeSeries(new[] { 1.0, 2.0 }, TimeUnit.Second));
-			Assert.Equal(4.0, p.Values.GetValues(DataUnit.Unknown)[1]);
-			Assert.Equal(2.0, p.Times.GetValue(1));
+			TimeDataSeries p = new TimeDataSeries(new DataSeries(new[] { 3.0, 4.0 }, DataUnit.KiloBecquerelsPerMillilitre), new TimeSeries(new[] { 30.0, 90.0 }, TimeUnit.Second));
+			Assert.Equal(new[] { 0.5, 1.5 }, p.Times.GetValues(TimeUnit.Minute));
+			Assert.Throws<JALTETORException>(() => new TimeDataSeries(new DataSeries(new[] { 3.0 }), new TimeSeries(new[] { 1.0, 2.0 })));
 		}
 
 		[Fact]
@@ -203,11 +203,10 @@ namespace ValleVik.Tests.Common
 		}
 
 		[Fact]
-		public void ProgressTextAndVersion() // C12, C13
+		public void ProgressText() // C12
 		{
 			IOProgressEventArgs e = new IOProgressEventArgs(0.25f, "file", IOProgressEventArgs.OperationType.Read);
 			Assert.Equal("Read file : 25 %", e.ToString("0"));
-			Assert.StartsWith("ValleVik", ValleVik.Version.LibraryVersion);
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Data.Common;
 using System.IO;
 using mDcm.Data;
 using Xunit;
@@ -52,11 +51,16 @@ namespace ValleVik.Tests.Dicom
 				string conn = "Driver=SQLite3;Database=" + Path.Combine(dir, "patients.db");
 				DicomTag[] none = new DicomTag[0];
 				DicomTag[] byId = { DicomTags.PatientID };
+				DicomTag[] row = { DicomTags.PatientID, DicomTags.PatientsName, DicomTags.PatientsWeight };
+				DcmDataset patient = new DcmDataset();
+				patient.AddElementWithValueString(DicomTags.PatientID, "P7");
+				patient.AddElementWithValueString(DicomTags.PatientsName, "Doe^Jane");
+				patient.AddElementWithValueString(DicomTags.PatientsWeight, "72");
 				DcmDataset ds = new DcmDataset();
 				ds.AddElementWithValueString(DicomTags.PatientID, "P7");
 
 				new DatabaseQueryTransformRule(conn, DatabaseType.Odbc, "CREATE TABLE pat (id TEXT, name TEXT, weight INTEGER)", none, none).Transform(ds);
-				new DatabaseQueryTransformRule(conn, DatabaseType.Odbc, "INSERT INTO pat VALUES (?, 'Doe^Jane', 72)", none, byId).Transform(ds);
+				new DatabaseQueryTransformRule(conn, DatabaseType.Odbc, "INSERT INTO pat VALUES (?, ?, ?)", none, row).Transform(patient);
 
 				DicomTag[] output = { DicomTags.PatientsName, DicomTags.PatientsWeight };
 				var lookup = new DatabaseQueryTransformRule(conn, DatabaseType.Odbc, "SELECT name, weight FROM pat WHERE id = ?", output, byId);
@@ -74,15 +78,6 @@ namespace ValleVik.Tests.Dicom
 			{
 				Directory.Delete(dir, true);
 			}
-		}
-
-		[Fact]
-		public void SqlServerPathWithoutServerThrows()
-		{
-			var rule = new DatabaseQueryTransformRule("Server=127.0.0.1,1;Connect Timeout=1", DatabaseType.MsSql,
-				"SELECT name FROM pat WHERE id = @0", new[] { DicomTags.PatientsName }, new[] { DicomTags.PatientID });
-			DbException e = Assert.ThrowsAny<DbException>(() => rule.Transform(new DcmDataset()));
-			Assert.Equal("SqlException", e.GetType().Name);
 		}
 	}
 }

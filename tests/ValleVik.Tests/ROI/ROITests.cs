@@ -54,7 +54,7 @@ namespace ValleVik.Tests.ROI
 		}
 
 		[Fact]
-		public void WritesImadeusAndReadsItBack() // R2
+		public void WritesImadeusAndReadsItBack() // R2, C13
 		{
 			ROIStack s = new ROIStack() { Name = "two", Color = new byte[] { 1, 2, 3 } };
 			s.Add(Square(0, 2, 2, 2));
