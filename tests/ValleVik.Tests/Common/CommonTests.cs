@@ -73,7 +73,7 @@ namespace ValleVik.Tests.Common
 		[Fact]
 		public void PlotConvertsTimesAndRefusesLengthMismatch() // C4
 		{
-			TimeDataSeries p = new TimeDataSeries(new DataSeries(new[] { 3.0, 4.0 }, DataUnit.KiloBecquerelsPerMillilitre), new TimeSeries(new[] { 30.0, 90.0 }, TimeUnit.Second));
+			TimeDataSeries p = new TimeDataSeries(new DataSeries(new[] { 3.0, 4.0 }), new TimeSeries(new[] { 30.0, 90.0 }, TimeUnit.Second));
 			Assert.Equal(new[] { 0.5, 1.5 }, p.Times.GetValues(TimeUnit.Minute));
 			Assert.Throws<JALTETORException>(() => new TimeDataSeries(new DataSeries(new[] { 3.0 }), new TimeSeries(new[] { 1.0, 2.0 })));
 		}
