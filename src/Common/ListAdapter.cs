@@ -79,13 +79,13 @@ namespace ValleVik.Common {
         #region IEnumerable<Tfrom> Members
 
         /// <summary>
-        /// Each item is also cast to ITreeNode, so enumeration throws for an item that is not a
-        /// tree node, even if it is a Tfrom.
+        /// Each item is cast to Tfrom, so enumeration throws for an item that is not a
+        /// Tfrom.
         /// </summary>
         public IEnumerator<Tfrom> GetEnumerator() {
             foreach (Tto n in baseList) {
-                ITreeNode node = (ITreeNode) n;
-                yield return (Tfrom) node;
+                Tfrom node = (Tfrom) n;
+                yield return node;
             }
         }
 
