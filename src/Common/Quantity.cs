@@ -227,8 +227,12 @@ namespace ValleVik.Common {
         /// </summary>
         /// <param name="other">The object to compare to.</param>
         public int CompareTo(Object obj) {
-            // No unit conversion happens here. obj goes straight to Double.CompareTo, which takes
-            // a boxed double or null and throws ArgumentException for any other type.
+            // Another Quantity is compared by amount, as in CompareTo(Quantity). Any other obj goes
+            // straight to Double.CompareTo, which takes a boxed double or null and throws
+            // ArgumentException for any other type.
+            Quantity q = obj as Quantity;
+            if (q != null)
+                return CompareTo(q);
             return Value.CompareTo(obj);
         }
         #endregion
