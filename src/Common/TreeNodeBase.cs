@@ -10,6 +10,7 @@ namespace ValleVik.Common
     {
         INotifyTreeChildChanged parent;
         protected readonly BindingList<ITreeNode> childs = new BindingList<ITreeNode>();
+        readonly List<ITreeNode> attachedChilds = new List<ITreeNode>();
         public IList<ITreeNode> Childs
         {
             get { return childs; }
@@ -54,19 +55,40 @@ namespace ValleVik.Common
                 }
             }
 
+            attachedChilds.AddRange(childs);
             childs.ListChanged += childs_ListChanged;
+        }
+
+        void SyncChildParents()
+        {
+            foreach (ITreeNode old in attachedChilds)
+            {
+                TreeNodeBase oldNode = old as TreeNodeBase;
+                if (oldNode != null && oldNode.parent == this && !childs.Contains(old))
+                    oldNode.parent = null;
+            }
+            foreach (ITreeNode cur in childs)
+            {
+                TreeNodeBase curNode = cur as TreeNodeBase;
+                if (curNode != null)
+                    curNode.parent = this;
+            }
+            attachedChilds.Clear();
+            attachedChilds.AddRange(childs);
         }
 
         void childs_ListChanged(object sender, ListChangedEventArgs e)
         {
             if (e.ListChangedType == ListChangedType.ItemAdded)
             {
-                // the parent is set only on ItemAdded; removal and reset leave the old parent in
-                // place.
+                // the parent is set on ItemAdded; replacement, removal and reset are synced below.
                 TreeNodeBase node = childs[e.NewIndex] as TreeNodeBase;
                 if (node != null)
                     node.parent = this;
             }
+
+            if (e.ListChangedType != ListChangedType.ItemChanged || e.PropertyDescriptor == null)
+                SyncChildParents();
 
             RecursiveChildNotify(new Stack<string>(), e);
         }
