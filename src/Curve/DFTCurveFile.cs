@@ -509,7 +509,7 @@ namespace ValleVik.Curve {
 
             // One word is the frame time, so a six-word first line gives 5 columns. An empty line
             // gives 0.
-            int columns = words.Length > 0 ? words.Length - 1 : 0;
+            int columns = words != null && words.Length > 0 ? words.Length - 1 : 0;
 
             Curves = new TACTable(FrameTimeCell.FrameTimetype.MID, columns);
         }
