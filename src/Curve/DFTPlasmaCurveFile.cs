@@ -233,8 +233,12 @@ namespace ValleVik.Curve
             }			
 
             // Parse injection date
-            try { dftFileheader.InjectionTime = Convert.ToDateTime(gotInjdate.Trim()); }
-            catch (Exception) { dftFileheader.InjectionTime = new DateTime(); }
+            DateTime injTime;
+            if (DateTime.TryParseExact(gotInjdate.Trim(), "yyyy-MM-dd-HH.mm.ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out injTime))
+                dftFileheader.InjectionTime = injTime;
+            else
+                try { dftFileheader.InjectionTime = Convert.ToDateTime(gotInjdate.Trim()); }
+                catch (Exception) { dftFileheader.InjectionTime = new DateTime(); }
 
             // Parse isotope
             dftFileheader.Isotope = gotIsotope.Trim();
