@@ -298,6 +298,8 @@ namespace ValleVik.Curve
         public static explicit operator double(FrameTimeCell cell)
         {
             // For start-end cells this returns only the start time.
+            if (cell.type == FrameTimeCell.FrameTimetype.END)
+                return cell.EndValue;
             return (double)cell.Value;
         }
 
@@ -329,11 +331,15 @@ namespace ValleVik.Curve
                             result = 1;
                     }
                     break;
-                case (FrameTimetype.START):
                 case (FrameTimetype.END):
+                    if (EndValue < cell.EndValue)
+                        result = -1;
+                    if (EndValue > cell.EndValue)
+                        result = 1;
+                    break;
+                case (FrameTimetype.START):
                 case (FrameTimetype.MID):
-                    // All single-time types compare Value, and END cells never set Value, so END
-                    // cells always compare as equal here.
+                    // Start and mid types compare Value.
                     if (Value < cell.Value)
                         result = -1;
                     if (Value > cell.Value)
