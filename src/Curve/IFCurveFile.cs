@@ -10,14 +10,14 @@ namespace ValleVik.Curve
 	{
         public override void ReadFile()
         {
-            if(!CheckFormat(filename)) throw new TPCIFFileException("Fileformat not recognized.");
+            if (string.Compare(Path.GetExtension(filename), ".if", true) != 0) throw new TPCIFFileException("Fileformat not recognized.");
         }
 
         public static bool CheckFormat(string filename)
         {
             FileInfo file = new FileInfo(filename);
             // The extension is compared without regard to case.
-            if (string.Compare(file.Extension, "if", true) == 0) // matches
+            if (string.Compare(file.Extension, ".if", true) == 0) // matches
             {
                 try
                 {

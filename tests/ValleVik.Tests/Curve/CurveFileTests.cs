@@ -70,8 +70,8 @@ namespace ValleVik.Tests.Curve
 		[Fact]
 		public void UnsupportedFilesAreNotDetected()
 		{
-			// IF is never detected, and XML curve files are not read.
-			Assert.Equal(CurveFileType.UnknownFileType, CurveFile.ResolveFileFormat(Samples.Write(dir, "a.if", "IF file\n")));
+			// IF is detected by its extension but not read, and XML curve files are not read.
+			Assert.Equal(CurveFileType.IF, CurveFile.ResolveFileFormat(Samples.Write(dir, "a.if", "IF file\n")));
 			string xml = Samples.Write(dir, "a.xml", "<curves/>\n");
 			Assert.Equal(CurveFileType.UnknownFileType, CurveFile.ResolveFileFormat(xml));
 			Assert.Throws<JALTETORException>(() => CurveFile.ReadFile(xml));
