@@ -594,10 +594,11 @@ namespace ValleVik.Curve
 				if (colname.Equals(""))
 					throw new JALTETORParameterTableException("Sort: Cannot find parameter name: " + name);
 				DataView dv = new DataView(parent.table);
+				string sortname = "[" + colname.Replace("]", "\\]") + "]";
 				if (isDescending)
-					dv.Sort = colname + " DESC";
+					dv.Sort = sortname + " DESC";
 				else
-					dv.Sort = colname;
+					dv.Sort = sortname;
 				// Sort replaces the table with a new DataTable built from the sorted view.
 				// Parameters and Regions keep working because they read parent.table on every
 				// call. Any DataRow or DataColumn obtained before the sort belongs to the old
@@ -799,7 +800,10 @@ namespace ValleVik.Curve
 					throw new JALTETORParameterTableException("GetFittedParameters: Index out of bounds.");
 				TableCell[] tc = new TableCell[parent.table.Columns.Count - 1];
 				for (int i = 0; i < parent.table.Columns.Count - 1; i++)
-					tc[i] = (parent.table.Rows[index][i + 1] as TableCell).Clone();
+				{
+					TableCell cell = parent.table.Rows[index][i + 1] as TableCell;
+					tc[i] = cell == null ? null : cell.Clone();
+				}
 				return tc;
 			}
 
