@@ -69,12 +69,12 @@ namespace ValleVik.Curve
         }
 
         /// <summary>
-        /// The base hash is kept while Equals compares values, so value-equal cells may hash
-        /// differently.
+        /// All cells share one hash because Equals compares values through DoubleCheck, so
+        /// value-equal cells always hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return typeof(RESCell).GetHashCode();
         }
     }
 }
