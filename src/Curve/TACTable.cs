@@ -693,11 +693,10 @@ namespace ValleVik.Curve
 
             foreach (DataRow row in table.Rows)
             {
-                // The cast runs before the null check below, so for DBNull it throws an
-                // InvalidCastException rather than skipping the row.
-                FrameTimeCell time = (FrameTimeCell)row[0];
+                // An unset time cell (DBNull) gives null here, so the row's time is skipped.
+                FrameTimeCell time = row[0] as FrameTimeCell;
 
-                if (row[0] != null)
+                if (time != null)
                 {
                     switch (time.type)
                     {
@@ -950,27 +949,38 @@ namespace ValleVik.Curve
             table.Columns.Add("", typeof(TableCell));
 			int num = 0;
 
-            for (int t = 0; t < times.Length; t++)
+            try
             {
-                for (int row = 0; row < this.Rows; row++)
+                for (int t = 0; t < times.Length; t++)
                 {
-                    //To check do the times match.
-                    if ((FrameTimeCell)table.Rows[row][0] == times[t])
+                    for (int row = 0; row < this.Rows; row++)
                     {
-                        if (data[t] == null)
-                            data[t] = new TableCell(Double.NaN);
+                        //To check do the times match.
+                        if ((FrameTimeCell)table.Rows[row][0] == times[t])
+                        {
+                            if (data[t] == null)
+                                data[t] = new TableCell(Double.NaN);
 
-                        table.Rows[row][table.Columns.Count - 1] = data[t];
+                            table.Rows[row][table.Columns.Count - 1] = data[t];
 
-                        num++;
-                    }                    
+                            num++;
+                        }                    
+                    }
                 }
             }
+            catch
+            {
+                table.Columns.RemoveAt(table.Columns.Count - 1);
+                throw;
+            }
 
-			// The new column has already been added at this point, so it stays in the table even
-			// when this check throws.
+			// The new column has already been added at this point, so it is removed again when
+			// this check throws.
 			if(num != Rows)
+            {
+                table.Columns.RemoveAt(table.Columns.Count - 1);
                 throw new TPCTACTableException("addColumn: Some objects of tacs cannot find its time from table.");
+            }
 		}
 
         /// <summary>
