@@ -146,7 +146,7 @@ namespace ValleVik.Image {
 				}
 				if (unload) {
 					Unload();
-				} else {
+				} else if (stream != null) {
 					this.DataType.ByteOrder.ToMachineOrder(GetBytes(), dataType.Encoding);
 				}
 			}
