@@ -410,7 +410,7 @@ namespace ValleVik.Image
 			// Changes the caller's float array in place over the range fOffset to fOffset+count
 			// before copying.
 			for(int i=fOffset; i<fOffset+count; i++){
-				f[i] = (float)s.Scale(f[i]);
+				f[i] = (float)((f[i] - s.Intercept) / s.Slope);
 			}
 			// The destination encoding's float overload decides how values are clamped and
 			// truncated.
