@@ -8,9 +8,9 @@ namespace ValleVik.Image.Dicom
         private int filesFound;
 
         /// <summary>
-        /// Static and shared by every instance, so concurrent checks can wake each other.
+        /// Owned by this instance, so checks on other instances cannot wake it.
         /// </summary>
-        private static AutoResetEvent waitEvent = new AutoResetEvent(false);
+        private AutoResetEvent waitEvent = new AutoResetEvent(false);
 
         public bool IsDicomDir(string basePath)
         {
@@ -34,6 +34,7 @@ namespace ValleVik.Image.Dicom
             scanner.FileFound += new DicomScanFileFoundCallback(FileFound);
             scanner.Complete += new DicomScanCompleteCallback(ScanComplete);
             waitEvent.Reset();
+            filesFound = 0;
             scanner.Start(folder);
             // Blocks until the scanner reports completion. The check is synchronous, and it hangs
             // if Complete never fires.
@@ -41,7 +42,7 @@ namespace ValleVik.Image.Dicom
             return filesFound > 0;
         }
 
-        private static void ScanComplete(DicomFileScanner scanner)
+        private void ScanComplete(DicomFileScanner scanner)
         {
             waitEvent.Set();
         }
@@ -49,7 +50,8 @@ namespace ValleVik.Image.Dicom
         private void FileFound(DicomFileScanner scanner, DcmDataset dataset, string fileName)
         {
             ++filesFound;
-            // One match is enough, so the scan stops early. filesFound is not reset between calls.
+            // One match is enough, so the scan stops early. filesFound is reset at the start of
+            // each call.
             scanner.Stop();
         }
 
