@@ -161,13 +161,13 @@ namespace ValleVik.Image.Dicom
 
             if (ds1.Contains(DicomTags.FrameReferenceTime))
             {
-                ds1.GetDS(DicomTags.FrameReferenceTime).SetDouble(frameStart.Value);
+                ds1.GetDS(DicomTags.FrameReferenceTime).SetDouble(frameStart.Convert(TimeUnit.Millisecond));
             }
             if (ds1.Contains(DicomTags.ActualFrameDuration))
             {
                 // Duration is stored as whole milliseconds in an IS element; values beyond int
                 // range throw.
-                ds1.GetIS(DicomTags.ActualFrameDuration).SetInt32(checked((int)(double)frameDuration));
+                ds1.GetIS(DicomTags.ActualFrameDuration).SetInt32(checked((int)frameDuration.Convert(TimeUnit.Millisecond)));
             }
             ds1.GetIS(DicomTags.InstanceNumber).SetInt32(DcmSliceIndex);
             ds1.GetUS(DicomTags.ImageIndex).SetValue((ushort)(DcmSliceIndex));
