@@ -78,9 +78,9 @@ namespace ValleVik.Image.Dicom {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             foreach (string str in n.Names)
                 sb.Append(str + '^');
-            // Trim strips '^' from both ends, so empty leading or trailing components vanish. For
+            // TrimEnd strips '^' from the end only, so empty trailing components vanish. For
             // example, {"Doe", "John", ""} gives "Doe^John".
-            return sb.ToString().Trim( new char[]{'^'} ); // Remove trailing ^
+            return sb.ToString().TrimEnd( new char[]{'^'} ); // Remove trailing ^
         }
 
         /// <summary>
