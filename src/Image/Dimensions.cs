@@ -37,7 +37,7 @@ namespace ValleVik.Image
             // Calculate voxel count
             this.Voxels = 1;
             // The product stops at the first axis that is zero or negative. Voxels is calculated
-            // only here, so changing an axis through SetLimit later does not update it.
+            // here and again whenever SetLimit changes an axis.
             for (int i = 0; i < lengths.Length && lengths[i] > 0; i++)
             {
                 Voxels *= lengths[i];
@@ -128,6 +128,8 @@ namespace ValleVik.Image
                 }
                 if (i < lengths.Length) lengths[i] = l;
                 Trim();
+                Voxels = 1;
+                for (int j = 0; j < lengths.Length && lengths[j] > 0; j++) Voxels *= lengths[j];
             }
             else throw new ArgumentException("Dimension length must be greater than 0");
         }
