@@ -622,13 +622,12 @@ namespace ValleVik.Image.Ecat
         {
             get
             {
-                // Four 4-byte floats fill bytes 396 to 411, which leaves bytes 412 to 419 unmapped
-                // before Annotation at 420.
-                return GetArray<float>(396, 4, 16);
+                // Six 4-byte floats fill bytes 396 to 419, right before Annotation at 420.
+                return GetArray<float>(396, 6, 24);
             }
             set
             {
-                SetArray(value, 396, 16);
+                SetArray(value, 396, 24);
             }
         }
         /// <summary>
