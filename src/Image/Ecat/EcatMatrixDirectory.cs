@@ -172,7 +172,7 @@ namespace ValleVik.Image.Ecat
 
             public IEnumerable<int> GetSubheaderPositions()
             {
-                for (int i = 1; i < 32; i++)
+                for (int i = 0; i < 31; i++)
                 {
                     if (GetMatrixStatus(i) == EcatMatrixStatus.Deleted)
                         continue;
