@@ -68,16 +68,35 @@ namespace ValleVik.Image
 
         #region public methods
         /// <summary>
-        /// Compares only the first element with obj, and throws when the value is empty.
+        /// Another HeaderValue is compared element by element; any other obj is compared with
+        /// the first element only, which throws when the value is empty.
         /// </summary>
         public override bool Equals(object obj)
         {
+            HeaderValue other = obj as HeaderValue;
+            if (other != null)
+            {
+                if (other.value.Length != value.Length) { return false; }
+                for (int i = 0; i < value.Length; ++i)
+                {
+                    if (!object.Equals(value[i], other.value[i])) { return false; }
+                }
+                return true;
+            }
             return value[0].Equals(obj);
         }
 
         public override int GetHashCode()
         {
-            return value.GetHashCode();
+            unchecked
+            {
+                int hash = 17;
+                foreach (IConvertible ic in value)
+                {
+                    hash = hash * 31 + (ic == null ? 0 : ic.GetHashCode());
+                }
+                return hash;
+            }
         }
 
         /// <summary>
@@ -125,9 +144,8 @@ namespace ValleVik.Image
             double[] result = new double[value.Length];
             for (int i = 0; i < value.Length; ++i)
             {
-                // Uses the current culture, unlike the Get* methods, which use the invariant
-                // format.
-                result[i] = Convert.ToDouble(value[i]);
+                // Uses the invariant format, like the Get* methods.
+                result[i] = Convert.ToDouble(value[i], format);
             }
 
             return result;
