@@ -101,9 +101,12 @@ namespace ValleVik.Image
 
         public static void ApplyCorrections(IEnumerable<ImageCorrection> corrections, Image img)
         {
-            // Multiplies only by the corrections not yet applied. This does not mark them as
-            // applied, so a second call multiplies again.
+            // Multiplies only by the corrections not yet applied, then marks them as applied.
             img.Multiply(CombinedCorrection(corrections, false).Coefficient);
+            foreach (ImageCorrection ic in corrections)
+            {
+                ic.Applied = true;
+            }
         }
 
         public static ImageCorrection CombinedCorrection(IEnumerable<ImageCorrection> corrections, bool applyAll)

@@ -219,6 +219,8 @@ namespace ValleVik.Tests.Image
 			Img img = Values(ImageFileTests.Dims, DataEncoding.Int16Bits);
 			ImageCorrection.ApplyCorrections(cs, img);
 			Assert.Equal(2 * (3 * 5 + 1), img[5], 2);
+			ImageCorrection.ApplyCorrections(cs, img); // already applied: no second multiply
+			Assert.Equal(2 * (3 * 5 + 1), img[5], 2);
 		}
 
 		[Fact] // I11
