@@ -48,7 +48,7 @@ namespace ValleVik.Image
                                             hdr[HeaderField.Planes].GetInt32(0), 
                                             hdr[HeaderField.Frames].GetInt32(0) };
             this.Dimensions = new Dimensions(dim);
-            this.DoseStartTime = hdr[HeaderField.InjectionTime].GetDate(DefaultTime);
+            this.DoseStartTime = hdr[HeaderField.InjectionTime].GetDateTime(DefaultTime);
             this.Facility = hdr[HeaderField.Facility].GetString(String.Empty);
             // Frame times arrive as start times and durations in milliseconds, the same pair the
             // indexer returns for FrameStartTimes and FrameDurations.
