@@ -118,10 +118,9 @@ namespace ValleVik.Image.Interfile {
         public const string Orbit = "orbit" ;
         public const string Preprocessed = "preprocessed" ;
         /// <summary>
-        /// The same string as SpectStudyStart, so a lookup by text cannot tell these two sections
-        /// apart.
+        /// Written the same way as SpectStudyAcquiredStart, with the kind of data in brackets.
         /// </summary>
-        public const string SpectStudyReconstructedStart = "!SPECT STUDY" ;
+        public const string SpectStudyReconstructedStart = "!SPECT STUDY (reconstructed data)" ;
         public const string ReconstructionMethod = "method of reconstruction" ;
         public const string Slices = "!number of slices" ;
         public const string ReferenceFrame = "number of reference frame" ;
