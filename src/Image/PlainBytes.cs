@@ -33,8 +33,8 @@ namespace ValleVik.Image
         public PlainBytes(IArray<byte> b, int index, int count)
         {
             data = new byte[count];
-            // Takes count bytes from b's own sequential cursor; index is not passed on.
-            b.Read(data, 0, count);
+            // Takes count bytes from b starting at index.
+            b.Read(data, 0, index, count);
         }
 
         /// <summary>
