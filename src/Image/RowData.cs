@@ -121,9 +121,12 @@ namespace ValleVik.Image
             int i = 0;
             foreach (ByteArray item in this.bytes)
             {
-                // Each plane writes every bpv-th slot starting at offset i, so the values are put
-                // back together in order.
-                read += item.Read(buffer, index + i, GetByteIndex(position, i), GetByteIndex(count, i++), bytes.Length);
+                // Each plane writes every bpv-th slot starting at its first slot in the range, so the
+                // values are put back together in order.
+                int bpv = bytes.Length;
+                int start = GetByteIndex(position, i);
+                read += item.Read(buffer, index + (int)((i - position % bpv + bpv) % bpv), start, GetByteIndex(position + count, i) - start, bpv);
+                i++;
             }
             return read;
         }
@@ -143,8 +146,13 @@ namespace ValleVik.Image
         #endregion
         public override long Length
         {
-            // Length of plane 0, which is the per-plane count, not the total byte count.
-            get { return this.bytes[0].Length; }
+            // Total byte count over all planes.
+            get {
+                long l = 0;
+                foreach (ByteArray item in this.bytes)
+                    l += item.Length;
+                return l;
+            }
         }
 
         public override byte this[int index]
@@ -157,10 +165,8 @@ namespace ValleVik.Image
         {
             for (int i = 0; i < Length; i++)
             {
-                // Yields planes in turn for each position; a plane shorter than plane 0 is still
-                // indexed at the last position.
-                foreach (ByteArray item in this.bytes)
-                    yield return item[i];
+                // Yields bytes in their original order.
+                yield return this[i];
             }
         }
     }
@@ -181,7 +187,7 @@ namespace ValleVik.Image
         public PlainRowData(IArray<byte> a, int index, int count)
         {
             data = new byte[count];
-            a.Read(data, 0, count);
+            a.Read(data, 0, index, count);
         }
 
         public PlainRowData(Array a, int index, int count, DataType t)
@@ -225,8 +231,8 @@ namespace ValleVik.Image
 
         private static void Flip(T[] buffer, int index, int count)
         {
-            // end starts at index + count, one past the last element read.
-            for (int start = index, end = index + count; start < end; start++, end--)
+            // end starts at index + count - 1, the last element read.
+            for (int start = index, end = index + count - 1; start < end; start++, end--)
             {
                 T tmp = buffer[start];
                 buffer[start] = buffer[end];
@@ -293,13 +299,13 @@ namespace ValleVik.Image
             int row = 0;
             // rowPos ends as the cumulative length through the row that holds position.
             long rowPos = rows[0].Length;
-            while (rowPos < position)
+            while (rowPos <= position && row < rows.Count - 1)
             {
                 rowPos += rows[++row].Length;
             }
             
-            // Calculate mow much data are there
-            rowPos = rowPos - position;
+            // Calculate offset of position in the row
+            rowPos = position - (rowPos - rows[row].Length);
 
             int readInCurrentRow=0;
             while (read < count)
@@ -323,13 +329,13 @@ namespace ValleVik.Image
             {
                 int row = 0;
                 long rowPos = rows[0].Length;
-                while (rowPos < index)
+                while (rowPos <= index)
                 {
                     rowPos += rows[++row].Length;
                 }
 
-                // Calculate mow much data are there
-                rowPos = rowPos - index;
+                // Calculate offset of index in the row
+                rowPos = index - (rowPos - rows[row].Length);
 
                 return rows[row][(int)rowPos];
             }
@@ -340,7 +346,9 @@ namespace ValleVik.Image
 
         public int Read(T[] buffer, int index, int length)
         {
-            return Read(buffer, index, readPosition, length);
+            int read = Read(buffer, index, readPosition, length);
+            readPosition += read;
+            return read;
         }
 
         public void ResetRead()
