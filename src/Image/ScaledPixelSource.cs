@@ -105,7 +105,7 @@ namespace ValleVik.Image
 		/// </summary>
 		public override double Min
 		{
-			get { return Scaling.Scale(base.Min); }
+			get { return Scaling.Slope < 0 ? Scaling.Scale(base.Max) : Scaling.Scale(base.Min); }
 		}
 
 		/// <summary>
@@ -113,7 +113,7 @@ namespace ValleVik.Image
 		/// </summary>
 		public override double Max
 		{
-			get { return Scaling.Scale(base.Max); }
+			get { return Scaling.Slope < 0 ? Scaling.Scale(base.Min) : Scaling.Scale(base.Max); }
 		}
 
 		/// <summary>

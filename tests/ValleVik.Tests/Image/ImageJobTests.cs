@@ -64,6 +64,10 @@ namespace ValleVik.Tests.Image
 			float[] b = img.ToArray();
 			img.WriteScaled(b, 0);
 			Assert.Equal(3 * 47 + 1, b[47]); // the caller's buffer keeps its values
+			Img n = Values(ImageFileTests.Dims, DataEncoding.Int16Bits);
+			n.Multiply(-1); // a negative slope turns the order of the stored values round
+			Assert.Equal(-(3 * 71 + 1), n.Min, 1);
+			Assert.Equal(-1, n.Max, 1);
 		}
 
 		[Fact]
