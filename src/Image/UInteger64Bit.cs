@@ -197,7 +197,7 @@ namespace ValleVik.Image
             while (count>0)
             {
                 double nv = s.Scale(dd[offset]); 
-                if (nv > UInt64.MaxValue)
+                if (nv >= UInt64.MaxValue)
                     dd[offset] = UInt64.MaxValue;
                 else if (nv < UInt64.MinValue)
                     dd[offset] = UInt64.MinValue;
