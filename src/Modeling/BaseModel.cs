@@ -140,6 +140,7 @@ namespace ValleVik.Modeling {
       foreach (FieldInfo field in parameterInfoList) {
         if (field.Name == name) {
           field.SetValue(this, pvalue);
+          currentParams = null;
           return true;
         }
       }
@@ -195,8 +196,8 @@ namespace ValleVik.Modeling {
     /// </summary>
     /// <returns></returns>
     public ParameterList GetParameters() {
-      // Built once and cached; the list holds the field objects themselves, so changing their
-      // values updates the model.
+      // Cached until SetParameter replaces a field object; the list holds the field objects
+      // themselves, so changing their values updates the model.
       if (currentParams == null) {
         List<OptimizationParameter> list = new List<OptimizationParameter>();
         foreach (FieldInfo field in parameterInfoList) {
