@@ -50,7 +50,7 @@ namespace ValleVik.Modeling.Integrals
 
                     // Points at or before the first sample take the first segment's line, extended
                     // backwards from (data_x[0], data_y[0]).
-                    while(x[j] <= data_x[l])
+                    while(j < x.Length && x[j] <= data_x[l])
                     {
                         new_x[j] = k[l]*(x[j]-data_x[l])+data_y[l]; 
                         j++;
@@ -58,7 +58,7 @@ namespace ValleVik.Modeling.Integrals
                     l++;
                     
                     // This loop stops one point short of the end of x. The trailing loop fills the
-                    // rest with whatever segment l was reached last.
+                    // rest, moving l on to the segment that brackets each point.
                     while(j < x.Length - 1 && l < data_x.Length)
                     {
                         if(x[j] <= data_x[l])
@@ -70,32 +70,34 @@ namespace ValleVik.Modeling.Integrals
                             continue;
                         }
 
-                        // Moves l forward to the first sample that is not before x[j], so the
-                        // segment below brackets x[j].
-                        while(x[j] > data_x[l] && l < data_x.Length)
+                        // Moves l forward to the first sample that is not before x[j], or to the last
+                        // sample, so the segment below brackets x[j] or extends the last segment.
+                        while(l < data_x.Length - 1 && x[j] > data_x[l])
                             l++;
 
                         new_x[j] = k[l-1]*(x[j]-data_x[l])+data_y[l];
                         j++;
                     }
 
-                    // Trailing points reuse the last segment's line, which extends the curve
-                    // linearly past the final sample.
+                    // Trailing points use the segment that brackets them; past the final sample the
+                    // last segment's line extends the curve linearly.
                     while(j < x.Length)                
                     {
+                        while(l < data_x.Length - 1 && x[j] > data_x[l])
+                            l++;
                         new_x[j] = k[l-1]*(x[j]-data_x[l])+data_y[l];
                         j++;
                     }                    
                     break;
 
-                // Same walk as EXTRAPOLATION, but points before the first sample and the trailing
-                // points are set to 0.
+                // Same walk as EXTRAPOLATION, but points before the first sample and past the last
+                // sample are set to 0.
                 case ExternalValueHandlingMethod.ZERO_VALUES:
                     
                     j = 0;
                     l = 0;
 
-                    while(x[j] <= data_x[l])
+                    while(j < x.Length && x[j] <= data_x[l])
                     {
                         new_x[j] = 0.0;
                         j++;
@@ -111,16 +113,18 @@ namespace ValleVik.Modeling.Integrals
                             continue;
                         }
 
-                        while(x[j] > data_x[l] && l < data_x.Length)
+                        while(l < data_x.Length - 1 && x[j] > data_x[l])
                             l++;
 
-                        new_x[j] = k[l-1]*(x[j]-data_x[l])+data_y[l];
+                        new_x[j] = x[j] > data_x[data_x.Length - 1] ? 0.0 : k[l-1]*(x[j]-data_x[l])+data_y[l];
                         j++;
                     }
 
                     while(j < x.Length)                
                     {
-                        new_x[j] = 0.0;
+                        while(l < data_x.Length - 1 && x[j] > data_x[l])
+                            l++;
+                        new_x[j] = x[j] > data_x[data_x.Length - 1] ? 0.0 : k[l-1]*(x[j]-data_x[l])+data_y[l];
                         j++;
                     }                    
                     break;
@@ -138,7 +142,7 @@ namespace ValleVik.Modeling.Integrals
                     // The first frame is of odd duration, this can be models with a single fit parameter.
                     if (data_x[1] - data_x[0] < data_x[0] - x[0])
                     {
-                        while (x[j] <= data_x[l])
+                        while (j < x.Length && x[j] <= data_x[l])
                         {
                             new_x[j] = 0.0;
                             j++;
@@ -158,7 +162,7 @@ namespace ValleVik.Modeling.Integrals
                             continue;
                         }
 
-                        while(x[j] > data_x[l] && l < data_x.Length)
+                        while(l < data_x.Length - 1 && x[j] > data_x[l])
                             l++;
 
                         new_x[j] = k[l-1]*(x[j]-data_x[l])+data_y[l];
@@ -167,6 +171,8 @@ namespace ValleVik.Modeling.Integrals
 
                     while(j < x.Length)                
                     {
+                        while(l < data_x.Length - 1 && x[j] > data_x[l])
+                            l++;
                         new_x[j] = k[l-1]*(x[j]-data_x[l])+data_y[l];
                         j++;
                     }                    
@@ -245,7 +251,7 @@ namespace ValleVik.Modeling.Integrals
 
             // Points from 0 up to x[0] are filled either with zeros or with a ramp from the
             // origin, depending on the first sample.
-            if (newx[i] >= 0)
+            if (i < newx.Length && newx[i] >= 0)
             {
                 for (; i < newx.Length; i++)
                 {
@@ -333,8 +339,8 @@ namespace ValleVik.Modeling.Integrals
             // Sets the first integral accumulated at x[0]. It is zero when no ramp is assumed, and
             // otherwise the ramp's triangle 0.5*x[0]*y[0]: x[0] = 2, y[0] = 4 give 4. This test
             // must match the one at the ramp branch above, or the integrals jump at x[0]. With a
-            // single sample, x[1] is out of range when x[0] > 0.
-            if (x[0] <= 0 || x[0] > x[1] - x[0])
+            // single sample, the ramp is assumed when x[0] > 0.
+            if (x[0] <= 0 || (x.Length > 1 && x[0] > x[1] - x[0]))
             {
                 double foo = 0;
                 yprev = foo;
