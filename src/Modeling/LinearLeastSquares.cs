@@ -166,9 +166,9 @@ namespace ValleVik.Modeling
                         c -= z * sumx * sumy / wy[i];
                     }
                 }
-                // d == 0 means no x-y covariance among weighted points, so the fit is flat and f
-                // is the weighted spread about meanY.
-                if (d == 0.0)
+                // d == 0 leaves the linear equation e*m + c = 0; only when e is 0 too is the
+                // line flat, and f is the weighted spread about meanY.
+                if (d == 0.0 && e == 0.0)
                 {
                     slope = 0.0;			/* zero-slope line */
                     f = 0.0;
@@ -178,9 +178,9 @@ namespace ValleVik.Modeling
                         f += out_w[i] * sumy * sumy;
                     }
                 }
-                else if (d == 1.0)
+                else if (d == 0.0)
                 {
-                    // For d exactly 1 the slope is taken from the linear equation e*m + c = 0.
+                    // For d exactly 0 the slope is taken from the linear equation e*m + c = 0.
                     slope = -c / e;
                     f = 0.0;
                     for (i = 0; i < x.Length; i++)

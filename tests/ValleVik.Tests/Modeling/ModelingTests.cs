@@ -382,6 +382,10 @@ namespace ValleVik.Tests.Modeling
 			LinearLeastSquares.Calculate(x, y, w, w, 1e-10, out ow, out ic, out slope, out nwss, out sic, out sslope, out cx, out cy);
 			Assert.Equal(2.0, slope, 6);
 			Assert.Equal(1.0, ic, 6);
+
+			double[] x2 = { -1, 1, -1, 1 }, y2 = { -1, 1, 1, -1 }, wx = { 4, 4, 1, 1 }, wy = { 2, 2, 1, 1 };
+			LinearLeastSquares.Calculate(x2, y2, wx, wy, 1e-10, out ow, out ic, out slope, out nwss, out sic, out sslope, out cx, out cy);
+			Assert.Equal(1.0, slope, 6); // d is 0 on the first pass: the slope solves e*m + c = 0
 		}
 
 		[Fact]
