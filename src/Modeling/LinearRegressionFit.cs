@@ -95,7 +95,7 @@ namespace ValleVik.Modeling
 
                     // MSE is only updated on a full fit; in the fixed-parameter branches it keeps
                     // its previous value.
-                    this.MSE.Value = result[5];
+                    this.MSE.Value = result[5] * result[5];
                     this.MSE.Unit = this.Model.SimulationUnit;
                 }
             }
