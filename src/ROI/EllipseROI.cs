@@ -58,7 +58,7 @@ namespace ValleVik.ROI
             // Scan through ROI by rotating around ellipse (Parametric equation)
 
             // About one point per 1/3 pixel
-            double Angular_sampling = 100;
+            double Angular_sampling = Math.Max(100, Math.PI * Math.Max(Math.Abs(width), Math.Abs(height)));
             List<Point> pointlist = new List<Point>();
 
             double sinusA = Math.Sin(angle);
@@ -69,8 +69,8 @@ namespace ValleVik.ROI
             double partTheta = 0;
             double endTheta = 2.0 * Math.PI;   // because 2*pi radians in circle
 
-            // 100 samples around the outline; for example, semi-axes near 16 pixels give about one
-            // sample per pixel of perimeter, and larger ellipses can leave gaps between samples.
+            // At least 100 samples around the outline, and one per pixel of the circle on the larger
+            // semi-axis, so that consecutive samples stay within one pixel and no image row is skipped.
             double step = (2.0 * Math.PI) / Angular_sampling; // each step in rotation
             // generate points on the circle using the rotating ellipse
 

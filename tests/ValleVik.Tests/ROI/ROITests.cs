@@ -142,6 +142,10 @@ namespace ValleVik.Tests.ROI
 			Assert.Equal(18, Volume(new RectangleROI("r", 2, 3, 2, 5, 2))); // Width along X
 			Assert.Equal(11, Volume(new EllipseROI(10, 10, 0, 4, 2))); // full width 4, height 2: x 8..12, y 9..11
 			Assert.Equal(59, Volume(new EllipseROI(10, 10, 0, 10, 6))); // x 5..15, y 7..13
+			MaskImage big = new MaskImage(100, 100, 1);
+			new EllipseROI(50, 50, 0, 80, 60).Fill(ref big); // semi-axes over 16 pixels: no row left out
+			for (int y = 21; y < 80; y++)
+				Assert.Equal(1f, big[50, y, 0]);
 			TraceROI t = new TraceROI(0, 0, 2);
 			t.AddPoint(2, 2); t.AddPoint(6, 2); t.AddPoint(6, 6); t.AddPoint(2, 6);
 			Assert.Equal(25, Volume(t));
