@@ -223,9 +223,9 @@ namespace ValleVik.ROI
 			builder.Append("XResolution=" + Header.XResolution + "\r\n");
 			builder.Append("YResolution=" + Header.YResolution + "\r\n");
 			builder.Append("ZResolution=" + Header.ZResolution + "\r\n");
-			builder.Append("XVoxelDim=" + Header.XVoxelDim + "\r\n");
-			builder.Append("YVoxelDim=" + Header.YVoxelDim + "\r\n");
-			builder.Append("ZVoxelDim=" + Header.ZVoxelDim + "\r\n");
+			builder.Append("XVoxelDim=" + Header.XVoxelDim.ToString(doubleformat) + "\r\n");
+			builder.Append("YVoxelDim=" + Header.YVoxelDim.ToString(doubleformat) + "\r\n");
+			builder.Append("ZVoxelDim=" + Header.ZVoxelDim.ToString(doubleformat) + "\r\n");
 			// Flips are always written as 0. VOIToString rejects X and Y flips, so written
 			// coordinates are never flipped.
 			builder.Append("XFlip=0" + "\r\n");
