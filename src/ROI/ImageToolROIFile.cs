@@ -108,7 +108,7 @@ namespace ValleVik.ROI
 			}
 			FileStream traceFile = new FileStream(filename, FileMode.Create, FileAccess.Write);
 			using (StreamWriter writer = new StreamWriter(traceFile, new ASCIIEncoding()) {AutoFlush = true} ) 
-				writer.Write(WriteData());
+				writer.Write(WriteData(vois));
 			traceFile.Close();
 		}
 
@@ -170,12 +170,12 @@ namespace ValleVik.ROI
 		}
 
 		// The data is now written to the one long string
-		string WriteData()
+		string WriteData(IEnumerable<VOI> vois)
 		{
 			StringBuilder text = new StringBuilder();
 			// The ordinal number of the VOI
 			int VOIcount = 1;
-			foreach (VOI v in VOIs)
+			foreach (VOI v in vois)
 			{
 				if (!(v is ROIStack))
 				{

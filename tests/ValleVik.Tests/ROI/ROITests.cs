@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using ValleVik.Common;
@@ -108,6 +109,10 @@ namespace ValleVik.Tests.ROI
 			Assert.Equal(3, ((CircleROI)b[1]).Radius);
 			Assert.Equal(4, ((IGeometricalROI)b[2]).Width);
 			Assert.Equal(t.ToString(), b[3].ToString());
+
+			List<VOI> given = new List<VOI> { s };
+			new ImageToolROIFile(fn).WriteFile(ref given); // the given regions, not the object's own
+			Assert.Equal(4, ((ROIStack)ROIFile.ReadFile(fn).VOIs.Single()).Count);
 		}
 
 		[Fact]
