@@ -27,7 +27,7 @@ namespace ValleVik.ROI
         public static float InverseOperation(float value, float[] minmax)
         {
             // Mirrors the value within [min, max]: with minmax {0, 10}, a value of 3 becomes 7.
-            return (value-minmax[0]) * -1 + minmax[1] + minmax[0];
+            return (value-minmax[0]) * -1 + minmax[1];
         }
 
         /// <summary>
