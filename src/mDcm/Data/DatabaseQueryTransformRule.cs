@@ -155,7 +155,9 @@ namespace mDcm.Data
                                 // columns as there are output tags.
                                 for (int n = 0; n < _output.Count; n++)
                                 {
-                                    string str = rdr.GetString(n);
+                                    if (rdr.IsDBNull(n))
+                                        continue;
+                                    string str = Convert.ToString(rdr.GetValue(n), System.Globalization.CultureInfo.InvariantCulture);
                                     dataset.AddElementWithValueString(_output[n], str);
                                 }
                             }

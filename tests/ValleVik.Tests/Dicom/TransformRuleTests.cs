@@ -68,6 +68,15 @@ namespace ValleVik.Tests.Dicom
 				Assert.Equal("Doe^Jane", ds.GetString(DicomTags.PatientsName, null));
 				Assert.Equal(72.0, ds.GetDouble(DicomTags.PatientsWeight, 0));
 
+				// A NULL column leaves its tag out and the other columns are still set.
+				patient.GetElement(DicomTags.PatientID).SetValueString("P8");
+				new DatabaseQueryTransformRule(conn, DatabaseType.Odbc, "INSERT INTO pat (id, name) VALUES (?, ?)", none, new[] { DicomTags.PatientID, DicomTags.PatientsName }).Transform(patient);
+				DcmDataset p8 = new DcmDataset();
+				p8.AddElementWithValueString(DicomTags.PatientID, "P8");
+				lookup.Transform(p8);
+				Assert.Equal("Doe^Jane", p8.GetString(DicomTags.PatientsName, null));
+				Assert.False(p8.Contains(DicomTags.PatientsWeight));
+
 				// An absent parameter tag binds "" (not null), so the query runs, finds no row and
 				// leaves the dataset as it was.
 				DcmDataset noId = new DcmDataset();
