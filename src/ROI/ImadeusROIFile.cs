@@ -162,8 +162,8 @@ namespace ValleVik.ROI
 				writer.AutoFlush = true;
 				// The order of sections matters: header, regions, combinations, creator. ReadFile
 				// splits the header from the data at the first "[ROI1]".
-				writer.Write(WriteHeader());
-				writer.Write(WriteData());					
+				writer.Write(WriteHeader(vois));
+				writer.Write(WriteData(vois));					
 				writer.Write(WriteCombinations());
 				writer.Write(WriteCreator());			    
 			}
@@ -204,17 +204,17 @@ namespace ValleVik.ROI
 
 		public string GetContentsAsString()
 		{
-			return WriteHeader() + WriteData() + WriteCombinations() + WriteCreator();
+			return WriteHeader(VOIs) + WriteData(VOIs) + WriteCombinations() + WriteCreator();
 		}
 
-		private string WriteHeader()
+		private string WriteHeader(List<VOI> vois)
 		{		
 			StringBuilder builder = new StringBuilder();
 			
 			builder.Append("[Definition]" + "\r\n");
-			// Regions is taken from the VOIs count, not from Header.Regions, so the value written
+			// Regions is taken from the vois count, not from Header.Regions, so the value written
 			// always matches the written sections.
-			builder.Append("Regions=" + VOIs.Count + "\r\n");
+			builder.Append("Regions=" + vois.Count + "\r\n");
 			builder.Append("Image=" + Header.Image + "\r\n");
 			builder.Append("RawImage=" + Header.RawImage + "\r\n");
 			builder.Append("Name=" + Header.Name + "\r\n");
@@ -414,12 +414,12 @@ namespace ValleVik.ROI
 			return;
 		}
 
-		private string WriteData()
+		private string WriteData(List<VOI> vois)
 		{
 			StringBuilder builder = new StringBuilder();
 			int regionNumber = 1;
 			
-			foreach (VOI voi in VOIs)
+			foreach (VOI voi in vois)
 			{
 				if (!(voi is ROIStack)) 
 				{
