@@ -15,10 +15,10 @@ namespace ValleVik.Image.Dicom
     public class DicomHeader : ImageHeader, INativeHeader, ITreeNode, IEnumerable<DicomSliceHeader>
     {
         /// <summary>
-        /// Shared by every instance. Each constructor scan blocks on it until the scanner's
-        /// Complete handler sets it.
+        /// Owned by this instance, so reads on other instances cannot wake it. Each constructor
+        /// scan blocks on it until the scanner's Complete handler sets it.
         /// </summary>
-        private static AutoResetEvent waitEvent = new AutoResetEvent(false);
+        private AutoResetEvent waitEvent = new AutoResetEvent(false);
 
         private DicomDataSetWrapper baseHeader;
         private List<DicomSliceHeader> fileHeaders = new List<DicomSliceHeader>();
@@ -149,7 +149,7 @@ namespace ValleVik.Image.Dicom
         /// Complete handler for the base-header scan. It releases the constructor waiting on
         /// waitEvent.
         /// </summary>
-        private static void BaseHeaderReady(DicomFileScanner scanner)
+        private void BaseHeaderReady(DicomFileScanner scanner)
         {
             waitEvent.Set();
         }
