@@ -1,5 +1,0 @@
-using ValleVik.Common;
-
-namespace ValleVik.Image.MicroPET
-{
-}
