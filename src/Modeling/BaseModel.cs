@@ -364,13 +364,13 @@ namespace ValleVik.Modeling {
                halfDeltaTimes = HalfDeltaTimes.GetValues(),
                integratedCa = IntegratedInput.Values.GetValues();
 
-      double Herba1 = 0,
-             Herba2 = 0,
-             Herba3 = 0,
-             Herba4 = 0;
+      double c1Integral = 0,
+             c2Integral = 0,
+             lastC1 = 0,
+             lastC2 = 0;
 
       // The sum K2 + K3 is the total outflow rate from C1 and is computed once for all samples.
-      double p = (double)K2 + (double)K3;
+      double p = K2 + K3;
 
       // Implicit trapezoid scheme: running integrals of C1 and C2 are carried between samples, and
       // each sample solves a 2-by-2 linear system exactly.
@@ -378,26 +378,26 @@ namespace ValleVik.Modeling {
         double tav = halfDeltaTimes[i];
         double intINP = integratedCa[i];
 
-        double PrHerba1 = Herba1 + tav * Herba3;
-        double PrHerba2 = Herba2 + tav * Herba4;
-        double PrHerba3 = 1 + K4 * tav;
-        // Numerator of the solution for C1 built from the integrated input and earlier integrals;
-        // Herba6 is the system's determinant.
-        double Herba5 = K1 * intINP * PrHerba3 + (K3 * (double)K4 * tav - p * PrHerba3) * PrHerba1 + K4 * PrHerba2;
-        double Herba6 = PrHerba3 * (1 + tav * p) - K3 * (double)K4 * (tav * tav);        
-        force_c1[i] = Herba5 / Herba6;
+        double c1IntegralPart = c1Integral + tav * lastC1;
+        double c2IntegralPart = c2Integral + tav * lastC2;
+        double c2Divisor = 1 + K4 * tav;
+        // Numerator of the solution for C1 built from the integrated input and earlier integrals,
+        // over the system's determinant.
+        double c1Numerator = K1 * intINP * c2Divisor + (K3 * K4 * tav - p * c2Divisor) * c1IntegralPart + K4 * c2IntegralPart;
+        double determinant = c2Divisor * (1 + tav * p) - K3 * K4 * (tav * tav);        
+        force_c1[i] = c1Numerator / determinant;
 
-        double EDPAR11 = PrHerba1 + tav * force_c1[i];
-        double EDPAR12 = K3 * EDPAR11 - K4 * PrHerba2;
+        double newC1Integral = c1IntegralPart + tav * force_c1[i];
+        double c2Numerator = K3 * newC1Integral - K4 * c2IntegralPart;
         // C2 follows from the new C1 integral, divided by 1 + K4·tav.
-        force_c2[i] = EDPAR12 / PrHerba3;
+        force_c2[i] = c2Numerator / c2Divisor;
 
-        double PrHerba2new = PrHerba2 + tav * force_c2[i];
+        double newC2Integral = c2IntegralPart + tav * force_c2[i];
 
-        Herba3 = force_c1[i];
-        Herba1 = EDPAR11;
-        Herba4 = force_c2[i];
-        Herba2 = PrHerba2new;
+        lastC1 = force_c1[i];
+        c1Integral = newC1Integral;
+        lastC2 = force_c2[i];
+        c2Integral = newC2Integral;
         // Total tissue curve is written directly into Result's backing values.
         Ctis[i] = force_c1[i] + force_c2[i];        
       }
