@@ -29,7 +29,7 @@ namespace ValleVik.Common {
         private static Logger log;
 
         // private class fields
-        private LogEventHandler gj;
+        private LogEventHandler logHandlers;
         /// <summary>
         /// Events at or above this level throw after handlers have run. With the default, every
         /// Error call throws.
@@ -47,8 +47,8 @@ namespace ValleVik.Common {
         /// reaches the logging call.
         /// </summary>
         private void RaiseEvent(object s, LogEventArgs e) {
-            if (gj != null) {
-                gj(s, e);
+            if (logHandlers != null) {
+                logHandlers(s, e);
             }
         }
 
@@ -83,8 +83,8 @@ namespace ValleVik.Common {
         /// Custom accessors keep the backing delegate private, so only RaiseEvent invokes it.
         /// </summary>
         public event LogEventHandler LogHandler {
-            add { gj += value; }
-            remove { gj -= value; }
+            add { logHandlers += value; }
+            remove { logHandlers -= value; }
         }
         #endregion
 

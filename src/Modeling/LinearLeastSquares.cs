@@ -430,9 +430,9 @@ namespace ValleVik.Modeling
 
             double m1, m2;
 
-            int charlie = LlsqPerp_Quadratic(a, b, c, out m1, out m2);
+            int rootCount = LlsqPerp_Quadratic(a, b, c, out m1, out m2);
 
-            if (charlie == 0)
+            if (rootCount == 0)
             {
                 Console.WriteLine("No roots found in quandratic equation.");
                 return false;
@@ -453,7 +453,7 @@ namespace ValleVik.Modeling
             }
 
             double smallest2;
-            if (charlie == 2)
+            if (rootCount == 2)
             {	// has 2 roots
                 a = m2; b = -1.0; c = sumy - m2 * sumx;
                 smallest2 = 0.0;
@@ -469,7 +469,7 @@ namespace ValleVik.Modeling
 
             // Of the two roots, the one with the smaller sum of squared perpendicular distances
             // wins; the other root is perpendicular to the best line.
-            if (charlie == 2 && smallest2 < smallest)
+            if (rootCount == 2 && smallest2 < smallest)
             {
                 smallest = smallest2; m1 = m2;
             }
@@ -547,9 +547,9 @@ namespace ValleVik.Modeling
 
             double m1, m2;
 
-            int charlie = LlsqPerp_Quadratic(a, b, c, out m1, out m2);
+            int rootCount = LlsqPerp_Quadratic(a, b, c, out m1, out m2);
 
-            if (charlie == 0)
+            if (rootCount == 0)
             {
                 Console.WriteLine("No roots found in quandratic equation.");
                 return false;
@@ -570,7 +570,7 @@ namespace ValleVik.Modeling
             }
 
             double smallest2;
-            if (charlie == 2)
+            if (rootCount == 2)
             {
                 a = m2; b = -1.0; c = sumy - m2 * sumx;
                 smallest2 = 0.0;
@@ -585,7 +585,7 @@ namespace ValleVik.Modeling
                 smallest2 = smallest;
 
             // Selects the root with the smaller summed squared perpendicular distance.
-            if (charlie == 2 && smallest2 < smallest)
+            if (rootCount == 2 && smallest2 < smallest)
             {
                 smallest = smallest2; m1 = m2;
             }

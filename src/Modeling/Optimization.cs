@@ -57,7 +57,7 @@ namespace ValleVik.Modeling
     /// </summary>
     public delegate double[] Constraint(double[] v, out double p);
 
-    private IterationEventHandler ed = null;
+    private IterationEventHandler iterationHandlers = null;
     /// <summary>
     /// An event that is triggered at each iteration.
     /// </summary>
@@ -67,18 +67,18 @@ namespace ValleVik.Modeling
       add {
         IterationEventHandler oldValue, newValue;
         do {
-          oldValue = ed;
+          oldValue = iterationHandlers;
           newValue = (IterationEventHandler) System.Delegate.Combine(oldValue, value);
-        } while (System.Threading.Interlocked.CompareExchange(ref ed, newValue, oldValue) != oldValue);
+        } while (System.Threading.Interlocked.CompareExchange(ref iterationHandlers, newValue, oldValue) != oldValue);
       }
       // Same compare-and-swap loop as add, so concurrent subscribe and unsubscribe calls never
       // lose a handler.
       remove {
         IterationEventHandler oldValue, newValue;
         do {
-          oldValue = ed;
+          oldValue = iterationHandlers;
           newValue = (IterationEventHandler)System.Delegate.Remove(oldValue, value);
-        } while (System.Threading.Interlocked.CompareExchange(ref ed, newValue, oldValue) != oldValue);
+        } while (System.Threading.Interlocked.CompareExchange(ref iterationHandlers, newValue, oldValue) != oldValue);
       }
     }
     /// <summary>
@@ -351,8 +351,8 @@ namespace ValleVik.Modeling
       iterations++;
 
       // Handlers receive the parameter list built from the new point after the step.
-      if (ed != null)
-        ed(this, new IterationEventArgs((ParameterList) currentParams));
+      if (iterationHandlers != null)
+        iterationHandlers(this, new IterationEventArgs((ParameterList) currentParams));
       return Stop(currentParams);
     }
 
@@ -708,13 +708,13 @@ namespace ValleVik.Modeling
     /// <param name="radius"></param>
     /// <remarks>Not implemented.</remarks>
     public void SetRadius(Vector center, double radius) {
-      Constraint sase = delegate(double[] v, out double dif) {
-        Vector sad = (Vector)v - center;
-        dif = radius * radius - (sad * sad);
+      Constraint sphereConstraint = delegate(double[] v, out double dif) {
+        Vector offset = (Vector)v - center;
+        dif = radius * radius - (offset * offset);
         return v;
       };
 
-      constraints.Add(sase);
+      constraints.Add(sphereConstraint);
     }        
 
     /// <summary>
