@@ -55,10 +55,10 @@ namespace ValleVik.Common {
         /// target's length, so the base list must fit in it from arrayIndex.
         /// </summary>
         public void CopyTo( Tfrom[] array, int arrayIndex ) {
-            Tto[] arrayt = new Tto[array.Length];
-            baseList.CopyTo( arrayt, arrayIndex);
-            for (int i = arrayIndex; i < arrayt.Length; i++) {
-                array[i] = (Tfrom) arrayt[i];
+            Tto[] baseArray = new Tto[array.Length];
+            baseList.CopyTo( baseArray, arrayIndex);
+            for (int i = arrayIndex; i < baseArray.Length; i++) {
+                array[i] = (Tfrom) baseArray[i];
             }
         }
 

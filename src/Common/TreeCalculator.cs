@@ -50,11 +50,11 @@ namespace ValleVik.Common {
         /// added as null.
         /// </summary>
         private static void recursiveAdd( List<ITreeNode> result, ITreeNode n ) {
-            object valueinbetweencacher = n;
+            object unwrapped = n;
             if( n is IWrappedItem ) {
-                valueinbetweencacher = ( n as IWrappedItem ).UnderlyingItem;
+                unwrapped = ( n as IWrappedItem ).UnderlyingItem;
             }
-            result.Add( valueinbetweencacher as ITreeNode);
+            result.Add( unwrapped as ITreeNode);
             foreach( ITreeNode child in n.Childs ) {
                 recursiveAdd( result, child );
             }
@@ -64,14 +64,14 @@ namespace ValleVik.Common {
             if (n == null) {
                 return;
             }
-            object valueinbetweencacher = n;
+            object unwrapped = n;
             if( n is IWrappedItem ) {
-                valueinbetweencacher = ( n as IWrappedItem ).UnderlyingItem;
+                unwrapped = ( n as IWrappedItem ).UnderlyingItem;
             }
             // The filter sees the unwrapped item, while recursion still walks the wrapper's
             // children.
-            if( filter.Filter(valueinbetweencacher)) {
-                result.Add( valueinbetweencacher as ITreeNode );
+            if( filter.Filter(unwrapped)) {
+                result.Add( unwrapped as ITreeNode );
             }
             foreach( ITreeNode item in n.Childs ) {
                 recursiveItemFind( filter, result, item );

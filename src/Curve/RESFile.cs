@@ -534,7 +534,7 @@ namespace ValleVik.Curve
         protected string[] readWordsFromLine(ref StringReader reader)
         {
             string line = "";
-            bool undone = true;
+            bool lineFound = true;
             char[] delim = { ' ', '\t' };
 
             do
@@ -548,17 +548,17 @@ namespace ValleVik.Curve
                 line = line.Trim();   // remove spaces.
                 // Lines of one character or fewer are skipped like blank lines.
                 if (line.Length <= 1)
-                    undone = false;            // read next line
+                    lineFound = false;            // read next line
                 else if (line[0] == '#')
                 {
                     // Comment lines are collected here as a side effect of any read, so Comments
                     // gets header and table comments in file order.
                     Comments.Add(line); // if the line is a comment, it is stored and next line is read
-                    undone = false;
+                    lineFound = false;
                 }
                 else
-                    undone = true;  // The line is ok, processing the information can start.
-            } while (!undone);
+                    lineFound = true;  // The line is ok, processing the information can start.
+            } while (!lineFound);
 
             return line.Split(delim, System.StringSplitOptions.RemoveEmptyEntries);
         }

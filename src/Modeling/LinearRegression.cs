@@ -14,7 +14,7 @@ namespace ValleVik.Modeling
 		/// </summary>
 		public static double[] Pearson(double[] x, double[] y)
 		{
-			double meanx=0.0, meany=0.0, sx=0.0, sy = 0.0, sumx2=0.0, sumy2=0.0, sxy=0.0, sumx=0.0, sumy=0.0, p=0.0, new_y=0.0, slope, intercept;
+			double meanx=0.0, meany=0.0, sx=0.0, sy = 0.0, sumx2=0.0, sumy2=0.0, sxy=0.0, sumx=0.0, sumy=0.0, p=0.0, residualSumOfSquares=0.0, slope, intercept;
 			int n;
 
 			if (x == null || y == null)
@@ -84,16 +84,16 @@ namespace ValleVik.Modeling
 			for (int i = 0; i < n; ++ i)
 			{
 				double v = slope * x[i] + intercept - y[i];
-				new_y += v * v;
+				residualSumOfSquares += v * v;
 			}
 
 			double S, Se, Si, r;
 			// Uses n - 2 degrees of freedom; the threshold gives exactly 0 for a perfect fit
 			// instead of rounding noise.
-			if (new_y <= 1e-12)
+			if (residualSumOfSquares <= 1e-12)
 				S = 0;
 			else
-				S = Math.Sqrt((double)new_y / (n - 2)); // according to NIST
+				S = Math.Sqrt((double)residualSumOfSquares / (n - 2)); // according to NIST
 
 			// standard error of the slope
 			Se = (double)S / Math.Sqrt(sx);

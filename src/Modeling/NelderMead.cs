@@ -10,7 +10,7 @@ namespace ValleVik.Modeling
     [Optimization(Name="Nelder-Mead", Description="Simplex Variant")]
     public class NelderMead:Optimization
     {
-        Polytope ptope;
+        Polytope polytope;
         Vector candidate;
         Vector newcandidate;
 
@@ -22,7 +22,7 @@ namespace ValleVik.Modeling
         public override void Init()
         {
             base.Init();
-            ptope = null;
+            polytope = null;
             candidate = new Vector(NumberOfParametersInUse);
             newcandidate = new Vector(NumberOfParametersInUse);
         }
@@ -59,45 +59,45 @@ namespace ValleVik.Modeling
         /// </summary>
         protected override void Step(double[] p, ref double[] n)
         {
-            if (ptope == null) { MakePolytope(p, Alpha); }
+            if (polytope == null) { MakePolytope(p, Alpha); }
 
-            Vector lastry = ptope.GetMaximum();
-            ptope.GetReflection(lastry, Alpha, ref candidate);
+            Vector worst = polytope.GetMaximum();
+            polytope.GetReflection(worst, Alpha, ref candidate);
             double fn = ConstrainedTargetFunction(candidate);
 
-            if (ptope.IsBetter(fn))
+            if (polytope.IsBetter(fn))
             {
-                if (ptope.IsBest(fn))
+                if (polytope.IsBest(fn))
                 {
                     // Expansion keeps going as long as each step improves on the last.
-                    UpdateCandidate(candidate, lastry, Gamma, ref newcandidate);
-                    double fnv = ConstrainedTargetFunction(newcandidate);
+                    UpdateCandidate(candidate, worst, Gamma, ref newcandidate);
+                    double expandedValue = ConstrainedTargetFunction(newcandidate);
 
-                    while (fnv < fn)
+                    while (expandedValue < fn)
                     {
                         // A swap rather than a copy keeps the best point in candidate without
                         // allocating.
                         SwapReferences(ref candidate, ref newcandidate);
-                        fn = fnv;
+                        fn = expandedValue;
 
-                        UpdateCandidate(candidate, lastry, Gamma, ref newcandidate);
-                        fnv = ConstrainedTargetFunction(newcandidate);
+                        UpdateCandidate(candidate, worst, Gamma, ref newcandidate);
+                        expandedValue = ConstrainedTargetFunction(newcandidate);
                     }
                 }
 
                 // ReplaceWorst returns a vector that is reused as the next scratch buffer.
-                candidate = ptope.ReplaceWorst(candidate, fn);
+                candidate = polytope.ReplaceWorst(candidate, fn);
             }
             else
             {
-                ptope.GetReflection(lastry, Rho, ref newcandidate);
-                double fnev = ConstrainedTargetFunction(newcandidate);
+                polytope.GetReflection(worst, Rho, ref newcandidate);
+                double contractedValue = ConstrainedTargetFunction(newcandidate);
 
-                if (fnev < fn) { newcandidate = ptope.ReplaceWorst(newcandidate, fnev); }
+                if (contractedValue < fn) { newcandidate = polytope.ReplaceWorst(newcandidate, contractedValue); }
                 else { MakePolytope(p, Theta); }
             }
 
-            Array.Copy(ptope.GetMinimum(), n, n.Length);
+            Array.Copy(polytope.GetMinimum(), n, n.Length);
         }
 
         /// <summary>
@@ -105,22 +105,22 @@ namespace ValleVik.Modeling
         /// </summary>
         void MakePolytope(Vector initial, double scale)
         {
-            ptope = new Polytope();
+            polytope = new Polytope();
             double fn = ConstrainedTargetFunction(initial);
 
-            ptope.Add(initial, fn);
+            polytope.Add(initial, fn);
 
             for (int i = 0; i < initial.Length; ++i)
             {
                 Vector pv = initial + scale * Vector.Unit(initial.Length, i);
                 fn = ConstrainedTargetFunction(pv);
-                ptope.Add(pv, fn);
+                polytope.Add(pv, fn);
             }
         }
 
         public Vector[] GetSimplex()
         {
-            return ptope.GetVertices();
+            return polytope.GetVertices();
         }
 
         public override int MaximumIterations

@@ -357,14 +357,14 @@ namespace ValleVik.ROI
 				line = reader.ReadLine();
 				int numberOfSlices = Convert.ToInt32(HelpFunctions.GetParameterFromText("nRegion=", line));
 				line = reader.ReadLine();
-				int ccc = Convert.ToInt32(HelpFunctions.GetParameterFromText("Color=", line));
+				int color = Convert.ToInt32(HelpFunctions.GetParameterFromText("Color=", line));
 				line = reader.ReadLine();
 				// The line after Color= is read in every case, but col= is used only when Color is
 				// 0.
-				if (ccc == 0) { ccc = Convert.ToInt32(HelpFunctions.GetParameterFromText("col=", line)); }
+				if (color == 0) { color = Convert.ToInt32(HelpFunctions.GetParameterFromText("col=", line)); }
 				// BitConverter uses machine byte order. The low three bytes become the colour,
 				// matching how VOIToString packs it with a zero fourth byte.
-				byte[] rgba = BitConverter.GetBytes(ccc);
+				byte[] rgba = BitConverter.GetBytes(color);
 
 				roi.Color = new byte[] { rgba[0], rgba[1], rgba[2] };
 				for (int count = 1; count <= numberOfSlices; count++)

@@ -249,7 +249,7 @@ namespace ValleVik.ROI
 		{
 			string line = "";
 			bool r = true;
-			char[] C = new char[] { ' ', '\t' };
+			char[] whitespace = new char[] { ' ', '\t' };
 			do
 			{
 				line = reader.ReadLine();
@@ -269,7 +269,7 @@ namespace ValleVik.ROI
 				}
 			}
 			while (!r);
-			return line.Split(C, System.StringSplitOptions.RemoveEmptyEntries);
+			return line.Split(whitespace, System.StringSplitOptions.RemoveEmptyEntries);
 		}
 
 		/// <summary>

@@ -342,10 +342,9 @@ namespace ValleVik.Modeling.Integrals
             // single sample, the ramp is assumed when x[0] > 0.
             if (x[0] <= 0 || (x.Length > 1 && x[0] > x[1] - x[0]))
             {
-                double foo = 0;
-                yprev = foo;
-                yInt1stprev = foo;
-                yInt2ndprev = foo;
+                yprev = 0;
+                yInt1stprev = 0;
+                yInt2ndprev = 0;
             }
             else
             {
