@@ -26,7 +26,7 @@ namespace IxroNo {
 
 			IStartEndTimeSeries ts = ImgHeader.FrameTimes;
 
-			DataUnit oldu = ImgHeader.Dataunit;
+			DataUnit unit = ImgHeader.Dataunit;
 
 			switch (Operation) {
 				case FrameOperation.FrameAverage:
@@ -37,7 +37,7 @@ namespace IxroNo {
 					OutputImage = ImageUtilities.IntFrames(img, ts, TUnit, Frames);
 					// Integration multiplies the values by time, so the unit gains a factor of
 					// TUnit.
-					oldu = oldu * TUnit;
+					unit = unit * TUnit;
 					OutputHeader.FrameTimes = ImageUtilities.GetTotalTime(ts, Frames);
 					break;
 				case FrameOperation.FrameSum:
@@ -63,7 +63,7 @@ namespace IxroNo {
 			// Dimensions are taken from the result, so the reduced cases end up with a single
 			// frame.
 			OutputHeader.Dimensions = OutputImage.Dimensions;
-			OutputHeader.Dataunit = oldu;
+			OutputHeader.Dataunit = unit;
 			
 			return true;
 		}

@@ -74,12 +74,12 @@ namespace IxroNo {
 		/// </summary>
 		/// <returns>Point</returns>
 		static Point CalculateMiddle(ImageHeader h) {
-			Point orig;
+			Point middle;
 			// Centre equals origin plus half the extent along each axis direction; for example 128
 			// columns of 2 mm along X add 128 mm.
-			orig = h.Origin + (h.XDirection * h.Dimensions.Columns * h.VoxelSize.SizeX + h.YDirection * h.Dimensions.Rows * h.VoxelSize.SizeY +
+			middle = h.Origin + (h.XDirection * h.Dimensions.Columns * h.VoxelSize.SizeX + h.YDirection * h.Dimensions.Rows * h.VoxelSize.SizeY +
 				h.ZDirection * h.Dimensions.Planes * h.VoxelSize.SizeZ) / 2;
-			return orig;
+			return middle;
 		}
 
 

@@ -81,27 +81,27 @@ namespace IxroNo {
 			// Entry 0 stands for zero flow, so its value is zero.
 			table[0] = 0;
 
-			CM3TSeries model1 = new CM3TSeries();
-			model1.K1.Value = 0;
-			model1.K2.Value = 0;
-			model1.K3.Value = 0;
-			model1.K4.Value = 0;
-			model1.K5.Value = 0;
-			model1.K6.Value = 0;
-			model1.Ca = Blood;
-			model1.Init();
+			CM3TSeries model = new CM3TSeries();
+			model.K1.Value = 0;
+			model.K2.Value = 0;
+			model.K3.Value = 0;
+			model.K4.Value = 0;
+			model.K5.Value = 0;
+			model.K6.Value = 0;
+			model.Ca = Blood;
+			model.Init();
 			// Step size for flow in ml/(ml*min), the model's K1 unit; table entry i holds flow
-			// i*x, and the last entry equals MaximumBloodFlow.
-			double x = Inputs.MaximumBloodFlow.Convert(DataUnit.MillilitresPerMillilitreMinutes) / (Inputs.LookUpTableSize - 1);
+			// i*flowStep, and the last entry equals MaximumBloodFlow.
+			double flowStep = Inputs.MaximumBloodFlow.Convert(DataUnit.MillilitresPerMillilitreMinutes) / (Inputs.LookUpTableSize - 1);
 			for (int i = 1; i < Inputs.LookUpTableSize; i++) {
-				model1.K1.Value += x;
+				model.K1.Value += flowStep;
 				// K2 follows K1 through the partition coefficient at each step.
-				model1.K2.Value = model1.K1.Value / Inputs.PartititionCoefficient;
-				model1.Simulate();
+				model.K2.Value = model.K1.Value / Inputs.PartititionCoefficient;
+				model.Simulate();
 
 				//Do a static PET image correction
 				if(Static){
-					double[] values = model1.Result.Values.GetValues();
+					double[] values = model.Result.Values.GetValues();
 					for (int j = 0; j < Blood.ReferenceValues.Length; j++) {
 						// Applies decay to the simulated curve at each blood sample time so it
 						// matches data that has no decay correction.
@@ -109,9 +109,9 @@ namespace IxroNo {
 					}
 				}
 
-				IPlot Result = LinearIntegration.Integrate(model1.Result);
-				double start = ModelUtils.Interpolate(Result, Inputs.StartTime);
-				double end = ModelUtils.Interpolate(Result, Inputs.StartTime + Inputs.IntegrationInterval);
+				IPlot integral = LinearIntegration.Integrate(model.Result);
+				double start = ModelUtils.Interpolate(integral, Inputs.StartTime);
+				double end = ModelUtils.Interpolate(integral, Inputs.StartTime + Inputs.IntegrationInterval);
 				// Area under the model curve over the acquisition window.
 				double value = end - start;
 
