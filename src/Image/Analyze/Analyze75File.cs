@@ -15,7 +15,7 @@ namespace ValleVik.Image.Analyze
         /// <summary>
         /// Constructor.
         /// </summary>
-        public Analyze75File() : base(348) { }
+        public Analyze75File() : base(AnalyzeHeader.HeaderSize) { }
 
         /// <summary>
         /// Check the format of the file.
@@ -27,7 +27,7 @@ namespace ValleVik.Image.Analyze
                 af.OpenFile(basePath, false);
                 // The 348-byte header size is the only format check. Any failure while opening or
                 // reading the header returns false instead of throwing.
-                return af.Analyze75Header.SizeOfHeader == 348;
+                return af.Analyze75Header.SizeOfHeader == AnalyzeHeader.HeaderSize;
             } catch {
                 return false;
             }

@@ -18,18 +18,18 @@ namespace ValleVik.Image.Analyze
 		/// or from another image header.
 		/// </summary>
 		
-		public Analyze75Header() : base(348)
+		public Analyze75Header() : base(HeaderSize)
 		{
 		}
 		
 		/// <summary>
 		/// 348 is the fixed byte size of this header; every offset below has to fall inside it.
 		/// </summary>
-		public Analyze75Header(System.IO.FileInfo f) : base(f, 348)
+		public Analyze75Header(System.IO.FileInfo f) : base(f, HeaderSize)
 		{
 		}
 		
-		public Analyze75Header(ImageHeader h) : base(h, 348)
+		public Analyze75Header(ImageHeader h) : base(h, HeaderSize)
 		{
 		}
 		

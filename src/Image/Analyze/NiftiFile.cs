@@ -81,7 +81,7 @@ namespace ValleVik.Image.Analyze
                 nf.OpenFile(basePath, false);
                 // A valid header has size 348 and one of the two magic strings, with NUL padding
                 // trimmed before the comparison.
-                return nf.NiftiHeader.SizeOfHeader == 348 &&
+                return nf.NiftiHeader.SizeOfHeader == AnalyzeHeader.HeaderSize &&
                     (nf.NiftiHeader.Magic.Trim('\0') == CombinedMagic ||
                     nf.NiftiHeader.Magic.Trim('\0') == SeparateMagic);
             }

@@ -346,9 +346,9 @@ namespace ValleVik.Image.Analyze
 		/// <summary>
 		/// 348 is the nifti-1 header size in bytes.
 		/// </summary>
-		public NiftiHeader() : base(348) {}
-        public NiftiHeader(System.IO.FileInfo f) : base(f, 348) { }
-        public NiftiHeader(ImageHeader h) : base(h, 348) { }
+		public NiftiHeader() : base(HeaderSize) {}
+        public NiftiHeader(System.IO.FileInfo f) : base(f, HeaderSize) { }
+        public NiftiHeader(ImageHeader h) : base(h, HeaderSize) { }
 
         protected override void Init()
         {

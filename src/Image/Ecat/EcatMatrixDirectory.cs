@@ -76,7 +76,7 @@ namespace ValleVik.Image.Ecat
                 // The end block is the header block plus the number of whole 512-byte blocks the
                 // data needs, rounded up. A header at block 5 with 1024 bytes of data ends at 5 +
                 // 1 + 1023/512 = 7, and the next header goes in block 8.
-                int matrixBlocks = headerBlock + 1 + (matrixBytes - 1)/512;
+                int matrixBlocks = headerBlock + 1 + (matrixBytes - 1)/BlockSize;
                 int position = i*16 + 20;
                 SetInt(position, headerBlock);
                 SetInt(position + 4, matrixBlocks);
@@ -99,12 +99,12 @@ namespace ValleVik.Image.Ecat
             public int GetMatrixDataStart(int i)
             {
                 // The byte offset is the header block number times 512.
-                return GetSubheaderBlock(i)*512;
+                return GetSubheaderBlock(i)*BlockSize;
             }
 
             public int GetSubheaderPosition(int i)
             {
-                return (GetSubheaderBlock(i) - 1) * 512;
+                return (GetSubheaderBlock(i) - 1) * BlockSize;
             }
 
             private int CreateMatrixId(int frame, int plane, int gate, int data, int bed)
