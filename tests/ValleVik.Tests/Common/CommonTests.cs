@@ -10,7 +10,7 @@ namespace ValleVik.Tests.Common
 	public class UnitTests
 	{
 		[Fact]
-		public void UnitsParseNameAndConvert() // C1
+		public void UnitsParseNameAndConvert()
 		{
 			DataUnit kbq = DataUnit.Parse("kBq/ml");
 			Assert.Equal("kBq/ml", kbq.UnitString);
@@ -46,7 +46,7 @@ namespace ValleVik.Tests.Common
 		}
 
 		[Fact]
-		public void QuantitiesAddCompareAndConvert() // C2
+		public void QuantitiesAddCompareAndConvert()
 		{
 			TimeQuantity t = new TimeQuantity(1, TimeUnit.Minute) + new TimeQuantity(30, TimeUnit.Second);
 			Assert.Equal(90.0, t.Convert(TimeUnit.Second), 9);
@@ -58,7 +58,7 @@ namespace ValleVik.Tests.Common
 	public class SeriesTests
 	{
 		[Fact]
-		public void SeriesConvertAndFramesKeepMidTimes() // C3
+		public void SeriesConvertAndFramesKeepMidTimes()
 		{
 			DataSeries d = new DataSeries(new[] { 1.0, 2.0 }, DataUnit.KiloBecquerelsPerMillilitre);
 			Assert.Equal(new[] { 1000.0, 2000.0 }, d.GetValues(DataUnit.BecquerelsPerMillilitre).Select(v => Math.Round(v, 9)));
@@ -71,7 +71,7 @@ namespace ValleVik.Tests.Common
 		}
 
 		[Fact]
-		public void PlotConvertsTimesAndRefusesLengthMismatch() // C4
+		public void PlotConvertsTimesAndRefusesLengthMismatch()
 		{
 			TimeDataSeries p = new TimeDataSeries(new DataSeries(new[] { 3.0, 4.0 }), new TimeSeries(new[] { 30.0, 90.0 }, TimeUnit.Second));
 			Assert.Equal(new[] { 0.5, 1.5 }, p.Times.GetValues(TimeUnit.Minute));
@@ -79,7 +79,7 @@ namespace ValleVik.Tests.Common
 		}
 
 		[Fact]
-		public void TimeFrameListGivesTimesInAskedUnit() // C5
+		public void TimeFrameListGivesTimesInAskedUnit()
 		{
 			var frames = new ValleVik.Common.Curves.TimeSeries(new[] {
 				new ValleVik.Common.Curves.TimeFrame(0, 60, TimeUnit.Second),
@@ -92,7 +92,7 @@ namespace ValleVik.Tests.Common
 	public class TreeTests
 	{
 		[Fact]
-		public void FilteredViewFollowsTheSource() // C6
+		public void FilteredViewFollowsTheSource()
 		{
 			BasicTreeNode root = new BasicTreeNode("root", 1);
 			ITreeNode view = TreeCalculator.SubTree(root, typeof(BasicTreeNode));
@@ -127,7 +127,7 @@ namespace ValleVik.Tests.Common
 	public class LoggerTests
 	{
 		[Fact]
-		public void ErrorsThrowAtThresholdAfterHandlers() // C7
+		public void ErrorsThrowAtThresholdAfterHandlers()
 		{
 			int seen = 0;
 			Logger.LogEventHandler h = (s, e) => { if (s == this) seen++; };
@@ -143,7 +143,7 @@ namespace ValleVik.Tests.Common
 	public class AlgebraTests
 	{
 		[Fact]
-		public void MatrixAndVectorProducts() // C8
+		public void MatrixAndVectorProducts()
 		{
 			Matrix a = Matrix.CreateFromRows(new[] { 1.0, 2.0 }, new[] { 3.0, 4.0 });
 			Matrix p = a * Matrix.Identity(2) + a;
@@ -170,7 +170,7 @@ namespace ValleVik.Tests.Common
 		}
 
 		[Fact]
-		public void PointCrossAndVoxelVolume() // C9
+		public void PointCrossAndVoxelVolume()
 		{
 			Point z = Point.Cross(new Point(1, 0, 0), new Point(0, 1, 0));
 			Assert.Equal(new[] { 0.0, 0.0, 1.0 }, z.ToArray());
@@ -184,7 +184,7 @@ namespace ValleVik.Tests.Common
 	public class StatisticsAndMiscTests
 	{
 		[Fact]
-		public void StatisticsOnKnownData() // C10
+		public void StatisticsOnKnownData()
 		{
 			ArrayStatistics s = new ArrayStatistics(new[] { 2.0, 4.0, 4.0, 4.0, 5.0, 5.0, 7.0, 9.0 });
 			Assert.Equal(5.0, s.Mean);
@@ -195,7 +195,7 @@ namespace ValleVik.Tests.Common
 		}
 
 		[Fact]
-		public void DumpCountsEachElementOnce() // C11
+		public void DumpCountsEachElementOnce()
 		{
 			Assert.Equal("[1 2 3 4 5]", DumpUtils.DumpObject(new[] { 1, 2, 3, 4, 5 }, 12));
 			Assert.Equal("Array of length 5", DumpUtils.DumpObject(new[] { 1, 2, 3, 4, 5 }, 4));
@@ -203,7 +203,7 @@ namespace ValleVik.Tests.Common
 		}
 
 		[Fact]
-		public void ProgressText() // C12
+		public void ProgressText()
 		{
 			IOProgressEventArgs e = new IOProgressEventArgs(0.25f, "file", IOProgressEventArgs.OperationType.Read);
 			Assert.Equal("Read file : 25 %", e.ToString("0"));

@@ -52,7 +52,7 @@ namespace ValleVik.Tests.Curve
 		public void Dispose() { Directory.Delete(dir, true); }
 
 		[Fact]
-		public void AnyCurveFileIsDetectedAndRead() // V1
+		public void AnyCurveFileIsDetectedAndRead()
 		{
 			Assert.Equal(CurveFileType.Unknown_DFT, CurveFile.ResolveFileFormat(Samples.Write(dir, "a.dft", Samples.PlainDft)));
 			Assert.Equal(CurveFileType.Regional_DFT, CurveFile.ResolveFileFormat(Samples.Write(dir, "r.dft", Samples.RegionalDft)));
@@ -78,7 +78,7 @@ namespace ValleVik.Tests.Curve
 		}
 
 		[Fact]
-		public void PlainDftReadsAndWritesBack() // V2
+		public void PlainDftReadsAndWritesBack()
 		{
 			DFTCurveFile dft = new DFTCurveFile(Samples.Write(dir, "a.dft", Samples.PlainDft));
 			dft.ReadFile();
@@ -96,7 +96,7 @@ namespace ValleVik.Tests.Curve
 		}
 
 		[Fact]
-		public void RegionalDftReadsAndWritesBack() // V3
+		public void RegionalDftReadsAndWritesBack()
 		{
 			DFTRegionalCurveFile dft = new DFTRegionalCurveFile(Samples.Write(dir, "r.dft", Samples.RegionalDft));
 			dft.ReadFile();
@@ -117,7 +117,7 @@ namespace ValleVik.Tests.Curve
 		}
 
 		[Fact]
-		public void PlasmaDftReadsAndWritesBack() // V4
+		public void PlasmaDftReadsAndWritesBack()
 		{
 			DFTPlasmaCurveFile dft = new DFTPlasmaCurveFile(Samples.Write(dir, "p.dft", Samples.PlasmaDft));
 			dft.ReadFile();
@@ -138,7 +138,7 @@ namespace ValleVik.Tests.Curve
 		}
 
 		[Fact]
-		public void IdwcReadsAndWritesBack() // V5
+		public void IdwcReadsAndWritesBack()
 		{
 			string src = Samples.Write(dir, "t.idwc", Samples.Idwc);
 			IDWCCurveFile idwc = new IDWCCurveFile();
@@ -160,7 +160,7 @@ namespace ValleVik.Tests.Curve
 		}
 
 		[Fact]
-		public void CptReadsAndWritesBack() // V6
+		public void CptReadsAndWritesBack()
 		{
 			CPTCurveFile cpt = new CPTCurveFile(Samples.Write(dir, "t.cpt", Samples.Cpt));
 			cpt.ReadFile();
@@ -182,7 +182,7 @@ namespace ValleVik.Tests.Curve
 		}
 
 		[Fact]
-		public void ResReadsAndWritesBack() // V7
+		public void ResReadsAndWritesBack()
 		{
 			RESFile res = new RESFile(Samples.Write(dir, "t.res", Samples.Res));
 			res.ReadFile();
@@ -203,7 +203,7 @@ namespace ValleVik.Tests.Curve
 		}
 
 		[Fact]
-		public void FitReadsAndWritesBack() // V8
+		public void FitReadsAndWritesBack()
 		{
 			FITFile fit = new FITFile(Samples.Write(dir, "t.fit", Samples.Fit));
 			fit.ReadFile();

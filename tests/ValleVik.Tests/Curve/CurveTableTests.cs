@@ -14,7 +14,7 @@ namespace ValleVik.Tests.Curve
 		static TableCell[] Cells(params double[] v) { return v.Select(x => new TableCell(x)).ToArray(); }
 
 		[Fact]
-		public void TacTableOperations() // V9
+		public void TacTableOperations()
 		{
 			TACTable t = new TACTable(FrameTimeCell.FrameTimetype.MID, 2);
 			t.AddRow(Mid(15000), Cells(3, 4));
@@ -57,7 +57,7 @@ namespace ValleVik.Tests.Curve
 		}
 
 		[Fact]
-		public void RegionalTableKeepsHeadersWithColumns() // V10
+		public void RegionalTableKeepsHeadersWithColumns()
 		{
 			RegionalTACTable r = new RegionalTACTable(new[] { Frame(0, 10), Frame(10, 20), Frame(20, 30) });
 			r.AddColumn(new TAC(new CurveHeader("put", "sin", "1", 200), Cells(1, 2, 3)));
@@ -81,7 +81,7 @@ namespace ValleVik.Tests.Curve
 		}
 
 		[Fact]
-		public void TacsCompareAndAreFound() // V11
+		public void TacsCompareAndAreFound()
 		{
 			TAC big = new TAC(new CurveHeader("cerebellum", "dx", "10", 10), Cells(1));
 			TAC small = new TAC(new CurveHeader("put", "sin", "9", 9), Cells(1));
@@ -104,7 +104,7 @@ namespace ValleVik.Tests.Curve
 		}
 
 		[Fact]
-		public void SingleTacConversions() // V12
+		public void SingleTacConversions()
 		{
 			TableCell[] cells = { new WeightedTableCell(1, 2), new TableCell(3) };
 			TAC t = new TAC(null, cells);
@@ -121,7 +121,7 @@ namespace ValleVik.Tests.Curve
 		}
 
 		[Fact]
-		public void ParameterTableOperations() // V13
+		public void ParameterTableOperations()
 		{
 			ParameterTable p = new ParameterTable(new[] { "K1", "k2" }, new[] { "ml/min/ml", "1/min" });
 			p.Regions.Add(new RegionCell(new RegionCell.RegionStruct("cer", "dx", "1")), Cells(0.1, 0.2));
@@ -152,7 +152,7 @@ namespace ValleVik.Tests.Curve
 		}
 
 		[Fact]
-		public void CellsCompareAndScale() // V14
+		public void CellsCompareAndScale()
 		{
 			Assert.True(new TableCell().Equals(new TableCell()));
 			Assert.False(new TableCell() == new TableCell());

@@ -42,7 +42,7 @@ namespace ValleVik.Tests.Dicom
 
 		static DicomHeader Read(string path) => (DicomHeader)Within(() => ImageFile.Read(path)).Header;
 
-		[Fact] // D1
+		[Fact]
 		public void SeriesIsDetectedByPrefixFolderAndFile()
 		{
 			using (TempDir dir = new TempDir())
@@ -55,7 +55,7 @@ namespace ValleVik.Tests.Dicom
 			}
 		}
 
-		[Fact] // D2, D4, D5: a folder path reads the planes from that folder (S2)
+		[Fact] // a folder path reads the planes from that folder
 		public void SeriesIsReadAsFolderAndAsPrefix()
 		{
 			using (TempDir dir = new TempDir())
@@ -87,7 +87,7 @@ namespace ValleVik.Tests.Dicom
 			}
 		}
 
-		[Fact] // D3
+		[Fact]
 		public void HeaderTreeHoldsTheDatasetAndEachSlice()
 		{
 			using (TempDir dir = new TempDir())
@@ -102,7 +102,7 @@ namespace ValleVik.Tests.Dicom
 			}
 		}
 
-		[Fact] // D4
+		[Fact]
 		public void DicomIsCreatedInMemoryWithTheGivenUids()
 		{
 			DicomFile f = DicomFile.CreateDicom(new Dimensions(4, 3, 2, 3), DataEncoding.Int16Bits, "1.2.3", "1.2.3.4");
@@ -114,7 +114,7 @@ namespace ValleVik.Tests.Dicom
 			Assert.Equal(DataEncoding.Int16Bits, h.Datatype.Encoding);
 		}
 
-		[Fact] // D5: one Part-10 file per plane, named by its 1-based index, pixels at the recorded offset
+		[Fact] // one Part-10 file per plane, named by its 1-based index, pixels at the recorded offset
 		public void EachPlaneIsWrittenToItsOwnFile()
 		{
 			using (TempDir dir = new TempDir())
@@ -141,7 +141,7 @@ namespace ValleVik.Tests.Dicom
 		/// <summary>
 		/// A 4x3 PET plane written by DicomFile (values 10i-20, voxel 1.5x2x2.5 mm, origin -10,5,20, frame 30-120 s,
 		/// F-18, patient "Vik^Anna" fx1), turned once into the other transfer syntaxes with dcmtk's
-		/// `dcmconv +ti` and `dcmconv +tb`. Implicit VR puts the pixels 8 bytes after the tag, not 12 (S3).
+		/// `dcmconv +ti` and `dcmconv +tb`. Implicit VR puts the pixels 8 bytes after the tag, not 12.
 		/// </summary>
 		[Theory]
 		[InlineData("implicit_le.dcm", false)]
@@ -166,7 +166,7 @@ namespace ValleVik.Tests.Dicom
 				Assert.True(Math.Abs(r.Image[i] - (10 * i - 20)) < 0.01, "voxel " + i + ": " + r.Image[i]);
 		}
 
-		[Fact] // S4: each rewritten file holds its own plane
+		[Fact] // each rewritten file holds its own plane
 		public void SeriesReadFromDicomIsRewritten()
 		{
 			using (TempDir dir = new TempDir())

@@ -8,7 +8,7 @@ namespace ValleVik.Tests.Dicom
 	public class TransformRuleTests
 	{
 		[Fact]
-		public void TrimTruncateUpperLower() // D6
+		public void TrimTruncateUpperLower()
 		{
 			DcmDataset ds = new DcmDataset();
 			ds.AddElementWithValueString(DicomTags.PatientID, "00123000");
@@ -42,7 +42,7 @@ namespace ValleVik.Tests.Dicom
 		}
 
 		[Fact]
-		public void DatabaseLookupThroughOdbc() // D7
+		public void DatabaseLookupThroughOdbc()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "vv-d7-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);

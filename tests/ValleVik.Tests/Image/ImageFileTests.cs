@@ -55,7 +55,7 @@ namespace ValleVik.Tests.Image
 				Assert.True(Math.Abs(r.Image[i] - (3 * i + 1)) < 0.05, "voxel " + i + ": " + r.Image[i]);
 		}
 
-		[Theory] // I1, I3, I6, I12
+		[Theory]
 		[InlineData(FileType.Analyze75, "a", "a.hdr")]
 		[InlineData(FileType.Nifti, "n", "n.img")]
 		[InlineData(FileType.Ecat7, "e.v", "e.v")]
@@ -72,7 +72,7 @@ namespace ValleVik.Tests.Image
 			}
 		}
 	
-		[Fact] // I2: Interfile keeps the case of values and the dose time, and takes only its own frames
+		[Fact] // Interfile keeps the case of values and the dose time, and takes only its own frames
 		public void InterfileKeepsCaseDoseTimeAndOwnFrames()
 		{
 			using (TempDir dir = new TempDir())
@@ -92,7 +92,7 @@ namespace ValleVik.Tests.Image
 			}
 		}
 
-		[Fact] // I2, I6: microPET values are stored in the unit of the calibration code written
+		[Fact] // microPET values are stored in the unit of the calibration code written
 		public void MicroPETStoresValuesInItsCalibrationUnit()
 		{
 			using (TempDir dir = new TempDir())
@@ -107,7 +107,7 @@ namespace ValleVik.Tests.Image
 			}
 		}
 
-		[Fact] // I6 raw: the values themselves at the path, header text beside it
+		[Fact] // raw images: the values themselves at the path, header text beside it
 		public void RawIsWrittenAndReadWithItsHeaderText()
 		{
 			using (TempDir dir = new TempDir())
@@ -119,7 +119,7 @@ namespace ValleVik.Tests.Image
 			}
 		}
 
-		[Fact] // I1: what no format claims is read as a bitmap
+		[Fact] // what no format claims is read as a bitmap
 		public void PngIsReadAsABitmap()
 		{
 			using (TempDir dir = new TempDir())

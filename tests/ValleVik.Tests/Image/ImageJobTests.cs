@@ -19,7 +19,7 @@ namespace ValleVik.Tests.Image
 	{
 		static Img Values(Dimensions d, DataEncoding e) => new Img(Enumerable.Range(0, (int)d.Voxels).Select(i => 3f * i + 1).ToArray(), d, e);
 
-		[Theory] // I2
+		[Theory]
 		[InlineData(FileType.Ecat7, "e.v")]
 		[InlineData(FileType.MicroPET, "m.img")]
 		[InlineData(FileType.Interfile, "i")]
@@ -46,7 +46,7 @@ namespace ValleVik.Tests.Image
 			}
 		}
 
-		[Fact] // I4
+		[Fact]
 		public void SubImagesAndEditing()
 		{
 			Img img = Values(ImageFileTests.Dims, DataEncoding.Int16Bits);
@@ -132,7 +132,7 @@ namespace ValleVik.Tests.Image
 			}
 		}
 
-		[Fact] // I5
+		[Fact]
 		public void CurvesFromAnImage()
 		{
 			Img img = Values(ImageFileTests.Dims, DataEncoding.Int16Bits);
@@ -143,7 +143,7 @@ namespace ValleVik.Tests.Image
 			Assert.Equal(24, ImageCurve.GetCurves(img).Count());
 		}
 
-		[Fact] // I7
+		[Fact]
 		public void ConvertBetweenFormats()
 		{
 			using (TempDir dir = new TempDir())
@@ -169,7 +169,7 @@ namespace ValleVik.Tests.Image
 			}
 		}
 
-		[Fact] // I8, V15
+		[Fact]
 		public void SifAndUnitSideFiles()
 		{
 			using (TempDir dir = new TempDir())
@@ -193,7 +193,7 @@ namespace ValleVik.Tests.Image
 			}
 		}
 
-		[Fact] // I9
+		[Fact]
 		public void MaskAlgebra()
 		{
 			Dimensions d = new Dimensions(4, 3, 2);
@@ -207,7 +207,7 @@ namespace ValleVik.Tests.Image
 			Assert.Throws<JALTETORException>(() => MaskUtils.Union(a, new PackedMask(new Dimensions(4, 6, 1), new[] { -24 })));
 		}
 
-		[Fact] // I10
+		[Fact]
 		public void CorrectionsDecayAndIsotopes()
 		{
 			Assert.Equal(6586.2, Isotope.Parse("18F").Halflife(TimeUnit.Second), 6);
@@ -227,7 +227,7 @@ namespace ValleVik.Tests.Image
 			Assert.Equal(2 * (3 * 5 + 1), img[5], 2);
 		}
 
-		[Fact] // I11
+		[Fact]
 		public void ProgressIsReported()
 		{
 			using (TempDir dir = new TempDir())
@@ -252,7 +252,7 @@ namespace ValleVik.Tests.Image
 
 		static Dimensions Dims => ImageFileTests.Dims;
 
-		[Theory] // I12
+		[Theory]
 		[InlineData(DataEncoding.SupportedTypes.Float32Bits)]
 		[InlineData(DataEncoding.SupportedTypes.Float64Bits)]
 		[InlineData(DataEncoding.SupportedTypes.Int32Bits)]
@@ -267,7 +267,7 @@ namespace ValleVik.Tests.Image
 			Assert.All(ImageFile.Create(Dims, t, FileType.Ecat7).Image, v => Assert.Equal(0, v));
 		}
 
-		[Fact] // I13
+		[Fact]
 		public void GeometryAndOrientation()
 		{
 			using (TempDir dir = new TempDir())

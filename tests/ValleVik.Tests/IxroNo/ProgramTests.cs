@@ -46,7 +46,7 @@ namespace ValleVik.Tests.IxroNo
 		}
 
 		[Fact]
-		public void FrameOperations() // X1
+		public void FrameOperations()
 		{
 			string img = ThreeFrames();
 			Assert.Equal(0, Program.Main(new[] { "sum", img, "-o", dir["sum"] }));
@@ -70,7 +70,7 @@ namespace ValleVik.Tests.IxroNo
 		}
 
 		[Fact]
-		public void CombineSortsFramesByStartTime() // X2
+		public void CombineSortsFramesByStartTime()
 		{
 			string late = Write("late", new double[] { 120, 180 }, new double[] { 180, 240 }, (f, i) => f + 3);
 			string early = Write("early", new double[] { 0, 60 }, new double[] { 60, 120 }, (f, i) => f + 1);
@@ -82,7 +82,7 @@ namespace ValleVik.Tests.IxroNo
 		}
 
 		[Fact]
-		public void ConvertWritesInterfileCopies() // X3
+		public void ConvertWritesInterfileCopies()
 		{
 			string img = ThreeFrames(), reg = dir["reg.hdr"];
 			ImageFile d = ImageFile.Open(img); // the same image, centre 10, 20, 30 mm away
@@ -99,7 +99,7 @@ namespace ValleVik.Tests.IxroNo
 		}
 
 		[Fact]
-		public void ParametricSlopeInsideAMask() // X4
+		public void ParametricSlopeInsideAMask()
 		{
 			double[] starts = { 0, 60, 120, 180 }, ends = { 60, 120, 180, 240 };
 			string img = Write("dyn", starts, ends, (f, i) => (float)(1 + (i + 1) * (f + 0.5)));
@@ -139,7 +139,7 @@ namespace ValleVik.Tests.IxroNo
 		}
 
 		[Fact]
-		public void PerfusionOfASimulatedFlow() // X5
+		public void PerfusionOfASimulatedFlow()
 		{
 			// Blood 10 kBq/ml from time 0, in seconds; one tissue compartment, K1 = 50 ml/(dl*min), p = 0.8 (brain).
 			string blood = dir["blood.dft"];
@@ -160,7 +160,7 @@ namespace ValleVik.Tests.IxroNo
 		}
 
 		[Fact]
-		public void UnknownOrMissingCommandGivesUsage() // X6
+		public void UnknownOrMissingCommandGivesUsage()
 		{
 			Assert.Equal(1, Program.Main(new string[0]));
 			Assert.Equal(1, Program.Main(new[] { "nosuch", "a.img" }));

@@ -47,7 +47,7 @@ namespace ValleVik.Tests.Modeling
 		}
 
 		[Fact]
-		public void CompartmentModelsSimulateAStepInput() // M1
+		public void CompartmentModelsSimulateAStepInput()
 		{
 			// 1TCM: K1/K2 (1 - exp(-K2 t)); with VA the blood fraction is mixed in
 			double c1 = 0.3 / 0.2 * (1 - Math.Exp(-0.2 * 10));
@@ -78,7 +78,7 @@ namespace ValleVik.Tests.Modeling
 		}
 
 		[Fact]
-		public void LineAndKmonoModelsSimulate() // M2
+		public void LineAndKmonoModelsSimulate()
 		{
 			StraightLine line = new StraightLine();
 			line.SetSimulation(new DataSeries(new[] { 1.0, 2.0 }, DataUnit.Gram), DataUnit.KiloBecquerelsPerMillilitre);
@@ -98,7 +98,7 @@ namespace ValleVik.Tests.Modeling
 	public class FitTests
 	{
 		[Fact]
-		public void CustomFitFindsTheSimulatedParameters() // M3
+		public void CustomFitFindsTheSimulatedParameters()
 		{
 			ITimeDataSeries tissue = Data.Simulated(new General2TCModelK3(), 0.3, 0.2, 0.05, 0.05);
 			General2TCModelK3 model = new General2TCModelK3 { Ca = Data.Tac(Data.Grid(0.1, 601), Data.Plasma) };
@@ -147,7 +147,7 @@ namespace ValleVik.Tests.Modeling
 		}
 
 		[Fact]
-		public void KmonoFitGivesRateAndAmplitudeWithUnits() // M4
+		public void KmonoFitGivesRateAndAmplitudeWithUnits()
 		{
 			KmonoFit fit = new KmonoFit { MeasuredData = Data.Tac(Data.Frames, t => Math.Exp(2 - 0.1 * t)) };
 			fit.Init();
@@ -165,7 +165,7 @@ namespace ValleVik.Tests.Modeling
 		}
 
 		[Fact]
-		public void LinearRegressionFitsALine() // M5
+		public void LinearRegressionFitsALine()
 		{
 			LinearRegressionFit fit = Line(new[] { 1.0, 2, 3, 4 }, new[] { 5.0, 8, 11, 14 });
 			ParameterList p = fit.Run();
@@ -190,7 +190,7 @@ namespace ValleVik.Tests.Modeling
 		}
 
 		[Fact]
-		public void PatlakAndLoganGiveKiAndDistributionVolume() // M6
+		public void PatlakAndLoganGiveKiAndDistributionVolume()
 		{
 			ITimeDataSeries plasma = Data.Tac(Data.Grid(0.1, 601), Data.Plasma);
 			PatlakFit patlak = new PatlakFit { Plasma = plasma, Tissue = Data.Simulated(new General2TCModelK3(), 0.3, 0.2, 0.05, 0) };
@@ -235,7 +235,7 @@ namespace ValleVik.Tests.Modeling
 		}
 
 		[Fact]
-		public void FurIndexFromPlasmaAndTissue() // M7
+		public void FurIndexFromPlasmaAndTissue()
 		{
 			FUR fur = new FUR();
 			fur.FurPlot.Plasma = Data.Tac(Data.Grid(1, 61), t => 1.0);
@@ -264,7 +264,7 @@ namespace ValleVik.Tests.Modeling
 		[InlineData(typeof(PowellBrent))]
 		[InlineData(typeof(NelderMead))]
 		[InlineData(typeof(GlobalMinimizer))]
-		public void OptimizersFindTheMinimum(Type type) // M8
+		public void OptimizersFindTheMinimum(Type type)
 		{
 			ParameterList start = new ParameterList(new[] { new OptimizationParameter(0, -5, 5), new OptimizationParameter(0, -5, 5) });
 			Optimization o = Start((Optimization)Activator.CreateInstance(type), Bowl, start);
@@ -332,7 +332,7 @@ namespace ValleVik.Tests.Modeling
 	public class MetricTests
 	{
 		[Fact]
-		public void MetricsOfTwoSeries() // M9
+		public void MetricsOfTwoSeries()
 		{
 			double[] a = { 1, 4 }, b = { 3, 1 };
 			Assert.Equal(13.0, SumOfSquaresMetric.SumOfSquares.Calculate(new DataSeries(a), new DataSeries(b)));
@@ -351,7 +351,7 @@ namespace ValleVik.Tests.Modeling
 	public class LinearAlgebraTests
 	{
 		[Fact]
-		public void SolversGiveTheKnownSolution() // M10
+		public void SolversGiveTheKnownSolution()
 		{
 			// 4x + y = 9, x + 3y = 5: x = 2, y = 1
 			Matrix a = Matrix.CreateFromRows(new[] { 4.0, 1 }, new[] { 1.0, 3 });
@@ -399,7 +399,7 @@ namespace ValleVik.Tests.Modeling
 	public class IntegralTests
 	{
 		[Fact]
-		public void IntegralsAndInterpolationOfALine() // M11
+		public void IntegralsAndInterpolationOfALine()
 		{
 			// y = 2t: the trapezoid integral is t²
 			double[] t = { 1, 2, 3, 4 }, y = { 2, 4, 6, 8 };
@@ -439,7 +439,7 @@ namespace ValleVik.Tests.Modeling
 		}
 
 		[Fact]
-		public void ComponentsFoundByAttributeName() // M12
+		public void ComponentsFoundByAttributeName()
 		{
 			Assert.Equal(typeof(General1TCModel), ByName(typeof(IModel), typeof(ModelAttribute), "1TCM"));
 			Assert.Equal(typeof(CustomFit), ByName(typeof(IFitProcess), typeof(FitProcessAttribute), "Customized fit"));

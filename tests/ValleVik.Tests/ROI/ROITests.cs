@@ -32,7 +32,7 @@ namespace ValleVik.Tests.ROI
 		}
 
 		[Fact]
-		public void ReadsImadeusFileOfAnotherProgram() // R1
+		public void ReadsImadeusFileOfAnotherProgram()
 		{
 			string fn = Path.Combine(dir, "a.txt");
 			File.WriteAllText(fn, "[Definition]\r\nRegions=1\r\nImage=struct-t1.raw\r\nRawImage=dicom\r\nName=saved\r\n" +
@@ -55,7 +55,7 @@ namespace ValleVik.Tests.ROI
 		}
 
 		[Fact]
-		public void WritesImadeusAndReadsItBack() // R2, C13
+		public void WritesImadeusAndReadsItBack()
 		{
 			ROIStack s = new ROIStack() { Name = "two", Color = new byte[] { 1, 2, 3 } };
 			s.Add(Square(0, 2, 2, 2));
@@ -87,7 +87,7 @@ namespace ValleVik.Tests.ROI
 		}
 
 		[Fact]
-		public void WritesImageToolAndReadsItBack() // R1, R2
+		public void WritesImageToolAndReadsItBack()
 		{
 			ROIStack s = new ROIStack();
 			s.Add(new RectangleROI("a box", 2, 3, 1, 4, 5));
@@ -140,7 +140,7 @@ namespace ValleVik.Tests.ROI
 		}
 
 		[Fact]
-		public void EachShapeFillsItsVoxels() // R3
+		public void EachShapeFillsItsVoxels()
 		{
 			Assert.Equal(37, Volume(new CircleROI(10, 10, 1, 3)));
 			Assert.Equal(25, Volume(new RectangleROI("r", 2, 3, 1, 4, 4))); // edges included
@@ -167,7 +167,7 @@ namespace ValleVik.Tests.ROI
 		}
 
 		[Fact]
-		public void VOIFillsAByteMaskOneByteAVoxel() // R3, the path ixrono takes from a ROI file
+		public void VOIFillsAByteMaskOneByteAVoxel() // the path ixrono takes from a ROI file
 		{
 			ROIStack s = new ROIStack();
 			foreach (int x in new[] { 2, 6 })
@@ -194,7 +194,7 @@ namespace ValleVik.Tests.ROI
 		}
 
 		[Fact]
-		public void MaskAlgebraAndMeasures() // R5
+		public void MaskAlgebraAndMeasures()
 		{
 			Assert.Equal(3, (Run(0, 5) & Run(3, 8)).GetVolume());
 			Assert.Equal(9, (Run(0, 5) | Run(3, 8)).GetVolume());
@@ -214,7 +214,7 @@ namespace ValleVik.Tests.ROI
 		}
 
 		[Fact]
-		public void LinesAreRasterised() // R7
+		public void LinesAreRasterised()
 		{
 			MaskImage mask = new MaskImage(10, 10, 3);
 			var line = ImageUtils.maskBresenhamLine2D(ref mask, new Point(0, 0, 1), new Point(4, 2, 1));
@@ -237,7 +237,7 @@ namespace ValleVik.Tests.ROI
 	public class StackTests
 	{
 		[Fact]
-		public void BuildsAndEditsStacks() // R4
+		public void BuildsAndEditsStacks()
 		{
 			ROIStack s = new ROIStack() { Name = "v" };
 			s.Add(new TraceROI(0, 0, 1));
@@ -289,7 +289,7 @@ namespace ValleVik.Tests.ROI
 		}
 
 		[Fact]
-		public void CalculatorsOnKnownVectors() // R6
+		public void CalculatorsOnKnownVectors()
 		{
 			Assert.Equal(new[] { 2.0, 4 }, Result(ROICalculator.func.Mean));
 			Assert.Equal(new[] { 3.0, 6 }, Result(ROICalculator.func.Max));
