@@ -15,7 +15,7 @@ namespace ValleVik.Tests.Image
 	using Img = ValleVik.Image.Image;
 	using FileType = ValleVik.Image.ImageFile.ImageFileType;
 
-	public class ImageJobTests
+	public class ImageOperationTests
 	{
 		static Img Values(Dimensions d, DataEncoding e) => new Img(Enumerable.Range(0, (int)d.Voxels).Select(i => 3f * i + 1).ToArray(), d, e);
 
