@@ -38,7 +38,7 @@ namespace ValleVik.Curve
                 // A wrong type is only logged, and the stored value is returned anyway.
                 if (type != FrameTimetype.START && type != FrameTimetype.START_END)
                     Logger.Log.Error(this, "Cell does not have start time");
-                return (double)Value;
+                return Value;
             }
             set {
                 if (type != FrameTimetype.START && type != FrameTimetype.START_END)
@@ -69,7 +69,7 @@ namespace ValleVik.Curve
             get {
                 if (type != FrameTimetype.MID)
                     Logger.Log.Error(this, "Cell does not have mid time");
-                return (double)Value;
+                return Value;
             }
             set {
                 if (type != FrameTimetype.MID)
@@ -300,7 +300,7 @@ namespace ValleVik.Curve
             // For start-end cells this returns only the start time.
             if (cell.type == FrameTimeCell.FrameTimetype.END)
                 return cell.EndValue;
-            return (double)cell.Value;
+            return cell.Value;
         }
 
         ///<summary>Compare to.

@@ -58,8 +58,7 @@ namespace IxroNo {
 					int j = 0;
 					// Assumes the frame enumerates voxels in the same order as Read.
 					foreach (float v in frame) {
-						float fv = (float)v;
-						if (fv > result[j]) result[j] = fv;
+						if (v > result[j]) result[j] = v;
 						j++;
 					}
 				}
@@ -86,8 +85,7 @@ namespace IxroNo {
 				else {
 					int j = 0;
 					foreach (float v in frame) {
-						float fv = (float)v;
-						if (fv < result[j]) result[j] = fv;
+						if (v < result[j]) result[j] = v;
 						j++;
 					}
 				}
@@ -102,8 +100,7 @@ namespace IxroNo {
 				int i = 0;
 				Image frame = img.GetFrame(f);
 				foreach (float v in frame) {
-					float fv = (float)v;
-					result[i++] += fv;
+					result[i++] += v;
 				}
 			}
 
@@ -121,8 +118,7 @@ namespace IxroNo {
 				int i = 0;
 				Image frame = img.GetFrame(f);
 				foreach (float v in frame) {
-					float fv = (float)v;
-					result[i++] += fv * dur;
+					result[i++] += v * dur;
 				}
 			}
 

@@ -41,8 +41,8 @@ namespace ValleVik.Modeling
 					throw new JALTETORException("Error using 2 datapoints");
 
 				// according to nist
-				slope = (double)(y[1] - y[0]) /  (double)div; 
-				intercept = (double)y[0] - (double)(slope) * (double)x[0];
+				slope = (y[1] - y[0]) /  div; 
+				intercept = y[0] - slope * x[0];
 				return new double[] {slope, 0, intercept, 0, 1, 0};
 			}
 
@@ -56,8 +56,8 @@ namespace ValleVik.Modeling
 				sxy += x[i] * y[i];
 			}
 			// sums of squares
-			meanx = (double) sumx / n;
-			meany = (double) sumy / n;
+			meanx = sumx / n;
+			meany = sumy / n;
 			for (int i = 0; i < n; ++ i)
 			{
 				double v = x[i] - meanx;
@@ -75,7 +75,7 @@ namespace ValleVik.Modeling
 				return new double[] {0.0, 0.0, meany, 0.0, 1,  0.0};
 			
 			// coefficient of slope = (sum((x(i)-xmean)(y(i)-ymean)))/(sum(x(i)-xmean)^2)
-			slope = (double) p / sx;
+			slope = p / sx;
 
 			// intercept term:Yc(x) = slope*(x-xmean)+ymean
 
@@ -93,16 +93,16 @@ namespace ValleVik.Modeling
 			if (residualSumOfSquares <= 1e-12)
 				S = 0;
 			else
-				S = Math.Sqrt((double)residualSumOfSquares / (n - 2)); // according to NIST
+				S = Math.Sqrt(residualSumOfSquares / (n - 2)); // according to NIST
 
 			// standard error of the slope
-			Se = (double)S / Math.Sqrt(sx);
+			Se = S / Math.Sqrt(sx);
 
 			// standard error of the intercept
 			Si = S * Math.Sqrt(1.0 / n + meanx * meanx / sx);
 
 			// correlation
-			r = (double) p / ( Math.Sqrt(sx) * Math.Sqrt(sy) );
+			r = p / ( Math.Sqrt(sx) * Math.Sqrt(sy) );
             
 			return new double[] {slope, Se, intercept, Si, r, S};
 		}
