@@ -77,8 +77,7 @@ namespace ValleVik.Common {
         private bool construct( ITreeNode n, IObjectFilter filter ) {
             this.internalNode = n;
             this.filter = filter;
-            bool passesNow = initial_update();
-            return passesNow;
+            return initial_update();
         }
 
         void src_ReqValueChanged( Stack<string> nodeNames ) {

@@ -17,8 +17,7 @@ namespace ValleVik.Common {
         /// The result follows later changes to the source as long as the source reports them.
         /// </summary>
         public static ITreeNode SubTree( ITreeNode strTree, IObjectFilter filter ) {
-            FilteredValueTree vtree = new FilteredValueTree( strTree, filter );
-            return vtree;
+            return new FilteredValueTree( strTree, filter );
         }
         public static ITreeNode[] SubItemList( ITreeNode strTree, params Type[] includedTypes ) {
             NodePassFilter filter = new NodePassFilter(includedTypes);

@@ -277,8 +277,7 @@ namespace ValleVik.Curve
         private double[] SplitLine(string line)
         {
             string[] fields = line.Split(DELIMS, StringSplitOptions.RemoveEmptyEntries);
-            double[] items = Array.ConvertAll<string, double>(fields, stringToDouble);
-            return items;
+            return Array.ConvertAll<string, double>(fields, stringToDouble);
         }
 
         private double stringToDouble(string str)

@@ -229,8 +229,7 @@ namespace ValleVik.Curve
 				// this table.
 				header = curveheader[index].Clone();
 			}
-			TAC curvecolumn = new TAC(header, base.GetColumn(index));
-			return curvecolumn;
+			return new TAC(header, base.GetColumn(index));
 		}
 
 		/// <summary>

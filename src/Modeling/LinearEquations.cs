@@ -235,8 +235,7 @@ namespace ValleVik.Modeling
             Matrix cholTransp = Matrix.Transpose(chol);
             // Solves L y = b and then Lᵀ x = y, since A = L Lᵀ.
             Vector tempVector = ForwardSub(chol, b);
-            Vector solVector = BackSub(cholTransp, tempVector);
-            return solVector;
+            return BackSub(cholTransp, tempVector);
         }
 
         /// <summary>
@@ -405,8 +404,7 @@ namespace ValleVik.Modeling
         {
             // Solves Rx = Qᵀb; for tall systems the extra rows beyond the square part are ignored.
             Vector temp = qt * b;
-            Vector x = BackSub(r, temp);
-            return x;
+            return BackSub(r, temp);
         }
     }
 }

@@ -36,8 +36,7 @@ namespace ValleVik.Modeling
             get
             {
                 // Category "a.b.c" gives {"a", "b", "c"}.
-                string[] path = categoryString.Split('.');
-                return path;
+                return categoryString.Split('.');
             }
             set
             {

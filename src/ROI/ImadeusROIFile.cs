@@ -88,8 +88,7 @@ namespace ValleVik.ROI
 
 			public string GetCreatorField()
 			{
-				string text = "[Creator]\r\nProductName=" + ProductName + "\r\nVersion=" + Version + "\r\nProductName=" + ProductName + "\r\nCopyright=" + Copyright + "\r\n";
-				return text;			    			    
+				return "[Creator]\r\nProductName=" + ProductName + "\r\nVersion=" + Version + "\r\nProductName=" + ProductName + "\r\nCopyright=" + Copyright + "\r\n";
 			}
 		}
 

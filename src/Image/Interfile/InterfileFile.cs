@@ -78,8 +78,7 @@ namespace ValleVik.Image.Interfile
         }
         protected override ImageHeader CopyHeader(ImageHeader h)
         {
-            InterfileHeader ifh = new InterfileHeader(h);
-            return ifh;
+            return new InterfileHeader(h);
         }
 
         public new static IList<string> Extensions
