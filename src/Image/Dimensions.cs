@@ -51,26 +51,26 @@ namespace ValleVik.Image
 
         public int Columns
         {
-            get { return this[0]; }
-            set { this[0] = value; }
+            get { return this[DimensionNames.Columns]; }
+            set { this[DimensionNames.Columns] = value; }
         }
 
         public int Rows
         {
-            get { return this[1]; }
-            set { this[1] = value; }
+            get { return this[DimensionNames.Rows]; }
+            set { this[DimensionNames.Rows] = value; }
         }
 
         public int Planes
         {
-            get { return this[2]; }
-            set { this[2] = value; }
+            get { return this[DimensionNames.Planes]; }
+            set { this[DimensionNames.Planes] = value; }
         }
 
         public int Frames
         {
-            get { return this[3]; }
-            set { this[3] = value; }
+            get { return this[DimensionNames.Frames]; }
+            set { this[DimensionNames.Frames] = value; }
         }
 
         public int Gates
@@ -111,8 +111,8 @@ namespace ValleVik.Image
         }
 
 
-        public Dimensions FrameDimensions { get { return GetSubDimension(3); } }
-        public Dimensions PlaneDimensions { get { return GetSubDimension(2); } }
+        public Dimensions FrameDimensions { get { return GetSubDimension(DimensionNames.Frames); } }
+        public Dimensions PlaneDimensions { get { return GetSubDimension(DimensionNames.Planes); } }
 
         public void SetLimit(int i, int l)
         {

@@ -818,7 +818,7 @@ namespace ValleVik.Image
         {
             get
             {
-                Dimensions frame = Dimensions.GetSubDimension(3);
+                Dimensions frame = Dimensions.GetSubDimension(DimensionNames.Frames);
                 for (int fr = 0; fr < Dimensions.Frames; fr++)
                 {
                     yield return indexer.Present(new Image(indexer.GetPlaneList(fr), frame));
@@ -830,7 +830,7 @@ namespace ValleVik.Image
         {
             get
             {
-                Dimensions plane = Dimensions.GetSubDimension(2);
+                Dimensions plane = Dimensions.GetSubDimension(DimensionNames.Planes);
                 foreach (ScaledPixelSource p in indexer.GetPlaneList())
                 {
                     yield return indexer.Present(new Image(p, plane));
