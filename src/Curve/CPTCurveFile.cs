@@ -142,8 +142,8 @@ namespace ValleVik.Curve
             (curves as RegionalTACTable).curveheader[1].ROIsize = roiSize;
             (curves as RegionalTACTable).curveheader[2].ROIsize = roiSize;
 
-            // Find the first data line.
-            while ( ! lines[++lineNr].StartsWith("1"))
+            // Find the first data line; its frame number may be padded with spaces.
+            while ( ! lines[++lineNr].TrimStart().StartsWith("1"))
             {
             }
 

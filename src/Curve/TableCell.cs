@@ -215,22 +215,23 @@ namespace ValleVik.Curve
 
         public static bool operator ==(WeightedTableCell a, WeightedTableCell b)
         {
-            // Calls Equals on a, so it throws if a is null.
+            // Two nulls are equal, and a null is unequal to any cell.
+            if ((object)a == null) return (object)b == null;
             return a.Equals(b);
         }
 
         public static bool operator !=(WeightedTableCell a, WeightedTableCell b)
         {
-            return !a.Equals(b);
+            return !(a == b);
         }
 
         public override bool Equals(object o)
         {
             try //crude,yes...
             {
-                // If o is null or is not a WeightedTableCell, the cast gives null and the catch
-                // turns this into a TPCIDWCFileException instead of returning false.
-                return Value == (o as WeightedTableCell).Value &&
+                // A null or any other type than WeightedTableCell is not equal.
+                return o is WeightedTableCell &&
+                       Value == (o as WeightedTableCell).Value &&
                        Weight == (o as WeightedTableCell).Weight;
             }
             catch

@@ -524,11 +524,11 @@ namespace ValleVik.Image
         public int GetArray<T>(T[] buff, int buffIndex, int index, int count, int totalBytes)
             where T : struct
         {
-            // When the orders differ, the data is staged through the 256-byte buffer, so
-            // totalBytes must not exceed 256 on this path. The element size passed in is
-            // totalBytes divided by count.
+            // When the orders differ, the data is staged through the buffer, grown first if
+            // totalBytes exceeds it. The element size passed in is totalBytes divided by count.
             if (this.ByteOrder != ByteOrder.MachineOrder)
             {
+                if (totalBytes > buffer.Length) buffer = new byte[totalBytes];
                 Buffer.BlockCopy(GetBytes(), index, buffer, 0, totalBytes);
                 this.ByteOrder.ToMachineOrder(buffer, 0, totalBytes, totalBytes / count);
                 Buffer.BlockCopy(buffer, 0, buff, buffIndex, totalBytes);

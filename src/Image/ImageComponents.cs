@@ -199,10 +199,10 @@ namespace ValleVik.Image
             else
             {
                 // A prefix match, below kept to names where "_" or "." follows the base name:
-                // "scan1" finds "scan1_frame0.i.hdr" but not "scan10.img". An empty directory name
-                // from a bare file name is passed straight to DirectoryInfo.
+                // "scan1" finds "scan1_frame0.i.hdr" but not "scan10.img". A bare file name is
+                // searched for in the current directory.
                 searchpattern = System.IO.Path.GetFileName(basePath) + '*';
-                searchdir = System.IO.Path.GetDirectoryName(basePath);
+                searchdir = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(basePath));
             }
             System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(searchdir);
             System.IO.FileInfo[] files = di.GetFiles(searchpattern, System.IO.SearchOption.TopDirectoryOnly);

@@ -73,7 +73,7 @@ namespace ValleVik.Image
         protected TextHeaderEntry()
         {
             name = null;
-            values = null;
+            values = new string[0];
             comments = null;
         }
 
@@ -148,7 +148,7 @@ namespace ValleVik.Image
                     values = new[] { valuesPart, };
             }
             else
-                name = null;
+            { name = null; values = new string[0]; }
         }
 
         private void Read(TextReader tr)
@@ -178,10 +178,10 @@ namespace ValleVik.Image
         public int CompareTo(TextHeaderEntry other)
         {
             // Start markers sort before everything and end markers after, so a sorted list keeps
-            // them at the ends. Both checks look only at this entry, not at the other.
-            if (ReferenceEquals(other, null) || IsStartOfHeader)
+            // them at the ends, whichever side of the comparison they are on.
+            if (ReferenceEquals(other, null) || IsStartOfHeader || other.IsEndOfHeader)
             { return -1; }
-            else if (IsEndOfHeader)
+            else if (IsEndOfHeader || other.IsStartOfHeader)
             { return 1; }
             else
                 return name.CompareTo(other.name);
@@ -227,7 +227,8 @@ namespace ValleVik.Image
 
         public string GetString()
         {
-            // This has no empty check, unlike the indexed getters. The joined text keeps its case.
+            // An entry with nothing read has no values, so this gives an empty string. The joined
+            // text keeps its case.
             if (values.Length > 0)
             {
                 StringBuilder sb = new StringBuilder();

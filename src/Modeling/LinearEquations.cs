@@ -354,9 +354,9 @@ namespace ValleVik.Modeling
                 Vector x = a.GetColumnVector(i);
                 x = Vector.Range((double[])x, i, checked((int)x.Length - i));
                 double normx = Vector.Norm((double[])x);
-                // Reflects towards the sign of the leading element to avoid cancellation in x -
-                // normx*e1.
-                if (x[0] < 0)
+                // Reflects towards the opposite sign of the leading element to avoid cancellation
+                // in x - normx*e1.
+                if (x[0] > 0)
                 {
                     normx = -normx;
                 }

@@ -407,7 +407,8 @@ namespace ValleVik.Modeling
     /// </summary>
     /// <returns></returns>
     public double AtMinimum() {
-      return lastFunctionValue;
+      // Evaluated at the reported minimum, as the last evaluation may have been a probe elsewhere.
+      return ConstrainedFunction(currentParams);
     }
 
     /// <summary>
@@ -444,7 +445,7 @@ namespace ValleVik.Modeling
       StopCondition tol = delegate(Vector c) {
         // Compares the penalised function value, so a point outside the bounds rarely satisfies
         // this.
-        return lastFunctionValue < d ? OptimizationStatus.MinimumFound : OptimizationStatus.Continue;
+        return AtMinimum() < d ? OptimizationStatus.MinimumFound : OptimizationStatus.Continue;
       };
 
       stopConditions.Add(tol);
@@ -925,7 +926,10 @@ namespace ValleVik.Modeling
             double[] swap = dirmat[lindex];
             dirmat[lindex] = dirmat[largestDifIndex];
             fret = Linemethod.LineMinimum(LineFunction, cp, dir, cp, dirmat[lindex]);
-            dirmat[largestDifIndex] = dirmat[lindex];
+            // The last direction takes the place of the largest decrease, the new direction
+            // becomes the last, and the row left over is the next work array.
+            dirmat[largestDifIndex] = swap;
+            swap = dirmat[lindex];
             dirmat[lindex] = dir;
             dir = swap;
           }

@@ -168,6 +168,8 @@ namespace ValleVik.Image.Analyze
 			this.QOffsetX = -(float)p.X;
 			this.QOffsetY = -(float)p.Y;
 			this.QOffsetZ = (float)p.Z;
+			// The cached origin is read anew from the fields just written.
+			this.origin = null;
 		}
 
 		/// <summary>

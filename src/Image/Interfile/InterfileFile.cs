@@ -98,7 +98,7 @@ namespace ValleVik.Image.Interfile
         /// </summary>
         protected override FileInfo GetDataFileForPlane(int i, string basePath)
         {
-            string basedir = Path.GetDirectoryName(basePath);
+            string basedir = Path.GetDirectoryName(Path.GetFullPath(basePath));
             Dimensions dim = Header.Dimensions;
             int frame = i / dim.Planes;
             InterfileFrameHeader fh = this.InterfileHeader.GetFrameHeader(frame);

@@ -57,9 +57,16 @@ namespace ValleVik.Modeling.Integrals
                 // area.
                 while (current_end <= next_query_time2)
                 {
+                    // The frame being passed becomes the previous one.
+                    previous_value = current_value;
+                    previous_start = current_start;
+                    previous_end = current_end;
+                    previous_duration = current_duration;
                     area += previous_duration*previous_value;
                     if (next_frame >= frameTimes.Length)
                     {
+                        // No frame is left to pass or to take a part of.
+                        current_start = current_end = double.PositiveInfinity;
                         break;
                     }
 
@@ -73,7 +80,7 @@ namespace ValleVik.Modeling.Integrals
 
                     if (gap_length != 0)
                     {
-                        double gap_value = current_value - slope*(current_end + previous_end);
+                        double gap_value = current_value - slope*(current_end - previous_end);
                         if (current_start > next_query_time2)
                         {
                             integrated[i] = (next_query_time2 - previous_end)*gap_value;

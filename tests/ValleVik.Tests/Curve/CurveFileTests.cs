@@ -173,6 +173,9 @@ namespace ValleVik.Tests.Curve
 			Assert.Equal(new[] { 25.1, 17.7 }, t.GetValues()[2]);
 			Assert.Equal("5", t.curveheader[0].plane);
 			Assert.Equal(100.0, t.curveheader[2].ROIsize);
+			// data rows whose frame numbers are padded with spaces
+			string padded = Samples.Write(dir, "p.cpt", Samples.Cpt.Replace("\n1 ", "\n   1 ").Replace("\n2 ", "\n   2 "));
+			Assert.True(TACTable.Equals(t, CurveFile.ReadFile(padded).Curves));
 
 			cpt.filename = Path.Combine(dir, "u.cpt");
 			cpt.WriteFile();

@@ -157,7 +157,10 @@ namespace ValleVik.Tests.Curve
 			Assert.True(new TableCell().Equals(new TableCell()));
 			Assert.False(new TableCell() == new TableCell());
 			Assert.True(new TableCell(1) < new TableCell(2));
-			Assert.True(new WeightedTableCell(1, 2) == new WeightedTableCell(1, 2));
+			WeightedTableCell w = new WeightedTableCell(1, 2), none = null;
+			Assert.True(w == new WeightedTableCell(1, 2));
+			Assert.False(w.Equals(null) || w.Equals(new TableCell(1)) || w == null || none == w);
+			Assert.True(none == null);
 			Assert.Equal(2.0, new WeightedTableCell(1, 2).WeightedValue);
 
 			FrameTimeCell a = Frame(0, 5), b = Frame(5, 10);
@@ -186,7 +189,6 @@ namespace ValleVik.Tests.Curve
 			Assert.Throws<JALTETORException>(() => Frame(5, 0));
 			Assert.Throws<JALTETORException>(() => a.CompareTo(Mid(1)));
 			Assert.Throws<JALTETORTableCellException>(() => new TableCell(1).CompareTo(1.0));
-			Assert.ThrowsAny<JALTETORException>(() => new WeightedTableCell(1, 2).Equals(new TableCell(1)));
 		}
 	}
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using ValleVik;
 using ValleVik.Common;
 using ValleVik.Image;
+using ValleVik.Image.Interfile;
 using Xunit;
 
 #pragma warning disable CA1416 // System.Drawing runs on Linux with libgdiplus and EnableUnixSupport
@@ -89,7 +90,16 @@ namespace ValleVik.Tests.Image
 				Assert.Equal("P0042", r.Header.PatientInfo.Id);
 				Assert.Equal(ImageModality.PositronEmissionTomography, r.Header.Modality);
 				Assert.Equal(new DateTime(2020, 4, 3, 14, 28, 0), r.Header.DoseStartTime);
+				string cwd = Directory.GetCurrentDirectory();
+				Directory.SetCurrentDirectory(dir.Path);
+				try { AssertSame(ImageFile.Open("Scan1")); } // a bare name, in the current folder
+				finally { Directory.SetCurrentDirectory(cwd); }
 			}
+			// an entry read past the last line has no values; markers sort to the ends from either side
+			InterfileHeaderEntry none = new InterfileHeaderEntry(new StringReader("")), entry = new InterfileHeaderEntry("a", "1");
+			Assert.Equal("", none.Value);
+			Assert.Empty(none.GetInts());
+			Assert.True(entry.CompareTo(new InterfileHeaderEntry("!INTERFILE")) > 0 && entry.CompareTo(new InterfileHeaderEntry("!END OF INTERFILE")) < 0);
 		}
 
 		[Fact] // microPET values are stored in the unit of the calibration code written

@@ -278,6 +278,8 @@ namespace ValleVik.Tests.Image
 				ImageHeader h = ImageFile.Open(dir["n.hdr"]).Header;
 				Assert.Equal(new double[] { 10, 20, 30 }, h.Origin.ToArray().Select(v => Math.Round(v, 3)));
 				Assert.Equal(new double[] { 1, 0, 0 }, h.XDirection.ToArray().Select(v => Math.Round(v, 6)));
+				h.Origin = new Point(1, 2, 3);
+				Assert.Equal(new double[] { 1, 2, 3 }, h.Origin.ToArray());
 
 				f = ImageFileTests.Make(FileType.MicroPET);
 				f.Header.Origin = new Point(10, 20, 30);

@@ -274,7 +274,17 @@ namespace ValleVik.Tests.Modeling
 			double[] m = (double[])o.GetMinimum();
 			Assert.Equal(1.234, m[0], 3);
 			Assert.Equal(-0.5, m[1], 3);
+			Assert.Equal(Bowl(m), o.AtMinimum(), 12);
 			Assert.Equal(o.Iterations, events);
+		}
+
+		[Fact] // three correlated parameters: with its direction set kept whole, Powell ends a quadratic in a few sweeps
+		public void PowellEndsAQuadraticInFewSweeps()
+		{
+			ParameterList start = new ParameterList(new[] { new OptimizationParameter(-1, -50, 50), new OptimizationParameter(-1, -50, 50), new OptimizationParameter(-1, -50, 50) });
+			Optimization o = Start(new PowellBrent(), p => Math.Pow(p[0] + p[1] + p[2] - 3, 2) + 10 * Math.Pow(p[0] - p[1], 2) + 100 * Math.Pow(p[1] - 2 * p[2] + 1, 2), start);
+			o.Iterate(6);
+			Assert.Equal(new[] { 1.0, 1, 1 }, ((double[])o.GetMinimum()).Select(v => Math.Round(v, 6)));
 		}
 
 		[Fact]
@@ -361,6 +371,11 @@ namespace ValleVik.Tests.Modeling
 				Assert.Equal(2.0, x[0], 9);
 				Assert.Equal(1.0, x[1], 9);
 			}
+			// a first column nearly along the first axis: the reflection keeps its precision
+			Matrix near = Matrix.CreateFromRows(new[] { 1.0, 1 }, new[] { 1e-8, 2 });
+			Vector q = LinearEquations.QRSolve(near, new[] { 2.0, 2 + 1e-8 });
+			Assert.Equal(1.0, q[0], 12);
+			Assert.Equal(1.0, q[1], 12);
 			Assert.True(LinearEquations.IsPositiveDefinite(a));
 			Assert.False(LinearEquations.IsPositiveDefinite(Matrix.CreateFromRows(new[] { 1.0, 2 }, new[] { 2.0, 1 })));
 		}
@@ -418,6 +433,14 @@ namespace ValleVik.Tests.Modeling
 			double[] ie, iie;
 			LinearIntegration.IntegrateToFrameMidTimes(new[] { 0.0, 1 }, new[] { 1.0, 2 }, new[] { 1.0, 1 }, out ie, out iie);
 			Assert.Equal(new[] { 0.25, 1.5 }, ie); // the rate ramps from zero at time zero
+		}
+
+		[Fact] // one query past several frames: each adds its own area, the gap 2-3 the mean of its neighbours, the last frame once
+		public void FrameIntegralsPastSeveralFrames()
+		{
+			StartEndTimeSeries frames = new StartEndTimeSeries(new[] { 0.0, 1, 3 }, new[] { 1.0, 2, 4 }, TimeUnit.Second);
+			ITimeDataSeries i = LinearIntegration.IntegrateFrames(frames, new DataSeries(new[] { 1.0, 2, 3 }), new TimeSeries(new[] { 4.0, 5 }, TimeUnit.Second));
+			Assert.Equal(new[] { 8.5, 8.5 }, i.Values.GetValues());
 		}
 
 		[Fact]
