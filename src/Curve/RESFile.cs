@@ -235,6 +235,7 @@ namespace ValleVik.Curve
             Header.Beta = getString("Beta:", ref text);
             Header.FitTime = getString("Fit time:", ref text);
             Header.LumpedConstant = getString("Lumped constant:", ref text);
+            Header.Concentration = getString("Concentration:", ref text);
             Header.FitMethod = getString("Fit method:", ref text);
             string Data_nr = getString("Data nr:", ref text);
             if (Data_nr.Equals("."))

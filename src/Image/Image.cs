@@ -312,11 +312,13 @@ namespace ValleVik.Image
             {
                 p.Multiply(c);
             }
+            updateNeeded = true;
         }
 
         public void MultiplyPlane(int p, double c)
         {
             indexer.GetPlane(p).Multiply(c);
+            updateNeeded = true;
         }
 
         public void MultiplyFrame(int f, double c)
@@ -325,6 +327,7 @@ namespace ValleVik.Image
             {
                 p.Multiply(c);
             }
+            updateNeeded = true;
         }
 
         public void SetScalingByFrame(int f, Scaling s)
@@ -1206,7 +1209,9 @@ namespace ValleVik.Image
                         }
                         return;
                     }
-                    Array temp = img.DataType.Encoding.CreateNativeArray(elementSize);
+                    // temp takes the element type of a, which is float for scaled reads and the
+                    // native type for unscaled ones.
+                    Array temp = Array.CreateInstance(a.GetType().GetElementType(), elementSize);
                     for (int i = offset; i < offset + count; i += blockSize)
                     {
                         for (int j = i, k = i + blockSize - elementSize; j < k; j += elementSize, k -= elementSize)

@@ -732,7 +732,14 @@ namespace ValleVik.Modeling
     /// <returns></returns>
     /// <remarks>Implements ICloneable.</remarks>
     public object Clone() {
-      return MemberwiseClone();
+      // The clone gets its own lists, rebuilt from the initial parameters, so its bounds and
+      // iteration limit read its own state; stops added to this instance after Init are not
+      // carried over.
+      Optimization o = (Optimization)MemberwiseClone();
+      o.stopConditions = new List<StopCondition>();
+      o.constraints = new List<Constraint>();
+      if (initial != null) o.BaseReset(true);
+      return o;
     }
 
     public override string ToString() {

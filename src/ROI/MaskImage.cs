@@ -112,9 +112,9 @@ namespace ValleVik.ROI
             }
 
             MaskImage output = new MaskImage((int[])a.dimensions);
-            // BitArray.And, Or and Xor change the left operand in place and return it, so the
-            // result shares its bits with a and a itself is changed.
-            output.data = a.data.And(b.data);
+            // BitArray.And, Or and Xor change the left operand in place, so they work on a copy
+            // of a's bits and a is left as it was.
+            output.data = new BitArray(a.data).And(b.data);
             return output;
         }
 
@@ -128,7 +128,7 @@ namespace ValleVik.ROI
             }
 
             MaskImage output = new MaskImage((int[])a.dimensions);
-            output.data = a.data.Or(b.data);
+            output.data = new BitArray(a.data).Or(b.data);
             return output;
         }
 
@@ -141,7 +141,7 @@ namespace ValleVik.ROI
 
             MaskImage output = new MaskImage((int[])a.dimensions);
 
-            output.data = a.data.Xor(b.data);
+            output.data = new BitArray(a.data).Xor(b.data);
             return output;
         }
 

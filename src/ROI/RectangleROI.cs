@@ -79,13 +79,13 @@ namespace ValleVik.ROI
 		}
 
 		/// <summary>
-		/// The box is centred on Location with half Width and half Height on each side, and it has
+		/// The box runs from Location across Width in X and Height in Y, as Fill does, and it has
 		/// zero depth in Z.
 		/// </summary>
 		public override void GetBoundingBox(out double[] low, out double[] high)
 		{
-			low = new double[] { this.Location.X - this.Width / 2, this.Location.Y - this.Height / 2, this.Location.Z };
-			high = new double[] { this.Location.X + this.Width / 2, this.Location.Y + this.Height / 2, this.Location.Z };
+			low = new double[] { this.Location.X, this.Location.Y, this.Location.Z };
+			high = new double[] { this.Location.X + this.Width, this.Location.Y + this.Height, this.Location.Z };
 		}
 
 		double IGeometricalROI.Width

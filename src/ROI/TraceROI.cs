@@ -234,9 +234,9 @@ namespace ValleVik.ROI
         {
             TraceROI roi = new TraceROI();
             roi.Location = new Point((double[])(Vector)this.Location);
-            // Only the list is new; it holds the same Point objects, so editing a point in the
-            // clone also changes this ROI.
-            roi.Points = new List<Point>(Points);
+            // SetPoints copies each point, so editing a point in the clone leaves this ROI as it
+            // is.
+            roi.SetPoints(Points);
             roi.ROIName = this.ROIName;
             roi.Unit = this.Unit;
             return roi;
@@ -253,18 +253,20 @@ namespace ValleVik.ROI
             low = new double[3] { double.MaxValue, double.MaxValue, double.MaxValue };
             high = new double[3] { double.MinValue, double.MinValue, double.MinValue };
 
+            // X and Y of the points are offsets from Location, as in Fill; Z is the plane itself.
             foreach (Point p in Points)
             {
-                if (p.X < low[0])
-                    low[0] = p.X;
-                if (p.Y < low[1])
-                    low[1] = p.Y;
+                double x = this.Location.X + p.X, y = this.Location.Y + p.Y;
+                if (x < low[0])
+                    low[0] = x;
+                if (y < low[1])
+                    low[1] = y;
                 if (p.Z < low[2])
                     low[2] = p.Z;
-                if (p.X > high[0])
-                    high[0] = p.X;
-                if (p.Y > high[1])
-                    high[1] = p.Y;
+                if (x > high[0])
+                    high[0] = x;
+                if (y > high[1])
+                    high[1] = y;
                 if (p.Z > high[2])
                     high[2] = p.Z;
             }

@@ -320,12 +320,16 @@ namespace ValleVik.Image.Interfile
 
                 DataEncoding de;
 
-                // Only 2 bytes per pixel maps to an integer type. Every other size, including 0
-                // when the key is missing, is read as 32-bit float.
+                // 2 bytes per pixel, and 4 bytes with an "integer" format, map to integer types.
+                // Every other size, including 0 when the key is missing, is read as 32-bit float.
                 switch (bpp)
                 {
                     case 2:
                         de = (format.Contains("unsigned")) ? DataEncoding.UInt16Bits : DataEncoding.Int16Bits;
+                        break;
+
+                    case 4:
+                        de = !format.Contains("integer") ? DataEncoding.Float32Bits : (format.Contains("unsigned")) ? DataEncoding.UInt32Bits : DataEncoding.Int32Bits;
                         break;
 
                     default:
@@ -465,9 +469,8 @@ namespace ValleVik.Image.Interfile
                 string unit;
                 if (dose != null)
                 {
-                    // With the combined entry, field 0 is the value and field 1 the unit. The
-                    // value is read as an integer, so any fraction is dropped.
-                    val = dose.GetInt(0);
+                    // With the combined entry, field 0 is the value and field 1 the unit.
+                    val = dose.GetFloat(0);
                     unit = dose.GetString(1);
                 }
                 else

@@ -19,7 +19,7 @@ namespace ValleVik.Tests.Curve
 		public const string Idwc = "# tiny example\n3\n0.5 1.0 1.0 1\n1.5 2.0 1.0 1\n3.0 1.5 1.0 1\n0.5 4.0 0.5 2\n1.5 5.0 0.5 2\n3.0 4.5 0.5 2\n";
 		public const string CptRow2 = "2     5     1     4.9312E-02   100    5.8288E+01   17.7    9.0    9.0    5.0E+01    0.0E+00\n";
 		public const string Cpt = "# Test software 1.0\n# created at Jan 15 2008 10:35:52\n# ROI initially defined on file: \"a.v\"\n# associated project file: \"a.proj\"\n# project signature: \"x\"\n# Display Size: 256\n# Sampling Size: 256\n# Interpolation: Linear\n# Zoom Method: Simple\n# ROI Width (+/- Planes): 0\n# Interpolation: Simple Average\n# Units: nci\n\n# Using ROI \"D1\" (TRANSAXIAL), size: 100 pixels (one slice)\nFrame Cut   ROI ID        ROI Avg    #pixels    ROI Total   %Stdev    Offset   Duration   ROI Surf.     ROI Vol.\n1     5     1     1.0141E-02   100    1.1988E+01   25.1    0.0    9.0    5.0E+01    0.0E+00\n" + CptRow2;
-		public const string Res = "fitprog 1.0 (c) Someone\nDate:             2008-01-15 10:35:52\nData file:        tiny.dft\nData was not weighted.\n\nRegion                K1               k2\n# Units :             ml/min/ml        1/min\ncer dx 1              0.10000000       0.20000000\n  SD    .     .       0.01000000       0.02000000\nput sin 1             0.30000000       0.40000000\n";
+		public const string Res = "fitprog 1.0 (c) Someone\nDate:             2008-01-15 10:35:52\nData file:        tiny.dft\nConcentration:    kBq/ml\nData was not weighted.\n\nRegion                K1               k2\n# Units :             ml/min/ml        1/min\ncer dx 1              0.10000000       0.20000000\n  SD    .     .       0.01000000       0.02000000\nput sin 1             0.30000000       0.40000000\n";
 		public const string FitTitle = "Region        Plane  Start   End     dataNr WSS       parNr Type Parameters\n";
 		public const string Fit = "FIT1  fitprogram\nDate:             2008-01-15 10:35:52\nNr of VOIs:       1\n" + FitTitle + "cer    dx     1        0.000  60.000     10 1.00E-003      2 0002 1.000000E+000 2.000000E-001\n";
 
@@ -203,6 +203,7 @@ namespace ValleVik.Tests.Curve
 			Assert.Single(back.Comments);
 			Assert.True(res.Data.Equals(back.Data));
 			Assert.Equal(res.Header.Date, back.Header.Date);
+			Assert.Equal("kBq/ml", back.Header.Concentration);
 		}
 
 		[Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Buffers.Binary;
 using System.IO;
 using System.Linq;
 using ValleVik;
@@ -83,17 +84,28 @@ namespace ValleVik.Tests.Image
 				f.Header.Modality = ImageModality.PositronEmissionTomography;
 				f.Header.StudyStartTime = new DateTime(2020, 4, 3, 14, 30, 0);
 				f.Header.DoseStartTime = new DateTime(2020, 4, 3, 14, 28, 0);
+				f.Header.InjectedDose = new DataQuantity(370.5, DataUnit.MegaBecquerel);
 				f.WriteFile(dir["Scan1"]);
-				Make(FileType.Interfile).WriteFile(dir["Scan12"]);
+				Make(FileType.Interfile, DataEncoding.SupportedTypes.Float32Bits).WriteFile(dir["Scan12"]);
 				ImageFile r = ImageFile.Open(dir["Scan1"]);
 				AssertSame(r);
 				Assert.Equal("P0042", r.Header.PatientInfo.Id);
 				Assert.Equal(ImageModality.PositronEmissionTomography, r.Header.Modality);
 				Assert.Equal(new DateTime(2020, 4, 3, 14, 28, 0), r.Header.DoseStartTime);
+				Assert.Equal(370.5, r.Header.InjectedDose.Value, 3);
 				string cwd = Directory.GetCurrentDirectory();
 				Directory.SetCurrentDirectory(dir.Path);
 				try { AssertSame(ImageFile.Open("Scan1")); } // a bare name, in the current folder
 				finally { Directory.SetCurrentDirectory(cwd); }
+				foreach (string h in Directory.GetFiles(dir.Path, "Scan12*.hdr")) // 4-byte values in a "signed integer" format are integers
+				{
+					File.WriteAllText(h, File.ReadAllText(h).Replace("!number format:=signed", "!number format:=signed integer"));
+					byte[] b = File.ReadAllBytes(h[..^4]);
+					for (int i = 0; i < b.Length; i += 4)
+						BinaryPrimitives.WriteInt32BigEndian(b.AsSpan(i), (int)BinaryPrimitives.ReadSingleBigEndian(b.AsSpan(i)));
+					File.WriteAllBytes(h[..^4], b);
+				}
+				AssertSame(ImageFile.Open(dir["Scan12"]));
 			}
 			// an entry read past the last line has no values; markers sort to the ends from either side
 			InterfileHeaderEntry none = new InterfileHeaderEntry(new StringReader("")), entry = new InterfileHeaderEntry("a", "1");

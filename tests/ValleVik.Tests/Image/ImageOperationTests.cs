@@ -68,6 +68,8 @@ namespace ValleVik.Tests.Image
 			n.Multiply(-1); // a negative slope turns the order of the stored values round
 			Assert.Equal(-(3 * 71 + 1), n.Min, 1);
 			Assert.Equal(-1, n.Max, 1);
+			n.Multiply(2); // statistics follow the change
+			Assert.Equal(-2, n.Max, 1);
 		}
 
 		[Fact]
@@ -77,6 +79,9 @@ namespace ValleVik.Tests.Image
 			Assert.Equal(3 * (1 + 4 * 2 + 12 * 1 + 24 * 2) + 1, img[new[] { 1, 2, 1, 2 }], 2);
 			img.FlipRows();
 			Assert.Equal(3 * 8 + 1, img.First(), 2);
+			float[] all = new float[72];
+			img.ReadScaled(all, 0); // rows flipped into a float buffer over 16-bit values
+			Assert.Equal(img, all);
 			img.FlipColumns();
 			Assert.Equal(3 * 11 + 1, img.First(), 2);
 			img.FlipPlanes();

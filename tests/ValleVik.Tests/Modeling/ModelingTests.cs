@@ -311,6 +311,10 @@ namespace ValleVik.Tests.Modeling
 			o.Reset();
 			o.SetAbsoluteTolerance(1);
 			Assert.Equal(OptimizationStatus.MinimumFound, o.IterateUntilStop());
+			Optimization c = (Optimization)o.Clone(); // its own stops and bounds, on its own counters
+			Assert.Equal(OptimizationStatus.Abort, c.Iterate(c.MaximumIterations));
+			c.ClearStops();
+			Assert.NotEmpty(o.GetStops());
 		}
 
 		[Fact]

@@ -160,7 +160,11 @@ namespace ValleVik.Tests.ROI
 		public void RectangleFillSetsTheBoxOnItsPlane()
 		{
 			MaskImage mask = new MaskImage(10, 10, 2);
-			new RectangleROI("r", 2, 3, 1, 5, 2).Fill(ref mask);
+			RectangleROI r = new RectangleROI("r", 2, 3, 1, 5, 2);
+			r.Fill(ref mask);
+			r.GetBoundingBox(out double[] low, out double[] high);
+			Assert.Equal(new[] { 2.0, 3, 1 }, low);
+			Assert.Equal(new[] { 7.0, 5, 1 }, high);
 			for (int y = 0; y < 10; y++)
 				for (int x = 0; x < 10; x++)
 					Assert.Equal(x >= 2 && x <= 7 && y >= 3 && y <= 5 ? 1f : 0f, mask[x, y, 1]);
@@ -196,10 +200,11 @@ namespace ValleVik.Tests.ROI
 		[Fact]
 		public void MaskAlgebraAndMeasures()
 		{
-			Assert.Equal(3, (Run(0, 5) & Run(3, 8)).GetVolume());
-			Assert.Equal(9, (Run(0, 5) | Run(3, 8)).GetVolume());
-			Assert.Equal(6, (Run(0, 5) ^ Run(3, 8)).GetVolume());
-			MaskImage a = Run(0, 4);
+			MaskImage a = Run(0, 5); // the operands stay as they were
+			Assert.Equal(3, (a & Run(3, 8)).GetVolume());
+			Assert.Equal(9, (a | Run(3, 8)).GetVolume());
+			Assert.Equal(6, (a ^ Run(3, 8)).GetVolume());
+			a = Run(0, 4);
 			Assert.Equal(0.5f, a.GetMean());
 			Assert.Equal(new[] { 0f, 1f }, a.GetMinMax());
 			Assert.Equal(new[] { 1f, 1f }, Run(0, 9).GetMinMax());
@@ -262,7 +267,13 @@ namespace ValleVik.Tests.ROI
 			t.AddPoint(1, 2); t.AddPoint(new Point(3, 4, 3)); t.AddPoint(5, 6);
 			t.RemovePoint(1);
 			t[1] = new Point(7, 8, 3);
-			Assert.Equal(" (1.0000, 2.0000, 3.0000) (7.0000, 8.0000, 3.0000)", ((TraceROI)t.Clone()).ToString());
+			TraceROI tc = (TraceROI)t.Clone();
+			tc[0].X = 9;
+			Assert.Equal(" (1.0000, 2.0000, 3.0000) (7.0000, 8.0000, 3.0000)", t.ToString());
+			t.Location.X = 10; // points are offsets from Location
+			t.GetBoundingBox(out low, out high);
+			Assert.Equal(new[] { 11.0, 2, 3 }, low);
+			Assert.Equal(new[] { 17.0, 8, 3 }, high);
 		}
 
 		[Fact]
