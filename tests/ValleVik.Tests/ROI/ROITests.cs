@@ -268,8 +268,9 @@ namespace ValleVik.Tests.ROI
 			t.RemovePoint(1);
 			t[1] = new Point(7, 8, 3);
 			TraceROI tc = (TraceROI)t.Clone();
+			Assert.Equal(" (1.0000, 2.0000, 3.0000) (7.0000, 8.0000, 3.0000)", tc.ToString());
 			tc[0].X = 9;
-			Assert.Equal(" (1.0000, 2.0000, 3.0000) (7.0000, 8.0000, 3.0000)", t.ToString());
+			Assert.Equal(1.0, t[0].X);
 			t.Location.X = 10; // points are offsets from Location
 			t.GetBoundingBox(out low, out high);
 			Assert.Equal(new[] { 11.0, 2, 3 }, low);
